@@ -1,0 +1,675 @@
+using System;
+using System.Text;
+using System.Collections.Generic;
+
+public partial class TORRORIO{
+
+	public sealed partial class AttributeReader : IDisposable{
+		
+		public object ReadAttr(long pos){
+			Stream.Position = pos;
+			byte tag = Stream.ReadByte();
+			long tmp_read = ReadLen(tag)+pos;
+			switch(tag&3){
+				case 1:{
+					TreeNode.ListNode o = new TreeNode.ListNode();
+					o.Position3 = pos;
+					int num;
+					if((mode&0xF0)==0){
+						if((tag&4)==0){
+							ushort tag_h = (ushort)(tag & 0xF8);
+							if(tag_h==0){
+								o.Payload = new List<byte>(){Stream.ReadByte()};
+							}else{
+								o.Payload = new List<ushort>(){(ushort)(Stream.ReadByte()|tag_h<<5)};
+							}
+						}else{
+							o.Payload = new List<ushort>(){Stream.ReadUInt16()};
+						}
+					}else if((mode&0xF0)==0x10){
+						num = (tag>>2)+1;
+						List<float> ss = new List<float>(num);
+						for(int i=0; i<num; i++){
+							ss.Add(Stream.Readfloat());
+						}
+						o.Payload = ss;
+					}else if((mode&0xF0)==0x50){
+						num = 0;
+						if((tag&0x80)==0x80){
+							num = (tag&0x78)<<5;
+							num |= Stream.GetByte(pos+1);
+						}else{
+							num = (tag&0x78)>>3;
+						}
+						num++;
+						if((tag&4)==0){
+							if(num==0){
+								o.Payload = new List<byte>();
+							}else{
+								o.Payload = new List<byte>(Stream.Read(num));
+							}
+						}else{
+							List<ushort> sssc = new List<ushort>(num);
+							if(num>2){
+								byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(num,8));
+								for(int i=0; i<num; i++){
+									if(TreeNode.ReadBit(sssc_bit_set, i)==1){
+										sssc.Add(Stream.ReadUInt16());
+									}else{
+										sssc.Add(Stream.ReadByte());
+									}
+								}
+							}else{
+								for(int i=0; i<num; i++){
+									sssc.Add(Stream.ReadUInt16());
+								}
+							}
+							o.Payload = sssc;
+						}
+					}else if((mode&0xF0)==0x60){
+						num = 0;
+						if((tag&0x80)==0x80){
+							num = (tag&0x70)<<4;
+							num |= Stream.GetByte(pos+1);
+						}else{
+							num = (tag&0x70)>>4;
+						}
+						num++;
+						switch(tag&0xC){
+							case 0x4:{
+								if(num==0){
+									o.Payload = new List<byte>();
+								}else{
+									o.Payload = new List<byte>(Stream.Read(num));
+								}
+								break;
+							}
+							case 0x8:{
+								List<ushort> sssc = new List<ushort>(num);
+								if(num>2){
+									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(num,8));
+									for(int i=0; i<num; i++){
+										if(TreeNode.ReadBit(sssc_bit_set, i)==1){
+											sssc.Add(Stream.ReadUInt16());
+										}else{
+											sssc.Add(Stream.ReadByte());
+										}
+									}
+								}else{
+									for(int i=0; i<num; i++){
+										sssc.Add(Stream.ReadUInt16());
+									}
+								}
+								o.Payload = sssc;
+								break;
+							}
+							case 0xC:{
+								List<uint> sssc = new List<uint>(num);
+								if(num>2){
+									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(num,4));
+									for(int i=0; i<num; i++){
+										if(TreeNode.ReadDBit(sssc_bit_set, i)==0){
+											sssc.Add(Stream.ReadByte());
+										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==1){
+											sssc.Add(Stream.ReadUInt16());
+										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==2){
+											sssc.Add(Stream.ReadUInt24());
+										}else{
+											sssc.Add(Stream.Readuint());
+										}
+									}
+								}else{
+									for(int i=0; i<num; i++){
+										sssc.Add(Stream.Readuint());
+									}
+								}
+								o.Payload = sssc;
+								break;
+							}
+							default:{
+								List<ulong> sssc = new List<ulong>(num);
+								if(num>2){
+									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(num,4));
+									for(int i=0; i<num; i++){
+										if(TreeNode.ReadDBit(sssc_bit_set, i)==0){
+											sssc.Add(Stream.ReadByte());
+										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==1){
+											sssc.Add(Stream.ReadUInt16());
+										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==2){
+											sssc.Add(Stream.Readuint());
+										}else{
+											sssc.Add(Stream.ReadUInt64());
+										}
+									}
+								}else{
+									for(int i=0; i<num; i++){
+										sssc.Add(Stream.ReadUInt64());
+									}
+								}
+								o.Payload = sssc;
+								break;
+							}
+						}
+					}else if((mode&0xF0)==0x70){
+						num = 0;
+						if((tag&0x80)==0x80){
+							num = (tag&0x78)<<5;
+							num |= Stream.GetByte(pos+1);
+						}else{
+							num = (tag&0x78)>>3;
+						}
+						num++;
+						if((tag&4)==0){
+							if(num==0){
+								o.Payload = new List<byte>();
+							}else{
+								o.Payload = new List<byte>(Stream.Read(num));
+							}
+						}else{
+							List<ushort> sssc = new List<ushort>(num);
+							for(int i=0; i<num; i++){
+								sssc.Add(Stream.ReadUInt16());
+							}
+							o.Payload = sssc;
+						}
+					}else if((mode&0xF0)==0x80){
+						num = 0;
+						if((tag&0x80)==0x80){
+							num = (tag&0x70)<<4;
+							num |= Stream.GetByte(pos+1);
+						}else{
+							num = (tag&0x70)>>4;
+						}
+						num++;
+						switch(tag&0xC){
+							case 0x4:{
+								if(num==0){
+									o.Payload = new List<byte>();
+								}else{
+									o.Payload = new List<byte>(Stream.Read(num));
+								}
+								break;
+							}
+							case 0x8:{
+								List<ushort> sssc = new List<ushort>(num);
+								for(int i=0; i<num; i++){
+									sssc.Add(Stream.ReadUInt16());
+								}
+								o.Payload = sssc;
+								break;
+							}
+							case 0xC:{
+								List<uint> sssc = new List<uint>(num);
+								for(int i=0; i<num; i++){
+									sssc.Add(Stream.Readuint());
+								}
+								o.Payload = sssc;
+								break;
+							}
+							default:{
+								List<ulong> sssc = new List<ulong>(num);
+								for(int i=0; i<num; i++){
+									sssc.Add(Stream.ReadUInt64());
+								}
+								o.Payload = sssc;
+								break;
+							}
+						}
+					}else if((mode&0xF0)==0x90){
+						o.Payload = new List<List<byte>>(){
+							new List<byte>(Stream.Read(((tag>>2)&0x7)+1)),
+							new List<byte>(Stream.Read(((tag>>5)&0x7)+1))
+						};
+					}else if((mode&0xF0)==0xA0){
+						o.Payload = new List<List<byte>>(){
+							new List<byte>(Stream.Read(((tag>>2)&0x3)+1)),
+							new List<byte>(Stream.Read(((tag>>4)&0x3)+1)),
+							new List<byte>(Stream.Read(((tag>>6)&0x3)+1))
+						};
+					}else if((mode&0xF0)==0xD0){
+						num = (tag>>3)+1;
+						if((tag&4)==0){
+							if(num==0){
+								o.Payload = new List<byte>();
+							}else{
+								o.Payload = new List<byte>(Stream.Read(num));
+							}
+						}else{
+							List<ushort> sssc = new List<ushort>(num);
+							for(int i=0; i<num; i++){
+								sssc.Add(Stream.ReadUInt16());
+							}
+							o.Payload = sssc;
+						}
+					}else if((mode&0xF0)==0xE0){
+						num = (tag>>4)+1;
+						switch(tag&0xC){
+							case 0x4:{
+								if(num==0){
+									o.Payload = new List<byte>();
+								}else{
+									o.Payload = new List<byte>(Stream.Read(num));
+								}
+								break;
+							}
+							case 0x8:{
+								List<ushort> sssc = new List<ushort>(num);
+								for(int i=0; i<num; i++){
+									sssc.Add(Stream.ReadUInt16());
+								}
+								o.Payload = sssc;
+								break;
+							}
+							case 0xC:{
+								List<float> ss = new List<float>(num);
+								for(int i=0; i<num; i++){
+									ss.Add(Stream.Readfloat());
+								}
+								o.Payload = ss;
+								break;
+							}
+							default:{
+								List<double> sss = new List<double>(num);
+								for(int i=0; i<num; i++){
+									sss.Add(Stream.ReadDouble());
+								}
+								o.Payload = sss;
+								break;
+							}
+						}
+					}else if((mode&0xF0)==0xF0){
+						num = (tag>>4)+1;
+						switch(tag&0xC){
+							case 0x4:{
+								if(num==0){
+									o.Payload = new List<byte>();
+								}else{
+									o.Payload = new List<byte>(Stream.Read(num));
+								}
+								break;
+							}
+							case 0x8:{
+								List<ushort> sssc = new List<ushort>(num);
+								for(int i=0; i<num; i++){
+									sssc.Add(Stream.ReadUInt16());
+								}
+								o.Payload = sssc;
+								break;
+							}
+							case 0xC:{
+								List<uint> sssc = new List<uint>(num);
+								for(int i=0; i<num; i++){
+									sssc.Add(Stream.Readuint());
+								}
+								o.Payload = sssc;
+								break;
+							}
+							default:{
+								List<ulong> sssc = new List<ulong>(num);
+								for(int i=0; i<num; i++){
+									sssc.Add(Stream.ReadUInt64());
+								}
+								o.Payload = sssc;
+								break;
+							}
+						}
+					}else{
+						throw new System.Exception("Error CKB.ReadAttr(pos) L mode="+Convert.ToString(mode,16));
+					}
+					Stream.Position = tmp_read;
+					return o;
+				}
+				case 0:{
+					TreeNode.Neuron o = new TreeNode.Neuron();
+					o.Position2 = pos;
+					if((mode&0xF)==0x0){
+						if((tag&0xE0)==0x0){
+							o.Value = new byte[0];
+						}else if((tag&0xE0)==0x20){
+							o.Value = Stream.ReadByte();
+						}else if((tag&0xE0)==0x40){
+							o.Value = Stream.Read(Stream.ReadByte());
+						}else if((tag&0xE0)==0x60){
+							o.Value = Stream.Read(Stream.ReadUInt16());
+						}else if((tag&0xE0)==0x80){
+							o.Value = Stream.Read(Stream.ReadUInt24());
+						}else if((tag&0xE0)==0xA0){
+							o.Value = Stream.Read(Stream.Readuint());
+						}else if((tag&0xE0)==0xC0){
+							o.Value = Stream.Read((long)Stream.ReadUInt40());
+						}else{
+							o.Value = null;
+						}
+					}else if((mode&0xF)==0x1){
+					}else if((mode&0xF)==0x7){
+						o.Value = Stream.ReadByte();
+					}else if((mode&0xF)==0x9){
+						if((tag&0x80)==0x0){
+							o.Value = Stream.Read(Stream.ReadByte());
+						}else{
+							o.Value = Stream.Read(Stream.ReadUInt16());
+						}
+					}else if((mode&0xF)==0xE){
+						o.Value = Stream.ReadByte();
+					}else if((mode&0xF)==0xF){
+					}else{
+						throw new System.Exception("Error CKB.ReadAttr(pos) A mode="+Convert.ToString(mode,16));
+					}
+					Stream.Position = tmp_read;
+					return o;
+				}
+				case 3:{
+					TreeNode.RawAttribute o = new TreeNode.RawAttribute();
+					o.Position4 = pos;
+					long num;
+					if((mode&0xF000)==0){
+						if((tag&0xE0)==0x0){
+							o.Value = new byte[0];
+						}else if((tag&0xE0)==0x20){
+							o.Value = Stream.ReadByte();
+						}else if((tag&0xE0)==0x40){
+							o.Value = Stream.Read(Stream.ReadByte());
+						}else if((tag&0xE0)==0x60){
+							o.Value = Stream.Read(Stream.ReadUInt16());
+						}else if((tag&0xE0)==0x80){
+							o.Value = Stream.Read(Stream.ReadUInt24());
+						}else if((tag&0xE0)==0xA0){
+							o.Value = Stream.Read(Stream.Readuint());
+						}else if((tag&0xE0)==0xC0){
+							o.Value = Stream.Read((long)Stream.ReadUInt40());
+						}else{
+							o.Value = null;
+						}
+					}else if((mode&0xF000)==0x1000){
+					}else if((mode&0xF000)==0x2000){
+						num = ((long)Stream.ReadByte())<<5;
+						num |= (tag&0xF8)>>3;
+						o.Value = Stream.Read(num);
+					}else if((mode&0xF000)==0x3000){
+						if((tag&0x80)==0x0){
+							o.Value = Stream.ReadByte();
+						}else{
+							o.Value = Stream.Read(Stream.ReadByte());
+						}
+					}else if((mode&0xF000)==0x4000){
+						num = ((long)Stream.ReadByte())<<6;
+						num |= (tag&0xFC)>>2;
+						o.Value = Stream.Read(num);
+					}else if((mode&0xF000)==0x5000){
+						o.Value = Stream.Read(Stream.ReadByte());
+					}else if((mode&0xF000)==0x6000){
+						if((tag&0x80)==0x0){
+							o.Value = Stream.Read(Stream.ReadByte());
+						}else{
+							o.Value = Stream.Read(Stream.ReadUInt16());
+						}
+					}else if((mode&0xF000)==0x7000){
+						if((tag&0x80)==0x0){
+							o.Value = Stream.Read(Stream.ReadByte());
+						}else{
+							o.Value = Stream.Read(Stream.ReadUInt16());
+						}
+					}else if((mode&0xF000)==0x8000){
+						o.Value = Stream.Read(Stream.ReadByte());
+					}else if((mode&0xF000)==0x9000){
+						if((tag&0x80)==0x0){
+							o.Value = Stream.Read(Stream.ReadByte());
+						}else{
+							o.Value = Stream.Read(Stream.ReadUInt16());
+						}
+					}else if((mode&0xF000)==0xA000){
+						if((tag&0x80)==0x0){
+							o.Value = Stream.ReadByte();
+						}else{
+							o.Value = Stream.Read(Stream.ReadByte());
+						}
+					}else if((mode&0xF000)==0xB000){
+						if((tag&0xC0)==0x0){
+							o.Value = Stream.ReadByte();
+						}else if((tag&0xC0)==0x40){
+							o.Value = Stream.Read(Stream.ReadByte());
+						}else if((tag&0xC0)==0x80){
+							o.Value = Stream.Read(Stream.ReadUInt16());
+						}else{
+							o.Value = Stream.Read(Stream.ReadUInt24());
+						}
+					}else if((mode&0xF000)==0xC000){
+					}else if((mode&0xF000)==0xD000){
+						o.Value = Stream.ReadByte();
+					}else if((mode&0xF000)==0xE000){
+						o.Value = Stream.ReadByte();
+					}else if((mode&0xF000)==0xF000){
+						if((tag&0xC0)==0x0){
+							o.Value = Stream.ReadByte();
+						}else if((tag&0xC0)==0x40){
+							o.Value = Stream.Read(Stream.ReadByte());
+						}else if((tag&0xC0)==0x80){
+							o.Value = Stream.Read(Stream.ReadUInt16());
+						}else{
+							o.Value = Stream.Read(Stream.ReadUInt24());
+						}
+					}else{
+						throw new System.Exception("Error CKB.ReadAttr(pos) R mode="+Convert.ToString(mode,16));
+					}
+					Stream.Position = tmp_read;
+					return o;
+				}
+				default:{
+					TreeNode o = new TreeNode();
+					o.Id = pos;
+					if((mode&0xF00)==0x100){
+						long len = 0;
+						if((tag&0xC)==0x4){
+							len = Stream.ReadByte();
+						}else if((tag&0xC)==0x8){
+							len = Stream.ReadUInt16();
+						}else if((tag&0xC)==0xC){
+							len = Stream.ReadUInt24();
+						}
+						if(len!=0){
+							o.text = Encoding.UTF8.GetString(Stream.Read(len));
+						}
+					}else if((mode&0xF00)==0xB00){
+						ReadAttr(o);
+					}else if((mode&0xF00)==0xC00){
+						ReadAttr(o);
+					}else if((mode&0xF00)==0xD00){
+					}else if((mode&0xF00)==0xF00){
+						ReadAttr(o);
+					}else{
+						throw new System.Exception("Error CKB.ReadAttr(pos) C mode="+Convert.ToString(mode,16));
+					}
+					Stream.Position = tmp_read;
+					return o;
+				}
+			}
+		}
+		public TreeNode.RawAttribute ReadAttrRshort(long pos){
+			Stream.Position = pos;
+			byte tag = Stream.ReadByte();
+			long tmp_read = ReadLen(tag)+pos;
+			if((tag&3)==3){
+				TreeNode.RawAttribute o = new TreeNode.RawAttribute();
+				o.Position4 = pos;
+				if((mode&0xF000)==0){
+					if((tag&0xE0)==0x0){
+						o.Value = new byte[0];
+					}else if((tag&0xE0)==0x20){
+						o.Value = Stream.ReadByte();
+					}else if((tag&0xE0)==0x40){
+						Stream.Skip(1);
+						o.Value = Stream.Read(1);
+					}else if((tag&0xE0)==0x60){
+						Stream.Skip(2);
+						o.Value = Stream.Read(1);
+					}else if((tag&0xE0)==0x80){
+						Stream.Skip(3);
+						o.Value = Stream.Read(1);
+					}else if((tag&0xE0)==0xA0){
+						Stream.Skip(4);
+						o.Value = Stream.Read(1);
+					}else if((tag&0xE0)==0xC0){
+						Stream.Skip(5);
+						o.Value = Stream.Read(1);
+					}else{
+						o.Value = null;
+					}
+				}else if((mode&0xF000)==0x1000){
+					
+				}else if((mode&0xF000)==0x2000){
+					Stream.Skip(1);
+					o.Value = Stream.Read(1);
+				}else if((mode&0xF000)==0x3000){
+					if((tag&0x80)==0x00){
+						o.Value = Stream.ReadByte();
+					}else{
+						Stream.Skip(1);
+						o.Value = Stream.Read(1);
+					}
+				}else if((mode&0xF000)==0x4000){
+					Stream.Skip(1);
+					o.Value = Stream.Read(1);
+				}else if((mode&0xF000)==0x5000){
+					Stream.Skip(1);
+					o.Value = Stream.Read(1);
+				}else if((mode&0xF000)==0x6000){
+					if((tag&0x80)==0x00){
+						Stream.Skip(1);
+						o.Value = Stream.Read(1);
+					}else{
+						Stream.Skip(2);
+						o.Value = Stream.Read(1);
+					}
+				}else if((mode&0xF000)==0x7000){
+					if((tag&0x80)==0x00){
+						Stream.Skip(1);
+						o.Value = Stream.Read(1);
+					}else{
+						Stream.Skip(2);
+						o.Value = Stream.Read(1);
+					}
+				}else if((mode&0xF000)==0x8000){
+					Stream.Skip(1);
+					o.Value = Stream.Read(1);
+				}else if((mode&0xF000)==0x9000){
+					if((tag&0x80)==0x00){
+						Stream.Skip(1);
+						o.Value = Stream.Read(1);
+					}else{
+						Stream.Skip(2);
+						o.Value = Stream.Read(1);
+					}
+				}else if((mode&0xF000)==0xA000){
+					if((tag&0x80)==0x00){
+						o.Value = Stream.ReadByte();
+					}else{
+						Stream.Skip(1);
+						o.Value = Stream.Read(1);
+					}
+					Stream.Position = tmp_read;
+				}else if((mode&0xF000)==0xB000){
+					if((tag&0xC0)==0x00){
+						o.Value = Stream.ReadByte();
+					}else if((tag&0xC0)==0x40){
+						Stream.Skip(1);
+						o.Value = Stream.Read(1);
+					}else if((tag&0xC0)==0x80){
+						Stream.Skip(2);
+						o.Value = Stream.Read(1);
+					}else{
+						Stream.Skip(3);
+						o.Value = Stream.Read(1);
+					}
+					Stream.Position = tmp_read;
+				}else if((mode&0xF000)==0xC000){
+					
+				}else if((mode&0xF000)==0xD000){
+					o.Value = Stream.ReadByte();
+					Stream.Position = tmp_read;
+				}else if((mode&0xF000)==0xE000){
+					o.Value = Stream.ReadByte();
+					Stream.Position = tmp_read;
+				}else if((mode&0xF000)==0xF000){
+					if((tag&0xC0)==0x00){
+						o.Value = Stream.ReadByte();
+					}else if((tag&0xC0)==0x40){
+						Stream.Skip(1);
+						o.Value = Stream.Read(1);
+					}else if((tag&0xC0)==0x80){
+						Stream.Skip(2);
+						o.Value = Stream.Read(1);
+					}else{
+						Stream.Skip(3);
+						o.Value = Stream.Read(1);
+					}
+					Stream.Position = tmp_read;
+				}else{
+					throw new System.Exception("Error CKB.ReadAttrRshort(pos) mode="+Convert.ToString(mode,16));
+				}
+				return o;
+			}else{
+				return null;
+			}
+		}
+		public TreeNode.Neuron ReadAttrAshort(long pos){
+			Stream.Position = pos;
+			byte tag = Stream.ReadByte();
+			long tmp_read = ReadLen(tag)+pos;
+			if((tag&3)==0){
+				TreeNode.Neuron o = new TreeNode.Neuron();
+				o.Position2 = pos;
+				if((mode&0xF)==0x0){
+					if((tag&0xE0)==0x0){
+						o.Value = new byte[0];
+					}else if((tag&0xE0)==0x20){
+						o.Value = Stream.ReadByte();
+					}else if((tag&0xE0)==0x40){
+						Stream.Skip(1);
+						o.Value = Stream.Read(1);
+					}else if((tag&0xE0)==0x60){
+						Stream.Skip(2);
+						o.Value = Stream.Read(1);
+					}else if((tag&0xE0)==0x80){
+						Stream.Skip(3);
+						o.Value = Stream.Read(1);
+					}else if((tag&0xE0)==0xA0){
+						Stream.Skip(4);
+						o.Value = Stream.Read(1);
+					}else if((tag&0xE0)==0xC0){
+						Stream.Skip(5);
+						o.Value = Stream.Read(1);
+					}else{
+						o.Value = null;
+					}
+				}else if((mode&0xF)==0x1){
+					
+				}else if((mode&0xF)==0x7){
+					o.Value = Stream.ReadByte();
+					Stream.Position = tmp_read;
+				}else if((mode&0xF)==0x9){
+					if((tag&0x80)==0x0){
+						Stream.Skip(1);
+						o.Value = Stream.Read(1);
+					}else{
+						Stream.Skip(2);
+						o.Value = Stream.Read(1);
+					}
+				}else if((mode&0xF)==0xE){
+					o.Value = Stream.ReadByte();
+					Stream.Position = tmp_read;
+				}else if((mode&0xF)==0xF){
+					o.Value = null;
+					Stream.Position = tmp_read;
+				}else{
+					throw new System.Exception("Error CKB.ReadAttrAshort(pos) mode="+Convert.ToString(mode,16));
+				}
+				return o;
+			}else{
+				return null;
+			}
+		}
+
+
+	}
+
+}
