@@ -993,7 +993,7 @@ public partial class TORRORIO
         /// The encrypted section is stored as a nested container. It is wrapped with the outer
         /// container's mode before it is serialized.
         /// </summary>
-        public static byte[] _GetCrypt(TORRORIO.AttributeReader ckbRCC) => new TORRORIO.AttributeReader(ckbRCC.Get(_PositionCrypt(ckbRCC)),ckbRCC.GetMode()).ToByteArray();        
+        public static byte[] _GetCrypt(TORRORIO.AttributeReader ckbRCC) => new TORRORIO.AttributeReader(ckbRCC.Get(_PositionCrypt(ckbRCC)),(ushort)ckbRCC.GetMode()).ToByteArray();        
 
         public static void _SetCrypt(byte[] baCrypt, TORRORIO.AttributeReader ckbRCC)
         {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.IO;
 using System.Collections.Generic;
-using TORRORIO;
+using static TORRORIO;
 
 /// <summary>
 /// Main game controller: Update runs every per-frame step, and all game state lives in the static

@@ -1061,19 +1061,19 @@ public partial class TORRORIO
         public TreeNode GetLstReceptorAneuron()
         {
             // The first layer holds the receptor neurons; throws if the layer list is empty.
-            return GetLstA(GetLstLayer().LstC[0].p);
+            return GetLstA(GetLstLayer().LstC[0].Id);
         }
         public TreeNode GetLstEffectorAneuron()
         {
             var lstlayer = GetLstLayer();
             // The last layer holds the effector neurons.
-            return GetLstA(lstlayer.LstC[lstlayer.LstC.Count - 1].p);
+            return GetLstA(lstlayer.LstC[lstlayer.LstC.Count - 1].Id);
         }
         public TreeNode GetLstAneuron(int layer)
         {
             // layer is a zero-based index into the layer list; an out-of-range value throws from
             // the list.
-            return GetLstA(GetLstLayer().LstC[layer].p);
+            return GetLstA(GetLstLayer().LstC[layer].Id);
         }
         #endregion
     }

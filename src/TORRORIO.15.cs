@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Text;
 using System;
+using Neuron = TORRORIO.TreeNode.Neuron;
+using ListNode = TORRORIO.TreeNode.ListNode;
 
 public partial class TORRORIO {
     public sealed partial class NeuralNet {

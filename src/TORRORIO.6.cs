@@ -860,11 +860,11 @@ public partial class TORRORIO
             }
             else if (Cret.LstA.Count == 1)
             {
-                Cret.LstA[0].Lst = lst;
+                Cret.LstA[0].ListSource = lst;
             }
             else if (Cret.LstR.Count == 1)
             {
-                Cret.LstR[0].Lst = lst;
+                Cret.LstR[0].ListSource = lst;
             }
         }
 

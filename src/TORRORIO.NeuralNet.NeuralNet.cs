@@ -62,7 +62,7 @@ public partial class TORRORIO
 		// формат threshold слоя
 		public string GetLayerForm(int layer)
 		{
-			string[] LstSlayers=SplitConfig(Config);
+			List<string> LstSlayers=SplitConfig(Config);
 			string sThreshold=GetFormConfig(LstSlayers[layer]);
 			return sThreshold;
 		}
@@ -176,7 +176,7 @@ if(threshold==null) {throw new Exception("Error NN.Threshold: threshold == null"
 if(threshold=="s"){return (Single)1/((Single)1+(Single)(Math.Exp(-input)));}
 else if(threshold=="PLF"){if(input>=0.5){return (Single)1;} else if(input<=-0.5){return (Single)0;} else {return (Single)input;}}
 else if(threshold=="_"){return (Single)input;}
-else if(threshold=="sgn"){if(input<0){return (Single)-1;} else if(input>0){return (Single)1;} else {return (Single)0;}}
+else if(threshold=="sgn"){if(input<0){return (Single)(-1);} else if(input>0){return (Single)1;} else {return (Single)0;}}
 else if(threshold=="S"){return (Single)(2/((Single)1+(Single)Math.Exp(-input)))-1;}
 else if(threshold=="t"){return (Single)Math.Tanh(input);}
 else if(threshold=="G"){return (Single)Math.Exp(-(input*input));}
