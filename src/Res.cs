@@ -1,6 +1,7 @@
 public class Res {
     /// <summary>
-    /// Shared static byte buffer; it stays null until something assigns it.
+    /// The compiled resources (res/res.rcc), embedded in the assembly.
     /// </summary>
-    public static byte[] CompiledResources; //рессурс
+    public static byte[] CompiledResources = Embedded("res.rcc"); //рессурс
+    static byte[] Embedded(string name) { System.IO.Stream s = typeof(Res).Assembly.GetManifestResourceStream(name); byte[] ba = new byte[s.Length]; s.ReadExactly(ba); return ba; }
 }
