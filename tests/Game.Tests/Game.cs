@@ -30,6 +30,34 @@ static class Game
         Host.Frame();
     }
 
+    /// <summary>A tap, then frames past the click's 300 ms highlight.</summary>
+    public static void Tap(string name)
+    {
+        Host.Hold(name, 0);
+        Host.Wait(0.35);
+    }
+
+    /// <summary>
+    /// Start on the title puts Nis in Maze1. With fly the camera flies there in real time; without
+    /// it the flight is cut short where the camera is, as a short cut for the tests that need no view.
+    /// </summary>
+    public static void EnterMaze1(bool fly)
+    {
+        Tap(GameObject.Find("imageTitleStart") != null ? "imageTitleStart" : "imageTitleContinue");
+        if (!fly) Init.GoToState.Link = Init.cameraGO.transform.position;
+        for (int i = 0; i < 400 && Init.GoToState.text != null; i++) Host.Frame();
+        AudioSource.played.Clear();
+    }
+
+    /// <summary>Puts a fragment on the cell at (x, y) of its maze, with no step queued.</summary>
+    public static void PlaceFragment(TORRORIO.TreeNode fragment, float x, float y)
+    {
+        GameObject go = (GameObject)fragment.Link;
+        go.transform.position = new Vector3(x, y, go.transform.position.z);
+        fragment.LstL.Clear();
+        fragment.Label2 = Init.ToYX(x, y);
+    }
+
     /// <summary>Where Init.InitRCC keeps res.rcc.</summary>
     public static string StorePath { get { return Folder + @"\" + "res.rcc"; } }
 
