@@ -844,15 +844,16 @@ public partial class TORRORIO
 		}
 
         /// <summary>
-        /// Fills Cret from the record at pos and its list. The list from GetLst is attached only
-        /// when exactly one child of type C, A or R exists, checked in that order. Otherwise it is
-        /// dropped.
+        /// Fills Cret from the record at pos and its list: the record goes into Cret's list of its
+        /// kind (Child, Alias, Rule or Label), and a C, A or R record takes the lists that GetLst
+        /// read under it.
         /// </summary>
         public void GetAttrWithLst(long pos, TreeNode Cret)
         {
             Cret.ClearLst();
             Cret.Id = pos;
-            Cret.Lst = ReadAttr(pos);
+            object attr = ReadAttr(pos);
+            if (attr is TreeNode) { Cret.Child = (TreeNode)attr; } else if (attr is TreeNode.Neuron) { Cret.Alias = (TreeNode.Neuron)attr; } else if (attr is TreeNode.RawAttribute) { Cret.Rule = (TreeNode.RawAttribute)attr; } else if (attr is TreeNode.ListNode) { Cret.Label = (TreeNode.ListNode)attr; }
             TreeNode lst = GetLst(pos);
             if (Cret.LstC.Count == 1)
             {

@@ -57,11 +57,11 @@ public partial class TORRORIO
 			{
 				Stream.WriteUInt24(0);
 				// This mode accepts only len -1 or 1. Both mean one payload byte, and for -1 that
-				// byte is skipped here rather than counted in lenTag.
+				// byte is skipped here and counted through Position.
 				if(len==-1) {Stream.Skip(1);}
 				else if(len==1) {}
 				else {throw new Exception("Error CKB.WriteReserveA(A) modeA7 lenb="+len.ToString());}
-				Int64 lenTag=(Stream.Position-p)+len;
+				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x000000003FFFFFFF) {throw new Exception("Error CKB.WriteReserveA(A) modeA7 lenTag="+lenTag.ToString());}
 				// A 24-bit field plus six bits from the first byte gives the 30-bit limit
 				// 0x3FFFFFFF.
@@ -89,7 +89,7 @@ public partial class TORRORIO
 				if(len==-1) {Stream.Skip(1);}
 				else if(len==1) {}
 				else {throw new Exception("Error CKB.WriteReserveA(A) modeA14 lenb="+len.ToString());}
-				Int64 lenTag=(Stream.Position-p)+len;
+				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x000000003FFFFF) {throw new Exception("Error CKB.WriteReserveA(A) modeA14 lenTag="+lenTag.ToString());}
 				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0xFC)|0),p);
 			}
@@ -109,7 +109,7 @@ public partial class TORRORIO
 			// lenb starts at the bytes every node of this mode needs and adds the payload plus its
 			// length field. These sums must match what WriteReserveR writes for the same mode, or
 			// the reserved space will not fit the header.
-			if   ((mode&0xF000)==modeR0) {lenb=1;if(R.Value!=null) {
+			if   ((mode&0xF000)==modeR0) {lenb=1;if(R.Value==null) {lenb+=1;} else {
 				if(R.Value is byte[]) {Int64 r=BitConverter.ToInt64((R.Value as byte[]),0);lenb+=r;
 					// A length of exactly 1 stores no length field, matching the writer. For
 					// example, r = 300 gives 1 + 300 + 2 = 303 bytes.
@@ -167,7 +167,7 @@ public partial class TORRORIO
 					if(r!=1) {if(r<0x000000000000100) {lenb+=1;}
 					else {throw new Exception("Error CKB.ReserveR modeR10 too long lenb="+r.ToString());}}}
 				else {throw new Exception("Error CKB.ReserveR modeR10 "+R.Value.GetType().ToString());}}
-			else if((mode&0xF000)==modeR11) {lenb=3;if(R.Value!=null) {
+			else if((mode&0xF000)==modeR11) {lenb=3;if(R.Value==null) {lenb+=1;} else {
 				if(R.Value is byte[]) {Int64 r=BitConverter.ToInt64((R.Value as byte[]),0);lenb+=r;
 					if(r!=1) {if(r<0x000000000000100) {lenb+=1;}
 					else if(r<0x000000000010000) {lenb+=2;}
@@ -177,7 +177,7 @@ public partial class TORRORIO
 			else if((mode&0xF000)==modeR12) {lenb=2;}
 			else if((mode&0xF000)==modeR13) {lenb=3;}
 			else if((mode&0xF000)==modeR14) {lenb=4;}
-			else if((mode&0xF000)==modeR15) {lenb=4;if(R.Value!=null) {
+			else if((mode&0xF000)==modeR15) {lenb=4;if(R.Value==null) {lenb+=1;} else {
 				if(R.Value is byte[]) {Int64 r=BitConverter.ToInt64((R.Value as byte[]),0);lenb+=r;
 					if(r!=1) {if(r<0x000000000000100) {lenb+=1;}
 					else if(r<0x000000000010000) {lenb+=2;}
@@ -328,7 +328,7 @@ public partial class TORRORIO
 					if(len<0x100) {Stream.WriteByte((byte)len);temp=(1<<7);}
 					else {throw new Exception("Error CKB.WriteReserveR(R) modeR10 too long lenb="+len.ToString());}
 				}
-				Int64 lenTag=(Stream.Position-p)+len;
+				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x00000000001FFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR10 lenTag="+lenTag.ToString());}
 				// This case shifts right by 15 instead of 14, so bit 16 of lenTag lands on bit 2
 				// of the first byte. The 0x1FFFFF check still allows 21-bit values.
@@ -349,7 +349,7 @@ public partial class TORRORIO
 					else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);temp=(3<<6);}
 					else {throw new Exception("Error CKB.WriteReserveR(R) modeR11 too long lenb="+len.ToString());}
 				}
-				Int64 lenTag=(Stream.Position-p)+len;
+				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x00000000000FFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR11 lenTag="+lenTag.ToString());}
 				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0x3C)|0x03|temp),p);
 			}
@@ -369,7 +369,7 @@ public partial class TORRORIO
 				if(len==-1) {Stream.Skip(1);}
 				else if(len==1) {}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR13 lenb="+len.ToString());}
-				Int64 lenTag=(Stream.Position-p)+len;
+				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x0000000000003FFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR13 lenTag="+lenTag.ToString());}
 				Stream.SetByte((byte)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>6)&0xFC)|0x03),p);
 			}
@@ -379,7 +379,7 @@ public partial class TORRORIO
 				if(len==-1) {Stream.Skip(1);}
 				else if(len==1) {}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR14 lenb="+len.ToString());}
-				Int64 lenTag=(Stream.Position-p)+len;
+				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x00000000003FFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR14 lenTag="+lenTag.ToString());}
 				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0xFC)|0x03),p);
 			}
@@ -396,7 +396,7 @@ public partial class TORRORIO
 					else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);temp=(3<<6);}
 					else {throw new Exception("Error CKB.WriteReserveR(R) modeR15 too long lenb="+len.ToString());}
 				}
-				Int64 lenTag=(Stream.Position-p)+len;
+				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x000000000FFFFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR15 lenTag="+lenTag.ToString());}
 				// The first byte holds a 2-bit field-size code and four bits from the mask 0x3C,
 				// which with the 24-bit field gives the 28-bit limit 0xFFFFFFF.

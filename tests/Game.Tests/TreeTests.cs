@@ -24,4 +24,114 @@ public class TreeTests
         Assert.Equal(new byte[] { 7 }, (byte[])D.LstR[0].Value);
         Assert.Equal(new List<byte> { 5 }, (List<byte>)D.LstL[0].Payload);
     }
+
+    // Each mode family with the values its records carry: C1 keeps text only, A15 no value,
+    // A7/A14 one byte, R4/R9 byte arrays, L9 lists of byte lists.
+    [Theory]
+    [InlineData(0xFFFF)]
+    [InlineData(0x4B07)]
+    [InlineData(0x9F9E)]
+    [InlineData(0x0C00)]
+    [InlineData(0x0100)]
+    public void EachModeReadsBackWhatItCarries(int mode)
+    {
+        bool textOnly = mode == 0x0100;
+        object value = mode == 0x4B07 || mode == 0x9F9E ? (object)(byte)4 : new byte[] { 4 };
+        object payload = mode == 0x9F9E ? (object)new List<List<byte>> { new List<byte> { 1 }, new List<byte> { 2, 3 } } : new List<byte> { 5 };
+        TreeNode C = new TreeNode { text = "root", Kind = "k", Theme = "th", Key2 = "key", Label2 = "lab", Data = new byte[300] };
+        TreeNode child = new TreeNode { text = new string('x', 300), Data = new byte[] { 1 } };
+        child.Child = new TreeNode { text = "grandchild" };
+        C.Child = child;
+        C.Alias = new TreeNode.Neuron { Value = value };
+        C.Rule = new TreeNode.RawAttribute { Value = new byte[] { 7, 8 } };
+        C.Label = new TreeNode.ListNode { Payload = payload };
+
+        byte[] ba = AttributeReader.SerializeTree(C, (ushort)mode);
+        TreeNode D = AttributeReader.FromCKB(ba);
+
+        Assert.Equal(mode, new AttributeReader(ba).GetMode());
+        Assert.Equal("root", D.text);
+        Assert.Equal(textOnly ? null : new[] { "k", "th", "key", "lab" }, textOnly ? null : new[] { D.Kind, D.Theme, D.Key2, D.Label2 });
+        Assert.Equal(textOnly ? null : C.Data, D.Data);
+        Assert.Equal(child.text, D.LstC[0].text);
+        Assert.Equal("grandchild", D.LstC[0].LstC[0].text);
+        Assert.Single(D.LstA);
+        if (mode != 0xFFFF) Assert.Equal(value, D.LstA[0].Value);
+        Assert.Equal(new byte[] { 7, 8 }, (byte[])D.LstR[0].Value);
+        Assert.Equal(payload, D.LstL[0].Payload);
+        Assert.Equal(ba, AttributeReader.SerializeTree(D, (ushort)mode));
+    }
+
+    static TreeNode Sample()
+    {
+        TreeNode C = new TreeNode { text = "root", Kind = "Root" };
+        TreeNode a = new TreeNode { text = "a", Kind = "k1", Label2 = "00", Data = new byte[] { 1 } };
+        a.Child = new TreeNode { text = "a1" };
+        a.Child = new TreeNode { text = "a2" };
+        C.Child = a;
+        C.Child = new TreeNode { text = "b" };
+        return C;
+    }
+
+    [Theory]
+    [InlineData(0x4B07)]
+    [InlineData(0x0C00)]
+    [InlineData(0xFFFF)]
+    public void AddUnderANestedRecordThenDeleteGivesBackTheSameBytes(int mode)
+    {
+        AttributeReader ckb = new AttributeReader(Sample(), (ushort)mode);
+        byte[] before = ckb.ToByteArray();
+        long a = ckb.GetLstC(0).LstC[0].Id;
+        long a2 = ckb.GetLstC(a).LstC[1].Id;
+
+        long added = ckb.Add(new TreeNode { text = "new", Data = new byte[40] }, a2);
+        TreeNode D = AttributeReader.FromCKB(ckb.ToByteArray());
+        Assert.Equal("new", D.LstC[0].LstC[1].LstC[0].text);
+        Assert.Equal("b", D.LstC[1].text);
+        Assert.Equal("new", ckb.Read_text(added));
+
+        ckb.Delete(a2, added);
+        Assert.Equal(before, ckb.ToByteArray());
+    }
+
+    [Fact]
+    public void ReadersAndEditsInPlace()
+    {
+        AttributeReader ckb = new AttributeReader(Sample(), 0x4B07);
+        long a = ckb.GetLstC(0).LstC[0].Id;
+
+        TreeNode Cret = new TreeNode();
+        ckb.GetAttrWithLst(a, Cret);
+        Assert.Equal("a", Cret.LstC[0].text);
+        Assert.Equal(new[] { "a1", "a2" }, new[] { Cret.LstC[0].LstC[0].text, Cret.LstC[0].LstC[1].text });
+
+        Assert.Equal("Root", ckb.Read_t(0));
+        Assert.Equal(new byte[] { 1 }, ckb.Read_b(a));
+        Assert.Equal(1, ckb.Read_lenb(a));
+        ckb.RewriteCt(a, "k2");
+        ckb.RewriteCl(a, "01");
+        Assert.Equal("k2", ckb.Read_t(a));
+        Assert.Equal("01", ckb.Read_l(a));
+        byte[] extracted = ckb.Extract(0, ckb.GetLstC(0).LstC[1].Id);
+        Assert.Equal("b", AttributeReader.FromCKB(new AttributeReader(extracted, 0x4B07).ToByteArray()).text);
+        Assert.Single(AttributeReader.FromCKB(ckb.ToByteArray()).LstC);
+    }
+
+    [Theory]
+    [InlineData(0xFFFF)]
+    [InlineData(0x0C00)]
+    public void ReserveRWithANullValueReadsBack(int mode)
+    {
+        AttributeReader ckb = new AttributeReader(Sample(), (ushort)mode);
+        long a = ckb.GetLstC(0).LstC[0].Id;
+
+        ckb.ReserveR(new TreeNode.RawAttribute { Value = null }, a);
+        ckb.ReserveR(new TreeNode.RawAttribute { Value = null }, 0);
+
+        TreeNode D = AttributeReader.FromCKB(ckb.ToByteArray());
+        Assert.Single(D.LstR);
+        Assert.Single(D.LstC[0].LstR);
+        Assert.Equal(new[] { "a1", "a2" }, new[] { D.LstC[0].LstC[0].text, D.LstC[0].LstC[1].text });
+        Assert.Equal("b", D.LstC[1].text);
+    }
 }
