@@ -341,9 +341,9 @@ public partial class TORRORIO
         }
 
         /// <summary>
-        /// This records both leaf nodes, which have no children, and inner nodes that carry lists.
-        /// A leaf is recorded even when its list is empty, but never at the starting position,
-        /// where the prefix is empty.
+        /// This records both leaf nodes, which have no children, and inner nodes that carry lists
+        /// or the end mark. A leaf is recorded even when its list is empty, but never at the
+        /// starting position, where the prefix is empty.
         /// </summary>
         private static void _LstAllAssociate(long p, List<byte> LstByte, TreeNode CLstAssociate, AttributeReader ckb)
         {
@@ -352,7 +352,7 @@ public partial class TORRORIO
             {
                 CLstAssociate.Child = new TreeNode { Kind = "Associate", Data = LstByte.ToArray(), LstL = lst.LstL };
             }
-            else if (lst.LstL.Count > 0)
+            else if (lst.LstL.Count > 0 || lst.LstC.Count > 0)
             {
                 CLstAssociate.Child = new TreeNode { Kind = "Associate", Data = LstByte.ToArray(), LstL = lst.LstL };
             }
@@ -577,9 +577,12 @@ public partial class TORRORIO
             {
                 return true;
             }
-            if (_SearchAssociate(p, associate, ckb) != -1)
+            long pAssociate = _SearchAssociate(p, associate, ckb);
+            if (pAssociate != -1)
             {
-                return true;
+                // An associate ends where it has ids or the end mark, or where nothing goes on.
+                TreeNode lst = ckb.GetLst(pAssociate);
+                return lst.LstL.Count > 0 || lst.LstC.Count > 0 || (lst.LstA.Count == 0 && lst.LstR.Count == 0);
             }
             return false;
         }
@@ -663,7 +666,9 @@ public partial class TORRORIO
         /// Recherche les octets en montant de la position pSearch à la racine
         /// </summary>
         private static byte[] _SearchByPos(long p, long pSearch, List<byte> LstByte, TORRORIO.AttributeReader ckb)
-        {   // Recheche dans les attributs byte[] des TreeNode.RawAttribute
+        {   // An id on the searched node itself is empty content.
+            if (p == pSearch) return LstByte.ToArray();
+            // Recheche dans les attributs byte[] des TreeNode.RawAttribute
             // la position des TreeNode.RawAttribute doit être remontée d'une position (l'attribut est le plus court possible)
             List<long> LstPos = ckb.GetLstPosRA(p);
             long pOld = -1;
@@ -723,7 +728,8 @@ public partial class TORRORIO
 
         /// <summary>
         /// This is the same theme lookup or creation as _AssociateId, but only the path is inserted
-        /// and no id is attached.
+        /// and no id is attached. Where the associate ends gets a mark, a C record of Kind "End", so
+        /// that it is told from a point where a longer associate only splits.
         /// </summary>
         public static void _AddAssociate(string theme, byte[] associate, TORRORIO.AttributeReader ckbAssociate)
         {
@@ -739,7 +745,11 @@ public partial class TORRORIO
             // is new theme
             p = ckbAssociate.Add(new TreeNode { text = theme, Kind = "Theme" }, 0);
             found:
-            _AddAssociate(p, associate, ckbAssociate);
+            long pAssociate = _AddAssociate(p, associate, ckbAssociate);
+            if (pAssociate != p && ckbAssociate.GetLstC(pAssociate).LstC.Count == 0)
+            {
+                ckbAssociate.Add(new TreeNode { Kind = "End" }, pAssociate);
+            }
         }
 
         // returns p of associate
@@ -851,13 +861,13 @@ public partial class TORRORIO
                         }
                         if (baAttrR.Length == 1)
                         {
-                            // The old tail carries the old node's children and data, so anything
-                            // that was under "abcd" stays reachable through "ab" then "cd".
-                            ckb.Add(new TreeNode.Neuron { Value = baAttrR[0], References = crAttrR.References, Attributes = crAttrR.Attributes, Leaves = crAttrR.Leaves }, p);
+                            // The old tail carries the old node's children, data and end mark, so
+                            // anything that was under "abcd" stays reachable through "ab" then "cd".
+                            ckb.Add(new TreeNode.Neuron { Value = baAttrR[0], References = crAttrR.References, Attributes = crAttrR.Attributes, Leaves = crAttrR.Leaves, Children = crAttrR.Children }, p);
                         }
                         else
                         {
-                            ckb.Add(new TreeNode.RawAttribute { Value = baAttrR, References = crAttrR.References, Attributes = crAttrR.Attributes, Leaves = crAttrR.Leaves }, p);
+                            ckb.Add(new TreeNode.RawAttribute { Value = baAttrR, References = crAttrR.References, Attributes = crAttrR.Attributes, Leaves = crAttrR.Leaves, Children = crAttrR.Children }, p);
                         }
                         if (baNew == null || baNew.Length == 0)
                         {

@@ -111,6 +111,11 @@ public partial class TORRORIO
             {
                 ckb.Add(L, pNew);
             }
+            // The end mark goes along too.
+            foreach (TreeNode C in Clst.LstC)
+            {
+                ckb.Add(C, pNew);
+            }
         }
         /// <summary>
         /// Walks from pStart toward pEnd by always stepping into the child with the largest

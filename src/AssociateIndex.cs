@@ -92,6 +92,10 @@ public partial class TORRORIO{
 					continue;
 				LstId.Add(id);
 			}
+			// Content added through AddContent has no IdPos entry: it is freed from the crypt tree.
+			foreach(long id in LstId)
+				if(_GetIdPos(id, ckbIdPos)==-1)
+					_DeleteFromCrypt(id, ckbIdPos, rcc);
 			// Each Pos child carries the block's offset in the encrypted store as text and its
 			// content id as Theme.
 			TreeNode Cnode_forDelete=new TreeNode{Kind="LstPos"};
@@ -482,6 +486,39 @@ public partial class TORRORIO{
 					return PosPosOut;
 			}
 			return null;
+		}
+		
+		/// <summary>
+		/// Content added through AddContent is a path under the crypt section with its id on the
+		/// node where the content ends: that id's list goes, then each node on the path that is left
+		/// with nothing under it, and the IdPos offsets behind the bytes cut move down with them.
+		/// </summary>
+		static void _DeleteFromCrypt(long id, AttributeReader ckbIdPos, AssociateIndex rcc){
+			AttributeReader ckb=rcc.Blocks;
+			long pCrypt=_PositionCrypt(ckb);
+			List<TreeNode.ListNode> LstL=new List<TreeNode.ListNode>();
+			_CreateLstL(pCrypt, LstL, ckb);
+			TreeNode.ListNode Lid=LstL.Find(L => (long)L.Payload==id);
+			if(Lid==null)
+				return;
+			TreeNode Cpath=new TreeNode();
+			if(Lid.Position3==pCrypt)
+				Cpath.AddAsLong(pCrypt);
+			else
+				_GetPath(pCrypt, Lid.Position3, Cpath, ckb);
+			foreach(TreeNode.ListNode L in ckb.GetLstL(Lid.Position3).LstL)
+				if(Utl_IsId(L, id)){
+					_CorrIdPos(0, L.Position3, ckb.Delete(Lid.Position3, L.Position3), ckbIdPos);
+					break;
+				}
+			for(int i=Cpath.LstC.Count-1; i>0; i--){
+				long p=Convert.ToInt64(Cpath.LstC[i].text);
+				TreeNode lst=ckb.GetLst(p);
+				if(lst.LstA.Count+lst.LstR.Count+lst.LstL.Count+lst.LstC.Count>0)
+					break;
+				_CorrIdPos(0, p, ckb.Delete(Convert.ToInt64(Cpath.LstC[i-1].text), p), ckbIdPos);
+			}
+			rcc.LstLCrypt=null;
 		}
 		
 		/// <summary>

@@ -268,9 +268,9 @@ public partial class TORRORIO
         }
         public static string About(AssociateIndex rcc)
         {
-            // rcc.Length is held as a hexadecimal string. It is converted with base 16 for the
-            // item count, so "1A" is shown as items=26.
-            return "items=" + Convert.ToString(Convert.ToInt64(rcc.Length, 16))
+            // rcc.Length is the next id to hand out, held as a hexadecimal string; ids start at 1,
+            // so "1A" is shown as items=25.
+            return "items=" + Convert.ToString(Convert.ToInt64(rcc.Length, 16) - 1)
                 + " " + rcc.Name + " " + rcc.Type + " " + rcc.Note + " " + rcc.Key + " " + rcc.Length + "\nLstMode=" + AssociateIndex.Utl_LstModeToStr(rcc.LstMode);
         }
         /// <summary>
