@@ -1128,11 +1128,12 @@ public partial class TORRORIO
 			
 						public static string FromSingle (float f)
 						{
-									// The value is rounded to three decimals and trailing zeros
-									// are trimmed when a separator is present, e.g. 2.5 gives
-									// "2.500", which becomes "2.5".
+									// The value is rounded to three decimals; a whole ".000"
+									// fraction is dropped, e.g. 2 gives "2", and trailing zeros of
+									// any other fraction are trimmed, e.g. 2.5 gives "2.500",
+									// which becomes "2.5".
 									string str = f.ToString ("f3");
-									str = str.Replace (",00", null).Replace (".00", null);
+									str = str.Replace (",000", null).Replace (".000", null);
 									if (str.Contains (".") | str.Contains (",")) {
 												str = str.TrimEnd ('0');
 									}

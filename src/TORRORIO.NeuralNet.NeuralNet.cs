@@ -182,7 +182,7 @@ else if(threshold=="t"){return (Single)Math.Tanh(input);}
 else if(threshold=="G"){return (Single)Math.Exp(-(input*input));}
 else if(threshold.Contains("s")){return (Single)1/((Single)1+(Single)Math.Exp(-(TORRORIO.TreeNode.ToSingle(threshold.Replace("s",null))*input)));}
 else if(threshold.Contains("t")){return (Single)(TORRORIO.TreeNode.ToSingle(threshold.Split(new char[]{'t'})[0])*Math.Tanh(TORRORIO.TreeNode.ToSingle(threshold.Split(new char[]{'t'})[1])*input));}
-else if(threshold.Contains("x")){if(threshold.Substring(0,1)=="x"){Single xBound=TORRORIO.TreeNode.ToSingle(threshold.Remove(0,1));if(input>xBound) return xBound; else return input;} else if(threshold.Substring(threshold.LastIndexOf('x'),1)=="x"){Single xBound=TORRORIO.TreeNode.ToSingle(threshold.Remove(threshold.LastIndexOf('x'),1));if(input<xBound) return xBound; else return input;} else {Single xBoundNeg=TORRORIO.TreeNode.ToSingle(threshold.Split(new char[]{'x'})[0]);Single xBoundPos=TORRORIO.TreeNode.ToSingle(threshold.Split(new char[]{'x'})[1]);if(input<xBoundNeg) return xBoundNeg; else if(input>xBoundPos) return xBoundPos; else return input;}}
+else if(threshold.Contains("x")){if(threshold.Substring(0,1)=="x"){Single xBound=TORRORIO.TreeNode.ToSingle(threshold.Remove(0,1));if(input>xBound) return xBound; else return input;} else if(threshold.LastIndexOf('x')==threshold.Length-1){Single xBound=TORRORIO.TreeNode.ToSingle(threshold.Remove(threshold.LastIndexOf('x'),1));if(input<xBound) return xBound; else return input;} else {Single xBoundNeg=TORRORIO.TreeNode.ToSingle(threshold.Split(new char[]{'x'})[0]);Single xBoundPos=TORRORIO.TreeNode.ToSingle(threshold.Split(new char[]{'x'})[1]);if(input<xBoundNeg) return xBoundNeg; else if(input>xBoundPos) return xBoundPos; else return input;}}
 else{if(input<TORRORIO.TreeNode.ToSingle(threshold)){return (Single)0;} else {return (Single)1;}}
 }
 		
@@ -310,7 +310,7 @@ for(int iter=0;iter<LstAneuron2.Count*100;iter++)
 {
 int i=random.Next(0,LstAneuron2.Count);
 TreeNode.Neuron aa=LstAneuron2[i];aa.input=0;
-int j=0;foreach(TreeNode.Neuron a in LstAneuron1){if(i>j){aa.input+=a.References[0].Weight(i-1)*a.output;}else if(i<j){aa.input+=a.References[0].Weight(i)*a.output;}j++;}
+foreach(TreeNode.Neuron a in LstAneuron1){aa.input+=a.References[0].Weight(i)*a.output;}
 aa.Temperature=aa.output;
 aa.output=Threshold(aa.input,threshold2);
 }
@@ -321,7 +321,7 @@ for(int iter=0;iter<LstAneuron1.Count*100;iter++)
 {
 int i=random.Next(0,LstAneuron1.Count);
 TreeNode.Neuron aa=LstAneuron1[i];aa.input=0;
-int j=0;foreach(TreeNode.Neuron a in LstAneuron2){if(i>j){aa.input+=a.References[0].Weight(i-1)*a.output;}else if(i<j){aa.input+=a.References[0].Weight(i)*a.output;}j++;}
+foreach(TreeNode.Neuron a in LstAneuron2){aa.input+=a.References[0].Weight(i)*a.output;}
 aa.Temperature=aa.output;
 aa.output=Threshold(aa.input,threshold1);
 }
@@ -332,7 +332,7 @@ for(int iter=0;iter<LstAneuron2.Count*100;iter++)
 {
 int i=random.Next(0,LstAneuron2.Count);
 TreeNode.Neuron aa=LstAneuron2[i];aa.input=0;
-int j=0;foreach(TreeNode.Neuron a in LstAneuron1){if(i>j){aa.input+=a.References[0].Weight(i-1)*a.output;}else if(i<j){aa.input+=a.References[0].Weight(i)*a.output;}j++;}
+foreach(TreeNode.Neuron a in LstAneuron1){aa.input+=a.References[0].Weight(i)*a.output;}
 aa.Temperature=aa.output;
 aa.output=Threshold(aa.input,threshold2);
 }
@@ -419,7 +419,7 @@ for(int i=0;i<neuron.References[0].Leaves.Count;i++)
 // This is a Hebbian update, output times target, and it uses the same skip-self indexing that
 // RunAM reads with.
 if(count>i){neuron.References[0].AddWeight(i,neuron.output*LstLstVectorInput[v][i]);}
-else if(count<i){neuron.References[0].AddWeight(i,neuron.output*LstLstVectorInput[v][i+1]);}
+else {neuron.References[0].AddWeight(i,neuron.output*LstLstVectorInput[v][i+1]);}
 }
 count++;
 }
