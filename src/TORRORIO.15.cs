@@ -114,11 +114,81 @@ public partial class TORRORIO {
         //------ Learn CNV ------------------------
         private void LearnCNV(TreeNode CLeaningSet, TreeNode Cnn) {
         }
+        //------ Learn RBF ------------------------
+        private void LearnRBF(TreeNode CLeaningSet, TreeNode Cnn) {
+            int epoch = Convert.ToInt32(CLeaningSet.Text("epoch")); // количество эпох
+            float norm = TreeNode.ToSingle(CLeaningSet.Text("norm")); // норма обучения
+            float converge = TreeNode.ToSingle(CLeaningSet.Text("converge")); // порог сходимости
+            List<List<float>> vectorInput = GetLstVectorFloat(CLeaningSet.Content("Input", "LstV"));
+            List<List<float>> vectorOutput = GetLstVectorFloat(CLeaningSet.Content("Output", "LstV"));
+            List<string> lstThreshold = new List<string>();
+            List<List<Neuron>> lstLstA = new List<List<Neuron>>();
+            for (int nLayer = 0; nLayer < Cnn.LstC.Count; nLayer++) {
+                lstThreshold.Add(GetThresholdConfig(GetLayerConfig(Cnn.text, nLayer)));
+                lstLstA.Add(Cnn.LstC[nLayer].LstA);
+            }
+            List<Neuron> lstAHidden = lstLstA[1], lstAEffector = lstLstA[2];
+            for (int nEpoch = 1; nEpoch <= epoch; nEpoch++) {
+                float error = 0; // сумма квадратов ошибок за эпоху
+                for (int nVector = 0; nVector < vectorInput.Count; nVector++) {
+                    Input(lstLstA[0], lstThreshold[0], vectorInput[nVector]);
+                    // The nearest centre moves toward the input by norm.
+                    int nearest = 0;
+                    for (int j = 1; j < lstAHidden.Count; j++)
+                        if (Distance(lstLstA[0], j) < Distance(lstLstA[0], nearest))
+                            nearest = j;
+                    foreach (Neuron receptor in lstLstA[0])
+                        receptor.References[0].AddWeight(nearest, norm * (receptor.output - receptor.References[0].Weight(nearest)));
+                    // The hidden-to-effector weights learn by the delta rule.
+                    RunRBF(lstThreshold, lstLstA);
+                    for (int i = 0; i < lstAEffector.Count; i++) {
+                        float delta = vectorOutput[nVector][i] - lstAEffector[i].output;
+                        error += delta * delta;
+                        foreach (Neuron hidden in lstAHidden)
+                            hidden.References[0].AddWeight(i, norm * delta * hidden.output);
+                    }
+                }
+                if (error < converge)
+                    break;
+            }
+        }
         //------ Learn SOFM -----------------------
         private void LearnSOFM(TreeNode CLeaningSet, TreeNode Cnn) {
+            LearnMap(CLeaningSet, Cnn, false);
         }
         //------ Learn SOFMG ----------------------
         private void LearnSOFMG(TreeNode CLeaningSet, TreeNode Cnn) {
+            LearnMap(CLeaningSet, Cnn, true);
+        }
+        // Over epoch passes the rate falls from norm and the radius from half the grid's larger side
+        // toward 0. For each vector the winner and its neighbours on the grid (neuron j at column
+        // j % width, row j / width) move their weights toward the input: within the radius by the
+        // rate (SOFM), or all by the rate times exp(-d²/(2r²)) (SOFMG, gaussian).
+        private void LearnMap(TreeNode CLeaningSet, TreeNode Cnn, bool gaussian) {
+            int epoch = Convert.ToInt32(CLeaningSet.Text("epoch"));
+            float norm = TreeNode.ToSingle(CLeaningSet.Text("norm"));
+            List<List<float>> vectorInput = GetLstVectorFloat(CLeaningSet.Content("Input", "LstV"));
+            List<int> grid = GetWHDConfig(Cnn.text, 1);
+            int width = grid[0];
+            string threshold = GetThresholdConfig(GetLayerConfig(Cnn.text, 0));
+            List<Neuron> lstAReceptor = Cnn.LstC[0].LstA;
+            for (int nEpoch = 0; nEpoch < epoch; nEpoch++) {
+                float part = 1 - (float)nEpoch / epoch;
+                float rate = norm * part;
+                float radius = Math.Max(grid[0], grid[1]) / 2f * part;
+                foreach (List<float> vector in vectorInput) {
+                    Input(lstAReceptor, threshold, vector);
+                    int winner = Convert.ToInt32(RunSOFM(Cnn).text);
+                    for (int j = 0; j < Cnn.LstC[1].LstA.Count; j++) {
+                        float dx = j % width - winner % width, dy = j / width - winner / width;
+                        float d2 = dx * dx + dy * dy;
+                        float step = gaussian ? rate * (float)Math.Exp(-d2 / (2 * radius * radius)) : (d2 <= radius * radius ? rate : 0);
+                        if (step != 0)
+                            foreach (Neuron receptor in lstAReceptor)
+                                receptor.References[0].AddWeight(j, step * (receptor.output - receptor.References[0].Weight(j)));
+                    }
+                }
+            }
         }
         #endregion
         #region НС

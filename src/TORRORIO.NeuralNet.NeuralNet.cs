@@ -363,13 +363,41 @@ foreach(TreeNode.Neuron aa in LstLstAneuron[m+1])	{aa.output=Threshold(aa.input,
 }	
 		void RunRBF(TreeNode Cnn)
 		{
+List<string> LstThreshold=new List<string>();
+List<List<TreeNode.Neuron>> LstLstAneuron=new List<List<TreeNode.Neuron>>();
+for(int i=0;i<Cnn.LstC.Count;i++)
+{
+LstThreshold.Add(GetThresholdConfig(GetLayerConfig(Cnn.text,i)));
+LstLstAneuron.Add(Cnn.LstC[i].LstA);
 }
+RunRBF(LstThreshold,LstLstAneuron);
+}
+		void RunRBF(List<string> LstThreshold,List<List<TreeNode.Neuron>> LstLstAneuron)
+		{
+// A hidden neuron's input is the distance from the receptors' outputs to its centre, the weights
+// that come to it from the receptors; "G" then gives exp(-d²). The effectors sum as in RunFFN.
+for(int j=0;j<LstLstAneuron[1].Count;j++){TreeNode.Neuron aa=LstLstAneuron[1][j];aa.input=Distance(LstLstAneuron[0],j);aa.output=Threshold(aa.input,LstThreshold[1]);}
+RunFFN(LstThreshold.GetRange(1,LstThreshold.Count-1),LstLstAneuron.GetRange(1,LstLstAneuron.Count-1));
+}
+		// Euclidean distance from the outputs of layer LstAsrc to the weights that they send to neuron j of the next layer.
+		static Single Distance(List<TreeNode.Neuron> LstAsrc,int j)
+		{
+double sum=0;
+foreach(TreeNode.Neuron a in LstAsrc){double d=a.output-a.References[0].Weight(j);sum+=d*d;}
+return (Single)Math.Sqrt(sum);
+}
+		// The map neuron nearest to the input vector (the winner) outputs 1, the others 0.
 		TreeNode RunSOFM(TreeNode Cnn)
 		{
-return null;
+List<TreeNode.Neuron> LstAmap=Cnn.LstC[1].LstA;
+int winner=0;
+for(int j=0;j<LstAmap.Count;j++){LstAmap[j].input=Distance(Cnn.LstC[0].LstA,j);if(LstAmap[j].input<LstAmap[winner].input){winner=j;}}
+for(int j=0;j<LstAmap.Count;j++){LstAmap[j].output=(j==winner)?1:0;}
+return new TreeNode(){text=winner.ToString(),Kind="Winner"};
 }
 		void RunSOFMG(TreeNode Cnn)
 		{
+RunSOFM(Cnn);
 }
 		void RunRMLP(TreeNode Cnn)
 		{
@@ -392,6 +420,7 @@ switch(typeNN)
 case "AM":	LearnAM(CLeaningSet,Cnn);	break;
 case "BAM":	LearnBAM(CLeaningSet,Cnn);	break;
 case "FFN":	LearnFFN(CLeaningSet,Cnn);	break;
+case "RBF":	LearnRBF(CLeaningSet,Cnn);	break;
 case "SRN":	LearnSRN(CLeaningSet,Cnn);	break;
 case "RMLP":	LearnRMLP(CLeaningSet,Cnn);	break;
 case "CNV":	LearnCNV(CLeaningSet,Cnn);	break;
