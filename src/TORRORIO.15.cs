@@ -107,12 +107,102 @@ public partial class TORRORIO {
         }
         //------ Learn SRN ------------------------
         private void LearnSRN(TreeNode CLeaningSet, TreeNode Cnn) {
+            LearnSteps(CLeaningSet, Cnn, true);
         }
         //------ Learn RMLP -----------------------
         private void LearnRMLP(TreeNode CLeaningSet, TreeNode Cnn) {
+            LearnSteps(CLeaningSet, Cnn, true);
         }
         //------ Learn CNV ------------------------
         private void LearnCNV(TreeNode CLeaningSet, TreeNode Cnn) {
+            LearnSteps(CLeaningSet, Cnn, false);
+        }
+        // Back-propagation as in LearnFFN over the links that RunStep uses: full links, the shared
+        // kernels of convolution layers (a kernel's correction summed over all the neurons of its
+        // map) and, in a recurrent net, the context taken as extra inputs of its hidden layers, one
+        // step back. The vectors are a sequence in their order; the context starts at 0 on each pass
+        // and is left at 0 for the next run.
+        private void LearnSteps(TreeNode CLeaningSet, TreeNode Cnn, bool recurrent) {
+            int epoch = Convert.ToInt32(CLeaningSet.Text("epoch")); // количество эпох
+            float norm = TreeNode.ToSingle(CLeaningSet.Text("norm")); // норма обучения
+            float converge = TreeNode.ToSingle(CLeaningSet.Text("converge")); // порог сходимости
+            float alfa = TreeNode.ToSingle(CLeaningSet.Text("alfa")); // инерционность
+            int maxCount = Convert.ToInt32(CLeaningSet.Text("maxCount")); // количество итераций на один вектор на эпоху
+            List<List<float>> vectorInput = GetLstVectorFloat(CLeaningSet.Content("Input", "LstV"));
+            List<List<float>> vectorOutput = GetLstVectorFloat(CLeaningSet.Content("Output", "LstV"));
+            List<string> lstThreshold = new List<string>();
+            List<List<Neuron>> lstLstA = new List<List<Neuron>>();
+            Layers(Cnn, lstThreshold, lstLstA);
+            List<Neuron> lstAEffector = lstLstA[lstLstA.Count - 1];
+            for (int nEpoch = 1; nEpoch <= epoch; nEpoch++) {
+                if (recurrent)
+                    SetContext(lstLstA, false);
+                for (int nVector = 0; nVector < vectorInput.Count; nVector++) {
+                    for (int count = 0; count < maxCount; count++) {
+                        Input(lstLstA[0], lstThreshold[0], vectorInput[nVector]);
+                        RunStep(Cnn.text, lstThreshold, lstLstA, recurrent);
+                        bool end = true;
+                        for (int i = 0; i < lstAEffector.Count; i++) {
+                            float delta = vectorOutput[nVector][i] - lstAEffector[i].output;
+                            if (Math.Abs(delta) > converge)
+                                end = false;
+                            lstAEffector[i].sigma = Sigma(lstAEffector[i].output, delta, lstThreshold[lstThreshold.Count - 1]);
+                        }
+                        // Errors back through the links to the layer above, from the top down.
+                        for (int layer = lstLstA.Count - 2; layer > 0; layer--) {
+                            List<Neuron> next = lstLstA[layer + 1];
+                            float[] sum = new float[lstLstA[layer].Count];
+                            if (IsConvolution(Cnn.text, layer + 1)) {
+                                List<int> c = GetWHDConfig(Cnn.text, layer + 1);
+                                ForWindow(GetWHDConfig(Cnn.text, layer), c, (n, e, p) => sum[p] += next[n].sigma * Kernel(next, n, c).Weight(e));
+                            } else {
+                                for (int k = 0; k < sum.Length; k++)
+                                    for (int i = 0; i < next.Count; i++)
+                                        sum[k] += next[i].sigma * lstLstA[layer][k].References[0].Weight(i);
+                            }
+                            for (int k = 0; k < sum.Length; k++)
+                                lstLstA[layer][k].sigma = Sigma(lstLstA[layer][k].output, sum[k], lstThreshold[layer]);
+                        }
+                        // Weight updates once every sigma is known, with momentum after the first pass.
+                        for (int layer = 0; layer < lstLstA.Count - 1; layer++) {
+                            List<Neuron> next = lstLstA[layer + 1];
+                            if (IsConvolution(Cnn.text, layer + 1)) {
+                                List<int> c = GetWHDConfig(Cnn.text, layer + 1);
+                                Dictionary<TreeNode.RawAttribute, float[]> correction = new Dictionary<TreeNode.RawAttribute, float[]>();
+                                ForWindow(GetWHDConfig(Cnn.text, layer), c, (n, e, p) => {
+                                    TreeNode.RawAttribute kernel = Kernel(next, n, c);
+                                    if (!correction.ContainsKey(kernel))
+                                        correction[kernel] = new float[kernel.Leaves.Count];
+                                    correction[kernel][e] += next[n].sigma * lstLstA[layer][p].output;
+                                });
+                                foreach (KeyValuePair<TreeNode.RawAttribute, float[]> kernel in correction)
+                                    for (int e = 0; e < kernel.Value.Length; e++)
+                                        Correct(kernel.Key, e, norm * kernel.Value[e], alfa, count == 0);
+                            } else {
+                                foreach (Neuron closeA in lstLstA[layer])
+                                    for (int i = 0; i < next.Count; i++)
+                                        Correct(closeA.References[0], i, norm * next[i].sigma * closeA.output, alfa, count == 0);
+                            }
+                            if (recurrent)
+                                foreach (Neuron closeA in next)
+                                    if (closeA.References.Count > 1)
+                                        for (int k = 0; k < next.Count; k++)
+                                            Correct(closeA.References[1], k, norm * closeA.sigma * next[k].Temperature, alfa, count == 0);
+                        }
+                        if (end)
+                            break;
+                    }
+                    if (recurrent)
+                        SetContext(lstLstA, true);
+                }
+            }
+            if (recurrent)
+                SetContext(lstLstA, false);
+        }
+        // The weight i of R moves by the correction, plus alfa times its last move after a vector's first pass.
+        private static void Correct(TreeNode.RawAttribute R, int i, float correction, float alfa, bool first) {
+            R.SetDelta(i, first ? correction : correction + alfa * R.Delta(i));
+            R.AddWeight(i, R.Delta(i));
         }
         //------ Learn RBF ------------------------
         private void LearnRBF(TreeNode CLeaningSet, TreeNode Cnn) {
@@ -123,10 +213,7 @@ public partial class TORRORIO {
             List<List<float>> vectorOutput = GetLstVectorFloat(CLeaningSet.Content("Output", "LstV"));
             List<string> lstThreshold = new List<string>();
             List<List<Neuron>> lstLstA = new List<List<Neuron>>();
-            for (int nLayer = 0; nLayer < Cnn.LstC.Count; nLayer++) {
-                lstThreshold.Add(GetThresholdConfig(GetLayerConfig(Cnn.text, nLayer)));
-                lstLstA.Add(Cnn.LstC[nLayer].LstA);
-            }
+            Layers(Cnn, lstThreshold, lstLstA);
             List<Neuron> lstAHidden = lstLstA[1], lstAEffector = lstLstA[2];
             for (int nEpoch = 1; nEpoch <= epoch; nEpoch++) {
                 float error = 0; // сумма квадратов ошибок за эпоху

@@ -115,11 +115,16 @@ TreeNode Cnn=new TreeNode(){text=config};
 CreateLayers(Cnn);
 string TypeNN=GetTypeConfig(config);
 // AM links one layer to itself and BAM links the two layers both ways, with zero weights that
-// learning fills in. The layered types get random weights between each pair of adjacent layers.
-// Other types get no links at all.
+// learning fills in. The layered types get random weights between each pair of adjacent layers;
+// SRN's hidden layer, and every hidden layer of RMLP, also gets a second set of weights on each
+// neuron from its own layer's previous outputs (the context). CNV links a layer of form WxHfD by
+// one kernel per map, kept as the last reference of the map's first neuron, and a layer with no
+// form fully, as FFN.
 if(TypeNN=="AM")					{CreateLink(0,false,Cnn);}
 else if((TypeNN=="BAM"))			{CreateLink(0,1,false,Cnn);CreateLink(1,0,false,Cnn);}
 else if(TypeNN=="SOFM"||TypeNN=="SOFMG"||TypeNN=="FFN"||TypeNN=="RBF") {CreateLink(Cnn);}
+else if(TypeNN=="SRN"||TypeNN=="RMLP") {CreateLink(Cnn);int last=TypeNN=="SRN"?Math.Min(2,Cnn.LstC.Count-1):Cnn.LstC.Count-1;for(int m=1;m<last;m++){CreateLink(m,m,true,Cnn);}}
+else if(TypeNN=="CNV") {CreateConvolution(Cnn);}
 return Cnn;
 }catch(Exception ee){throw new Exception("Error NN.CreateNN "+ee.Message);}	
 }		
@@ -162,6 +167,39 @@ int count_dest=Cnn.LstC[layer_dest].LstA.Count;
 foreach(TreeNode.Neuron aa in l_src){TreeNode.RawAttribute ar=new TreeNode.RawAttribute();aa.AddReference=ar;for(int i=0;i<count_dest;i++){ar.AddLeaf=new TreeNode.ListNode(){Payload=new List<float>(new float[]{CreateWeight(fRandomWeight),0f})};}}
 }
 		
+ void CreateConvolution(TreeNode Cnn)
+{
+for(int m=0;m<Cnn.LstC.Count-1;m++){if(!IsConvolution(Cnn.text,m+1)){CreateLink(m,m+1,true,Cnn);}}
+for(int m=1;m<Cnn.LstC.Count;m++)
+{
+if(!IsConvolution(Cnn.text,m)){continue;}
+List<int> p=GetWHDConfig(Cnn.text,m-1),c=GetWHDConfig(Cnn.text,m);
+int size=(p[0]-c[0]+1)*(p[1]-c[1]+1)*p[2];
+for(int d=0;d<c[2];d++){TreeNode.RawAttribute ar=new TreeNode.RawAttribute();Cnn.LstC[m].LstA[d*c[0]*c[1]].AddReference=ar;for(int i=0;i<size;i++){ar.AddLeaf=new TreeNode.ListNode(){Payload=new List<float>(new float[]{CreateWeight(true),0f})};}}
+}
+}
+		// A layer (not the receptors) whose form is WxHfD holds D maps of W x H neurons linked by kernels.
+		static bool IsConvolution(string config,int layer)
+		{
+string form=layer>0?GetFormConfig(config,layer):null;
+return form!=null&&form.Contains("x")&&form.Contains("f");
+}
+		// The kernel of the map that holds neuron n of a convolution layer of form whd.
+		static TreeNode.RawAttribute Kernel(List<TreeNode.Neuron> LstAneuron,int n,List<int> whd)
+		{
+TreeNode.Neuron first=LstAneuron[n/(whd[0]*whd[1])*whd[0]*whd[1]];
+return first.References[first.References.Count-1];
+}
+		// Visits each neuron n of a convolution layer of form c with each element e of its map's kernel
+		// and the neuron p of the previous layer (form p) under that element: the kernel spans
+		// (p width - c width + 1) x (p height - c height + 1) over all the previous maps.
+		static void ForWindow(List<int> p,List<int> c,Action<int,int,int> visit)
+		{
+int kw=p[0]-c[0]+1,kh=p[1]-c[1]+1;
+for(int d=0;d<c[2];d++)for(int y=0;y<c[1];y++)for(int x=0;x<c[0];x++)
+for(int pd=0;pd<p[2];pd++)for(int ky=0;ky<kh;ky++)for(int kx=0;kx<kw;kx++)
+{visit((d*c[1]+y)*c[0]+x,(pd*kh+ky)*kw+kx,(pd*p[1]+y+ky)*p[0]+x+kx);}
+}
  float CreateWeight(bool fRandomWeight)
 {
 // Bit 3 of a random int picks the sign, giving weights in the open range (-1/3.3, 1/3.3), roughly
@@ -361,15 +399,20 @@ foreach(TreeNode.Neuron aa in LstLstAneuron[m])		{for(int i=0;i<aa.References[0]
 foreach(TreeNode.Neuron aa in LstLstAneuron[m+1])	{aa.output=Threshold(aa.input,LstThreshold[m+1]);}
 }
 }	
-		void RunRBF(TreeNode Cnn)
+		// Each layer's threshold and its neurons, as the runs and the learning walk them.
+		void Layers(TreeNode Cnn,List<string> LstThreshold,List<List<TreeNode.Neuron>> LstLstAneuron)
 		{
-List<string> LstThreshold=new List<string>();
-List<List<TreeNode.Neuron>> LstLstAneuron=new List<List<TreeNode.Neuron>>();
 for(int i=0;i<Cnn.LstC.Count;i++)
 {
 LstThreshold.Add(GetThresholdConfig(GetLayerConfig(Cnn.text,i)));
 LstLstAneuron.Add(Cnn.LstC[i].LstA);
 }
+}
+		void RunRBF(TreeNode Cnn)
+		{
+List<string> LstThreshold=new List<string>();
+List<List<TreeNode.Neuron>> LstLstAneuron=new List<List<TreeNode.Neuron>>();
+Layers(Cnn,LstThreshold,LstLstAneuron);
 RunRBF(LstThreshold,LstLstAneuron);
 }
 		void RunRBF(List<string> LstThreshold,List<List<TreeNode.Neuron>> LstLstAneuron)
@@ -401,12 +444,43 @@ RunSOFM(Cnn);
 }
 		void RunRMLP(TreeNode Cnn)
 		{
+RunSRN(Cnn);
 }
 		void RunCNV(TreeNode Cnn)
 		{
+List<string> LstThreshold=new List<string>();
+List<List<TreeNode.Neuron>> LstLstAneuron=new List<List<TreeNode.Neuron>>();
+Layers(Cnn,LstThreshold,LstLstAneuron);
+RunStep(Cnn.text,LstThreshold,LstLstAneuron,false);
 }		
+		// One step of the sequence; afterwards the hidden outputs become the context.
 		void RunSRN(TreeNode Cnn)
 		{
+List<string> LstThreshold=new List<string>();
+List<List<TreeNode.Neuron>> LstLstAneuron=new List<List<TreeNode.Neuron>>();
+Layers(Cnn,LstThreshold,LstLstAneuron);
+RunStep(Cnn.text,LstThreshold,LstLstAneuron,true);
+SetContext(LstLstAneuron,true);
+}		
+		// Each layer from the one before: by its kernels (a convolution layer) or fully, as RunFFN;
+		// in a recurrent step a neuron with a second set of weights also takes its layer's context,
+		// the outputs of the step before, kept in Temperature.
+		void RunStep(string config,List<string> LstThreshold,List<List<TreeNode.Neuron>> LstLstAneuron,bool recurrent)
+		{
+for(int m=0;m<LstLstAneuron.Count-1;m++)
+{
+List<TreeNode.Neuron> next=LstLstAneuron[m+1];
+foreach(TreeNode.Neuron aa in next){aa.input=0;}
+if(IsConvolution(config,m+1)){List<int> c=GetWHDConfig(config,m+1);ForWindow(GetWHDConfig(config,m),c,(n,e,p)=>{next[n].input+=Kernel(next,n,c).Weight(e)*LstLstAneuron[m][p].output;});}
+else{foreach(TreeNode.Neuron aa in LstLstAneuron[m]){for(int i=0;i<aa.References[0].Leaves.Count;i++){next[i].input+=aa.output*aa.References[0].Weight(i);}}}
+if(recurrent){foreach(TreeNode.Neuron aa in next){if(aa.References.Count>1){for(int k=0;k<next.Count;k++){aa.input+=next[k].Temperature*aa.References[1].Weight(k);}}}}
+foreach(TreeNode.Neuron aa in next){aa.output=Threshold(aa.input,LstThreshold[m+1]);}
+}
+}
+		// The context of the recurrent hidden neurons becomes their outputs (keep) or 0.
+		static void SetContext(List<List<TreeNode.Neuron>> LstLstAneuron,bool keep)
+		{
+for(int m=1;m<LstLstAneuron.Count-1;m++){foreach(TreeNode.Neuron aa in LstLstAneuron[m]){if(aa.References.Count>1){aa.Temperature=keep?aa.output:0;}}}
 }		
 		
 public void Learn(TreeNode CLeaningSet)
