@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 using static TORRORIO;
 
@@ -23,6 +24,45 @@ public class TreeTests
         Assert.Equal(new byte[] { 9, 8 }, (byte[])D.LstA[0].Value);
         Assert.Equal(new byte[] { 7 }, (byte[])D.LstR[0].Value);
         Assert.Equal(new List<byte> { 5 }, (List<byte>)D.LstL[0].Payload);
+    }
+
+    [Fact]
+    public void TreeNodeBuildSearchEditSortConvertAndDump()
+    {
+        TreeNode root = new TreeNode { text = "root", Kind = "Root" };
+        root.Child = new TreeNode { text = "b", Kind = "Item", Data = TreeNode.ToBA("bee") };
+        root.Child = new TreeNode { text = "a", Kind = "Item" };
+        root.LstC[0].Child = new TreeNode { text = "deep", Kind = "Leaf" };
+        root.Text("10", "epoch");
+
+        Assert.Equal("deep", root.Content("Leaf").text);
+        Assert.Equal("a", root.Content("a", "Item").text);
+        Assert.Equal("bee", TreeNode.ToStr(root.ContentByText("b").Data));
+        Assert.Equal(new[] { "b", "a" }, root.LstContent("Item").Select(c => c.text));
+        Assert.Null(root.Content("Missing").Kind);
+
+        TreeNode copy = root.Copy();
+        root.Text("20", "epoch");
+        root.DeleteContent("Leaf");
+        Assert.Equal("10", copy.Text("epoch"));
+        Assert.Equal("20", root.Text("epoch"));
+        Assert.Equal("deep", copy.Content("Leaf").text);
+        Assert.Null(root.Content("Leaf").Kind);
+
+        Assert.Equal(new[] { "20", "a", "b" }, root.SortLstC().LstC.Select(c => c.text));
+        TreeNode numbers = new TreeNode();
+        foreach (int i in new[] { 10, 9, 100, 9 }) numbers.AddAsInt(i);
+        Assert.Equal(new[] { "9", "10", "100" }, numbers.SortLstCAsInt().LstC.Select(c => c.text));
+
+        Assert.Equal(300, TreeNode.BAtoLong(TreeNode.LongToBA(300)));
+        Assert.Equal(2, TreeNode.LongToBA(300).Length);
+        Assert.Equal(5000000000L, TreeNode.LstByteToLong(TreeNode.LongToLstByte(5000000000L)));
+        Assert.True(TreeNode.CompareMask("Maze1", "Maze*"));
+        Assert.True(TreeNode.CompareMask("abc", "x;ABC"));
+        Assert.False(TreeNode.CompareMask("Maze1", "Title*"));
+        Assert.Equal(2.5f, TreeNode.ToSingle("2.5"));
+
+        Assert.Equal("Root root\n-epoch 20\n-Item a\n-Item b bee\n", root.ToText());
     }
 
     // Each mode family with the values its records carry: C1 keeps text only, A15 no value,
