@@ -3,6 +3,9 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
+// The game's tests run frames in real time: nothing else runs beside them.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 [CollectionDefinition("Game", DisableParallelization = true)]
 public class GameCollection { }
 
