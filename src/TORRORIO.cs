@@ -196,7 +196,7 @@ public partial class TORRORIO
     }
     private static TreeNode Gtk(TreeNode Creq, string cloud)
     {
-        // A cloud value of "0" is treated like null, so both post to url + "/gtk/gtknisoo7". Any
+        // A cloud value of "0" is treated like null, so both post to url + "/gtk/gtktorrorio". Any
         // other value is inserted between "gtk" and "torrorio".
         if (cloud == "0")
         {
