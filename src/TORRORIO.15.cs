@@ -221,9 +221,14 @@ public partial class TORRORIO {
                     Input(lstLstA[0], lstThreshold[0], vectorInput[nVector]);
                     // The nearest centre moves toward the input by norm.
                     int nearest = 0;
-                    for (int j = 1; j < lstAHidden.Count; j++)
-                        if (Distance(lstLstA[0], j) < Distance(lstLstA[0], nearest))
+                    float nearestDistance = Distance(lstLstA[0], 0);
+                    for (int j = 1; j < lstAHidden.Count; j++) {
+                        float distance = Distance(lstLstA[0], j);
+                        if (distance < nearestDistance) {
                             nearest = j;
+                            nearestDistance = distance;
+                        }
+                    }
                     foreach (Neuron receptor in lstLstA[0])
                         receptor.References[0].AddWeight(nearest, norm * (receptor.output - receptor.References[0].Weight(nearest)));
                     // The hidden-to-effector weights learn by the delta rule.
