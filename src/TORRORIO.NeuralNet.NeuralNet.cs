@@ -381,11 +381,7 @@ bool fNew=true;foreach(TreeNode.Neuron a in LstAneuron2){if(a.output!=a.Temperat
 		{
 List<string> LstThreshold=new List<string>();
 List<List<TreeNode.Neuron>> LstLstAneuron=new List<List<TreeNode.Neuron>>();
-for(int i=0;i<Cnn.LstC.Count;i++)
-{
-LstThreshold.Add(GetThresholdConfig(GetLayerConfig(Cnn.text,i)));
-LstLstAneuron.Add(Cnn.LstC[i].LstA);
-}
+Layers(Cnn,LstThreshold,LstLstAneuron);
 RunFFN(LstThreshold,LstLstAneuron);
 }
 		void RunFFN(List<string> LstThreshold,List<List<TreeNode.Neuron>> LstLstAneuron)
