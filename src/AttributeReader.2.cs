@@ -21,14 +21,20 @@ public partial class TORRORIO {
         private long SeekField(int n) {
             byte tag = Stream.ReadByte();
             for (int i = 0; ; i++) {
-                long len = ReadFieldLen(i == 0 ? tag & 3 : i == 5 ? tag >> 6 : (tag >> (i + 1)) & 1);
+                long len = ReadFieldLen(FieldCode(tag, i));
                 if (i == n) return len;
                 if (len > 0) Stream.Skip(len);
             }
         }
-        private string ReadFieldText(int n) {
-            long len = SeekField(n);
+        // The length width code of field i in the flag byte: bits 0-1, one bit each from bit 2, bits 6-7.
+        private static int FieldCode(byte tag, int i) {
+            return i == 0 ? tag & 3 : i == 5 ? tag >> 6 : (tag >> (i + 1)) & 1;
+        }
+        private string ReadText(long len) {
             return len < 0 ? null : Encoding.UTF8.GetString(Stream.Read(len));
+        }
+        private string ReadFieldText(int n) {
+            return ReadText(SeekField(n));
         }
         // Moves from the C record at pos onto its flag byte, as Read_t(pos) does; false when the
         // record is not C or its mode has no fields.
@@ -95,14 +101,13 @@ public partial class TORRORIO {
         /// </summary>
         public void ReadAttrWithout_b(TreeNode C) { ReadAttr(C, false); }
         private void ReadAttr(TreeNode C, bool withData) {
-            long p = Stream.Position;
-            C.text = ReadFieldText(0);
-            Stream.Position = p; C.Kind = ReadFieldText(1);
-            Stream.Position = p; C.Theme = ReadFieldText(2);
-            Stream.Position = p; C.Key2 = ReadFieldText(3);
-            Stream.Position = p; C.Label2 = ReadFieldText(4);
-            Stream.Position = p;
-            long len = SeekField(5);
+            byte tag = Stream.ReadByte();
+            C.text = ReadText(ReadFieldLen(FieldCode(tag, 0)));
+            C.Kind = ReadText(ReadFieldLen(FieldCode(tag, 1)));
+            C.Theme = ReadText(ReadFieldLen(FieldCode(tag, 2)));
+            C.Key2 = ReadText(ReadFieldLen(FieldCode(tag, 3)));
+            C.Label2 = ReadText(ReadFieldLen(FieldCode(tag, 4)));
+            long len = ReadFieldLen(FieldCode(tag, 5));
             C.Data = len < 0 ? null : withData ? Stream.Read(len) : BitConverter.GetBytes(len);
             if (!withData && len > 0) Stream.Skip(len);
         }
