@@ -289,9 +289,7 @@ public partial class TORRORIO
                     }
                     else if ((mode & 0xf000) == 0xa000)
                     {
-                        // Shifting by 15 instead of 14 puts c_N7 bits 2..6 at bits 17..21, leaving
-                        // bit 16 of the result always zero.
-                        return Stream.ReadUInt16() | (((long)c_N7 & 0x7c) << 15); //0x7e+1bit
+                        return Stream.ReadUInt16() | (((long)c_N7 & 0x7c) << 14); //0x7e+1bit
                     }
                     else if ((mode & 0xf000) == 0xb000)
                     {

@@ -847,7 +847,7 @@ public partial class TORRORIO
 						}
 			
 						/// <summary>
-						/// Digits are walked from the right with a space after every third one, and
+						/// Digits are walked from the right with a space after every third one but the last, and
 						/// the result is reversed back, so 1234567 becomes "1 234 567".
 						/// </summary>
 						public static string FormattedNumber (long number)
@@ -858,7 +858,7 @@ public partial class TORRORIO
 										for (int i=sb.Length-1; i>=0; i--) {
 													str += sb [i].ToString ();
 													j++;
-													if (j == 3) {
+													if (j == 3 && i > 0) {
 																str += ' ';
 																j = 0;
 													}

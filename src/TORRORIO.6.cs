@@ -1007,6 +1007,7 @@ public partial class TORRORIO
                 }
                 else if ((mode & 61440) == 16384)
                 {
+                    Stream.Skip(1L);
                     return (long)((ulong)Stream.ReadByte() << 6 | (num & 252UL) >> 2);
                 }
                 else
@@ -1147,7 +1148,7 @@ public partial class TORRORIO
                 }
                 else if ((mode & 61440) == 16384)
                 {
-                    Stream.Skip(1L);
+                    Stream.Skip(2L);
                     return Stream.Position;
                 }
                 else if ((mode & 61440) == 20480)

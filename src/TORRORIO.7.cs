@@ -330,9 +330,7 @@ public partial class TORRORIO
 				}
 				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x00000000001FFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR10 lenTag="+lenTag.ToString());}
-				// This case shifts right by 15 instead of 14, so bit 16 of lenTag lands on bit 2
-				// of the first byte. The 0x1FFFFF check still allows 21-bit values.
-				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>15)&0x7C)|0x03|temp),p);
+				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0x7C)|0x03|temp),p);
 			}
 			else if((mode&0xF000)==modeR11)
 			{

@@ -398,9 +398,7 @@ foreach(TreeNode VC in R.Children){Write(VC);}
 long lenTag=Stream.Position-p;
 if(lenTag>0b1_1111_1111_1111_1111_1111L){throw new Exception("Error CKB.Write(R) modeR10 lenTag="+lenTag.ToString());}
 Stream.SetUInt16((ushort)lenTag,p+1);
-// This branch shifts by 15, not 14, so tag bits 2..6 receive size bits 17..21 and size bit 16
-// lands in no field.
-Stream.SetByte((byte)(((lenTag>>15)&0b0111_1100)|0b11|loadLenTag),p);
+Stream.SetByte((byte)(((lenTag>>14)&0b0111_1100)|0b11|loadLenTag),p);
 }else if((mode&0b1111_0000_0000_0000)==modeR11){
 Stream.WriteUInt16(0);
 byte loadLenTag=0;

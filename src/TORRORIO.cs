@@ -1215,7 +1215,7 @@ public partial class TORRORIO
         /// <summary>
         /// Compares one character at a time, each as a one-character string with string.Compare, so
         /// the order follows culture rules per character rather than ordinal code values. Only the
-        /// shared prefix decides first, and a shorter s1 whose prefix matches sorts before s2.
+        /// shared prefix decides first, and of two strings whose prefix matches the shorter sorts first.
         /// </summary>
         public static int CompareString(string s1, string s2)
         {
@@ -1235,7 +1235,7 @@ public partial class TORRORIO
             {
                 return -1;
             }
-            return 0;
+            return sb1.Length > sb2.Length ? 1 : 0;
         }
 
 

@@ -65,6 +65,7 @@ public class StoreTests
     public void RenameDeleteClearAndDeleteTheme()
     {
         AssociateIndex rcc = ContentAccess.CreateRCC();
+        ContentAccess.AddTheme("Images", rcc);
         ContentAccess.AddTheme("Image", rcc);
         ContentAccess.AddTheme("Sound", rcc);
         ContentAccess.AddContent("Image", "a.png", new byte[] { 1 }, rcc);
@@ -84,7 +85,7 @@ public class StoreTests
         Assert.Equal(new byte[] { 4 }, ContentAccess.SearchContent("Audio", "a.wav", rcc));
 
         ContentAccess.DeleteTheme("Audio", rcc);
-        Assert.Equal(new[] { "Image" }, ContentAccess.GetLstTheme(rcc));
+        Assert.Equal(new[] { "Image", "Images" }, ContentAccess.GetLstTheme(rcc));
     }
 
     [Fact]

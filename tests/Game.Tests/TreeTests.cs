@@ -50,6 +50,10 @@ public class TreeTests
         Assert.Null(root.Content("Leaf").Kind);
 
         Assert.Equal(new[] { "20", "a", "b" }, root.SortLstC().LstC.Select(c => c.text));
+        TreeNode prefixes = new TreeNode();
+        foreach (string s in new[] { "ab", "a" }) prefixes.AddAsString(s);
+        Assert.Equal(new[] { "a", "ab" }, prefixes.SortLstC().LstC.Select(c => c.text));
+        Assert.Equal("123 456", TreeNode.FormattedNumber(123456));
         TreeNode numbers = new TreeNode();
         foreach (int i in new[] { 10, 9, 100, 9 }) numbers.AddAsInt(i);
         Assert.Equal(new[] { "9", "10", "100" }, numbers.SortLstCAsInt().LstC.Select(c => c.text));
@@ -155,6 +159,31 @@ public class TreeTests
         byte[] extracted = ckb.Extract(0, ckb.GetLstC(0).LstC[1].Id);
         Assert.Equal("b", AttributeReader.FromCKB(new AttributeReader(extracted, 0x4B07).ToByteArray()).text);
         Assert.Single(AttributeReader.FromCKB(ckb.ToByteArray()).LstC);
+    }
+
+    // R4 puts the child count before the length's high byte; R10 keeps length bit 16 in the tag.
+    [Fact]
+    public void RuleLengthAndPositionBehindItsChildCountAndAbove64K()
+    {
+        TreeNode C = new TreeNode { text = "root" };
+        TreeNode.RawAttribute R = new TreeNode.RawAttribute { Value = new byte[] { 12, 13 }, AddChild = new TreeNode { text = "c" } };
+        C.Rule = R;
+        AttributeReader ckb = new AttributeReader(C, 0x4B07);
+        long r = AttributeReader.FromCKB(ckb.ToByteArray()).LstR[0].Position4;
+        Assert.Equal(2, ckb.Read_lenr(r));
+        long p = ckb.Read_posr(r);
+        Assert.Equal(new byte[] { 12, 13 }, new[] { ckb.Stream.GetByte(p), ckb.Stream.GetByte(p + 1) });
+
+        R.Value = (byte)1;
+        ckb = new AttributeReader(C, 0xAB00);
+        r = AttributeReader.FromCKB(ckb.ToByteArray()).LstR[0].Position4;
+        ckb.Add(new TreeNode { text = "big", Data = new byte[66000] }, r);
+        Assert.Equal(ckb.Len(0) - r, ckb.Len(r));
+        Assert.True(ckb.Len(r) > 0x10000);
+        R.AddChild = new TreeNode { text = "big", Data = new byte[66000] };
+        byte[] ba = AttributeReader.SerializeTree(C, 0xAB00);
+        Assert.Equal(ba, ckb.ToByteArray());
+        Assert.Equal(ba, AttributeReader.SerializeTree(AttributeReader.FromCKB(ba), 0xAB00));
     }
 
     [Theory]
