@@ -181,8 +181,7 @@ public partial class TORRORIO {
                             return;
                         case modeR1: case modeR8: case modeR14: lenMask = 0xFC; shift = 14; width = 2; break;
                         case modeR7: lenMask = 0x7C; shift = 22; width = 3; break;
-                        case modeR9: lenMask = 0x7C; shift = 14; width = 2; break;
-                        case modeR10: lenMask = 0x7C; shift = 14; width = 2; break;
+                        case modeR9: case modeR10: lenMask = 0x7C; shift = 14; width = 2; break;
                         case modeR11: lenMask = 0x3C; shift = 14; width = 2; break;
                         case modeR12: case modeR13: lenMask = 0xFC; shift = 6; width = 1; break;
                         case modeR15: lenMask = 0x3C; shift = 22; width = 3; break;
