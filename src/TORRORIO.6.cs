@@ -993,8 +993,9 @@ public partial class TORRORIO
                 }
                 if ((mode & 61440) == 8192)
                 {
-                    // The same 13-bit packing that ReadAttrWithout_b uses for mode 8192. Here the
-                    // packed value is returned as the length.
+                    // The same 13-bit packing that ReadAttrWithout_b uses for mode 8192, behind the
+                    // child-count byte. Here the packed value is returned as the length.
+                    Stream.Skip(1L);
                     return (long)((ulong)Stream.ReadByte() << 5 | (num & 248UL) >> 3);
                 }
                 if ((mode & 61440) == 12288)
@@ -1052,7 +1053,7 @@ public partial class TORRORIO
                     else if ((mode & 61440) == 40960)
                     {
                         Stream.Position += 2L;
-                        if ((num & 128) == 0)
+                        if ((num & 128) != 0)
                         {
                             return Stream.ReadByte();
                         }
@@ -1133,7 +1134,7 @@ public partial class TORRORIO
                 }
                 if ((mode & 61440) == 8192)
                 {
-                    Stream.Skip(1L);
+                    Stream.Skip(2L);
                     return Stream.Position;
                 }
                 if ((mode & 61440) == 12288)
@@ -1205,7 +1206,7 @@ public partial class TORRORIO
                     if ((mode & 61440) == 40960)
                     {
                         Stream.Position += 2L;
-                        if ((num & 128) == 0)
+                        if ((num & 128) != 0)
                         {
                             Stream.Skip(1L);
                         }
@@ -1240,7 +1241,7 @@ public partial class TORRORIO
                         }
                         if ((mode & 61440) == 53248)
                         {
-                            Stream.Position += 2L;
+                            Stream.Position += 1L;
                             return Stream.Position;
                         }
                         if ((mode & 61440) == 57344)

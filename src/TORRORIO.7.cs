@@ -241,7 +241,7 @@ public partial class TORRORIO
 			{
 				byte temp=0;
 				if(len==-1) {throw new Exception("Error CKB.WriteReserveR(R) modeR2");}
-				else if(len<0x2000) {Stream.WriteByte((byte)(len>>5));temp=(byte)((len<<3)&0xF8);}
+				else if(len<0x2000) {Stream.WriteByte(0);Stream.WriteByte((byte)(len>>5));temp=(byte)((len<<3)&0xF8);}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR2 too long lenb="+len.ToString());}
 				Stream.Skip(len);;Stream.SetByte((byte)(0x03|temp),p);
 			}
@@ -261,7 +261,7 @@ public partial class TORRORIO
 			{
 				byte temp=0;
 				if(len==-1) {throw new Exception("Error CKB.WriteReserveR(R) modeR4");}
-				else if(len<0x4000) {Stream.WriteByte((byte)(len>>6));temp=(byte)((len<<2)&0xFC);}
+				else if(len<0x4000) {Stream.WriteByte(0);Stream.WriteByte((byte)(len>>6));temp=(byte)((len<<2)&0xFC);}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR4 too long lenb="+len.ToString());}
 				Stream.Skip(len);;Stream.SetByte((byte)(0x03|temp),p);
 			}

@@ -105,4 +105,17 @@ public class StoreTests
         Assert.Equal(new byte[] { 5, 6 }, ContentAccess.SearchContent("Image", "keep", rcc));
         Assert.Equal(new byte[] { 9, 9, 9 }, (byte[])((TreeNode.RawAttribute)rcc.ReadFromCrypt(id1)).Value);
     }
+
+    [Fact]
+    public void AReservationReadsBackItsLength()
+    {
+        AssociateIndex rcc = ContentAccess.CreateRCC();
+        long id = rcc.ReserveToCrypt(new TreeNode.RawAttribute { Value = System.BitConverter.GetBytes(300L) }, 1, 2);
+
+        Assert.Equal(300, ((byte[])((TreeNode.RawAttribute)rcc.ReadFromCrypt(id)).Value).Length);
+
+        AttributeReader ckb = new AttributeReader(new TreeNode { text = "root" }, 0x2B07);
+        ckb.ReserveR(new TreeNode.RawAttribute { Value = System.BitConverter.GetBytes(100L) }, 0);
+        Assert.Equal(100, ((byte[])AttributeReader.FromCKB(ckb.ToByteArray()).LstR[0].Value).Length);
+    }
 }

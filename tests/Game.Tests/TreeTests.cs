@@ -161,22 +161,36 @@ public class TreeTests
         Assert.Single(AttributeReader.FromCKB(ckb.ToByteArray()).LstC);
     }
 
-    // R4 puts the child count before the length's high byte; R10 keeps length bit 16 in the tag.
-    [Fact]
-    public void RuleLengthAndPositionBehindItsChildCountAndAbove64K()
+    // R2 and R4 put the child count before the length's high byte; R10's tag bit 7 marks a byte
+    // array; R13 has one size byte.
+    [Theory]
+    [InlineData(0x2B07, new byte[] { 12, 13, 14 })]
+    [InlineData(0x4B07, new byte[] { 12, 13, 14 })]
+    [InlineData(0xAB07, new byte[] { 12, 13, 14 })]
+    [InlineData(0xAB07, (byte)5)]
+    [InlineData(0xDB07, (byte)5)]
+    public void RuleLengthAndPositionAreWhereTheWriterPutThem(int mode, object value)
     {
         TreeNode C = new TreeNode { text = "root" };
-        TreeNode.RawAttribute R = new TreeNode.RawAttribute { Value = new byte[] { 12, 13 }, AddChild = new TreeNode { text = "c" } };
+        TreeNode.RawAttribute R = new TreeNode.RawAttribute { Value = value };
+        foreach (string t in new[] { "a", "b", "c" }) R.AddChild = new TreeNode { text = t };
         C.Rule = R;
-        AttributeReader ckb = new AttributeReader(C, 0x4B07);
+        AttributeReader ckb = new AttributeReader(C, (ushort)mode);
         long r = AttributeReader.FromCKB(ckb.ToByteArray()).LstR[0].Position4;
-        Assert.Equal(2, ckb.Read_lenr(r));
+        byte[] expected = value as byte[] ?? new[] { (byte)value };
+        Assert.Equal(expected.Length, ckb.Read_lenr(r));
         long p = ckb.Read_posr(r);
-        Assert.Equal(new byte[] { 12, 13 }, new[] { ckb.Stream.GetByte(p), ckb.Stream.GetByte(p + 1) });
+        Assert.Equal(expected, expected.Select((b, i) => ckb.Stream.GetByte(p + i)));
+    }
 
-        R.Value = (byte)1;
-        ckb = new AttributeReader(C, 0xAB00);
-        r = AttributeReader.FromCKB(ckb.ToByteArray()).LstR[0].Position4;
+    [Fact]
+    public void RuleLengthAbove64KKeepsItsTopBit()
+    {
+        TreeNode C = new TreeNode { text = "root" };
+        TreeNode.RawAttribute R = new TreeNode.RawAttribute { Value = (byte)1 };
+        C.Rule = R;
+        AttributeReader ckb = new AttributeReader(C, 0xAB00);
+        long r = AttributeReader.FromCKB(ckb.ToByteArray()).LstR[0].Position4;
         ckb.Add(new TreeNode { text = "big", Data = new byte[66000] }, r);
         Assert.Equal(ckb.Len(0) - r, ckb.Len(r));
         Assert.True(ckb.Len(r) > 0x10000);
