@@ -158,11 +158,11 @@ public partial class TORRORIO
             {
                 if (cAssociate.Theme == "mask")
                 {
-                    LstGroupId = _SearchLstGroupIdByMaskAssociate(p, cAssociate.Data, ckbAssociate);
+                    LstGroupId.AddRange(_SearchLstGroupIdByMaskAssociate(p, cAssociate.Data, ckbAssociate));
                 }
                 else
                 {
-                    LstGroupId = _SearchLstGroupId(p, cAssociate.Data, ckbAssociate);
+                    LstGroupId.AddRange(_SearchLstGroupId(p, cAssociate.Data, ckbAssociate));
                 }
             }
             if (LstGroupId.Count > 0)

@@ -73,6 +73,8 @@ public partial class TORRORIO
         private static void _RenameAssociate(long pRoot, byte[] associate_old, byte[] associate_new, AttributeReader ckb)
         {
             long pAssociate = _SearchAssociate(pRoot, associate_old, ckb);
+            if (pAssociate == -1L)
+                throw new Exception("Error RCC._RenameAssociate associate_old not found");
             TreeNode Clst = ckb.GetLst(pAssociate);
             long pNew;
             foreach (TreeNode.Neuron A in Clst.LstA)

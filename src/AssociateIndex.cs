@@ -60,7 +60,7 @@ public partial class TORRORIO{
 		/// </summary>
 		static void _DeleteByAssociate(long pTheme, byte[] associate, AttributeReader ckbXYId, AttributeReader ckbIdPos, AttributeReader ckbAssociate, AssociateIndex rcc){
 			List<long> LstPosPos=_SearchAssociateLstPos(pTheme, associate, ckbAssociate);
-			if(LstPosPos==null)
+			if(LstPosPos==null || LstPosPos[1]==-1)
 				throw new Exception("Error RCC._DeleteByAssociate (_SearchAssociateLstPos)");
 			// LstPosPos[1] is the node holding this associate's id lists; they must be collected
 			// before the Delete below detaches that node from LstPosPos[0].
@@ -110,6 +110,7 @@ public partial class TORRORIO{
 			long posCrypt_ofCrypt=_PositionCrypt(rcc.Blocks);
 			foreach(TreeNode Cnode in Cnode_forDelete.LstC)
 				Cnode.Label2=rcc.Blocks.Delete(posCrypt_ofCrypt, Convert.ToInt64(Cnode.text)).ToString();
+			rcc.LstLCrypt=null;
 			// The IdPos entries of the removed ids are cleared first, so the shift below touches
 			// only offsets of blocks that still exist.
 			foreach(TreeNode Cnode in Cnode_forDelete.LstC)

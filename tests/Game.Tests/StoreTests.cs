@@ -97,13 +97,39 @@ public class StoreTests
         ContentAccess.AddContent("Image", "keep", new byte[] { 5, 6 }, rcc);
         int size = rcc.ExportBytes().Length;
         ContentAccess.AddContent("Image", "gone", Bytes(500, 1), rcc);
+        ContentAccess.AddContent("Image", "late", new byte[] { 7, 8 }, rcc);
+        Assert.Equal(new byte[] { 7, 8 }, ContentAccess.SearchContent("Image", "late", rcc));
+        byte[] before = rcc.ExportBytes();
+        var ex = Assert.ThrowsAny<System.Exception>(() => rcc.DeleteByAssociate("Image", TreeNode.ToBA("none")));
+        Assert.Contains("_SearchAssociateLstPos", ex.Message);
+        Assert.Equal(before, rcc.ExportBytes());
 
         rcc.DeleteByAssociate("Image", TreeNode.ToBA("gone"));
 
+        Assert.Equal(new byte[] { 7, 8 }, ContentAccess.SearchContent("Image", "late", rcc));
+        rcc.DeleteByAssociate("Image", TreeNode.ToBA("late"));
         Assert.Equal(size, rcc.ExportBytes().Length);
         Assert.Equal(new[] { "keep" }, ContentAccess.GetLstAssociate("Image", rcc));
         Assert.Equal(new byte[] { 5, 6 }, ContentAccess.SearchContent("Image", "keep", rcc));
         Assert.Equal(new byte[] { 9, 9, 9 }, (byte[])((TreeNode.RawAttribute)rcc.ReadFromCrypt(id1)).Value);
+
+        rcc.AssociateId("Image", TreeNode.ToBA("record"), id1);
+        rcc.DeleteByAssociate("Image", TreeNode.ToBA("record"));
+        Assert.Equal(new byte[] { 5, 6 }, ContentAccess.SearchContent("Image", "keep", rcc));
+    }
+
+    [Fact]
+    public void AGroupSearchKeepsTheGroupsOfEveryQuery()
+    {
+        AssociateIndex rcc = ContentAccess.CreateRCC();
+        rcc.AssociateGroupId("Words", TreeNode.ToBA("a"), new List<long> { 1, 2 });
+        rcc.AssociateGroupId("Words", TreeNode.ToBA("b"), new List<long> { 3 });
+        TreeNode query = new TreeNode { Kind = "LstAssociate" };
+        query.Child = new TreeNode { Kind = "Theme", text = "Words" };
+        query.Child = new TreeNode { Kind = "Associate", Data = TreeNode.ToBA("a") };
+        query.Child = new TreeNode { Kind = "Associate", Data = TreeNode.ToBA("b") };
+
+        Assert.Equal(new[] { new List<long> { 1, 2 }, new List<long> { 3 } }, rcc.SearchLstGroupId(query));
     }
 
     [Fact]
