@@ -43,10 +43,10 @@ public partial class TORRORIO {
 
             for (int nEpoch = 1; nEpoch <= epoch; nEpoch++) { //от первой до последддней эпохи
                 for (int nVector = 0; nVector < vectorInput.Count; nVector++) { //от первого до последнего вектора
-                    // Starts true and is cleared by any output whose error exceeds converge, so it
-                    // stays true only when all outputs match.
-                    bool end = true;  //признак достижения сходимости для всех выходов 
                     for (int count = 0; count < maxCount; count++) { //от нуля до maxCount
+                        // Starts true on each pass and is cleared by any output whose error exceeds
+                        // converge, so it stays true only when all outputs match.
+                        bool end = true;  //признак достижения сходимости для всех выходов 
                         // The input layer is set from the vector before every pass, because RunFFN
                         // recomputes all later layers from it.
                         Input(lstLstA[0], lstThreshold[0], vectorInput[nVector]); // Пуск активации первого слоя. По заданной сигнальной функции настраиваем значения аксонов  
@@ -324,9 +324,8 @@ public partial class TORRORIO {
         }
         //--------------- GetMin --------------------
         public static float GetMin(List<float> LstFloat) {
-            // Starting from 0 means an empty list gives 0 and an all-positive list also gives 0,
-            // not its smallest element.
-            float min = 0;
+            // An empty list gives 0.
+            float min = LstFloat.Count > 0 ? LstFloat[0] : 0;
             foreach (float f in LstFloat) {
                 if (f < min)
                     min = f;
@@ -335,9 +334,8 @@ public partial class TORRORIO {
         }
         //--------------- GetMax --------------------
         public static float GetMax(List<float> LstFloat) {
-            // Starting from 0 means an empty list gives 0 and an all-negative list also gives 0,
-            // not its largest element.
-            float max = 0;
+            // An empty list gives 0.
+            float max = LstFloat.Count > 0 ? LstFloat[0] : 0;
             foreach (float f in LstFloat) {
                 if (f > max)
                     max = f;

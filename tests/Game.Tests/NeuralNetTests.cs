@@ -48,6 +48,14 @@ public class NeuralNetTests
         Assert.Equal(new[] { "0", "1", "2" }, loaded.GetLstLayer().LstC.Select(l => l.text));
         Assert.Single(loaded.GetLstLstRelation(1, 0).LstC[0].LstC);
         Assert.Equal(TreeNode.FromSingle(yes), loaded.GetNeuron(2, 0).Text("output"));
+
+        // One vector stops being passed once its output is within converge.
+        nn = new NeuralNet("FFN:1|_-1|s");
+        TreeNode set = LearningSet(1, 1, Vectors(new byte[] { 1 }), Vectors(new byte[] { 1 }));
+        set.Text("0.3", "converge");
+        set.Text("2000", "maxCount");
+        nn.Learn(set);
+        Assert.InRange(Recall(nn, 1)[0], 0.7f, 0.8f);
     }
 
     [Fact]
