@@ -149,7 +149,10 @@ public class Init : MonoBehaviour {
  // начальная инициализация после создания объектов Scene
  void Start () {
   try {
-   // Must run first: SetCursor, the image loads and the collision checks all read
+   // error: made before anything that can fail, so Error can show why
+   textErrorGO= SceneBuilder.CreateText3D("textError", null, SceneBuilder.ColorRed, 10, 
+    new Vector3(-1.5f, -2.6f, -5), new Vector3(0.1f, 0.1f, 1), false, true);
+   // Must run before SetCursor, the image loads and the collision checks: they all read
    // SceneBuilder.resourceCache.
    InitRCC();
    // Параметры камеры
@@ -166,9 +169,6 @@ public class Init : MonoBehaviour {
    // state
    textStateGO= SceneBuilder.CreateText3D("textState", null, SceneBuilder.ColorBlue, 12, new Vector3(-1.5f, -2.4f, -5), 
     new Vector3(0.1f, 0.1f, 1), false, true);
-   // error
-   textErrorGO= SceneBuilder.CreateText3D("textError", null, SceneBuilder.ColorRed, 10, 
-    new Vector3(-1.5f, -2.6f, -5), new Vector3(0.1f, 0.1f, 1), false, true);
 
    // фон
    SceneBuilder.CreatePlane("planeBG", "bg.jpg", SceneBuilder.shaderSelfIllumin_VertexLit, 140, 110, new Vector3(0, 0, 50), false, true);
@@ -811,9 +811,9 @@ public class Init : MonoBehaviour {
     string delta= "35";
     GameObject goSoy= (GameObject) CSoy.Link;
     Vector3 pos= goSoy.transform.position;
-    // Unlike Rotate, this stops processing the remaining entries, not just the current one.
+    // As in Rotate, an entry behind the camera is skipped and the others go on.
     if (pos.z + 0.1f < cameraGO.transform.position.z) {
-     break;
+     continue;
     }
     Vector3 start= goSoy.transform.position;  // старое положение Soar
     if (CSoy.LstR.Count == 0) {

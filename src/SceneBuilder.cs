@@ -83,6 +83,8 @@ public class SceneBuilder : MonoBehaviour
 		textMesh.fontStyle = FontStyle.Normal;
 		// This uses Unity's built-in Arial font, so no font asset is needed.
 		textMesh.font = Resources.GetBuiltinResource<Font>("Arial.ttf");
+		// A TextMesh made from script draws with its font's material only once the renderer has it.
+		go.GetComponent<MeshRenderer>().material = textMesh.font.material;
 		if (fCollider)
 		{
 			// The BoxCollider takes its size from the text bounds when it is added, so the text
@@ -469,7 +471,7 @@ public class SceneBuilder : MonoBehaviour
 		GameObject go = new GameObject(name);
 		go.isStatic = fStatic;
 		if (fCollider)
-			go.AddComponent<BoxCollider>().size = new Vector3(size, 1f);
+			go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1f);
 		Transform tr = go.GetComponent<Transform>();
 		tr.position = position;
 		tr.localScale = m_size;
@@ -486,7 +488,7 @@ public class SceneBuilder : MonoBehaviour
 		GameObject go = new GameObject(name);
 		go.isStatic = fStatic;
 		if (fCollider)
-			go.AddComponent<BoxCollider>().size = new Vector3(size, 1f);
+			go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1f);
 		Transform tr = go.GetComponent<Transform>();
 		tr.position = position;
 		tr.localScale = m_size;
@@ -523,7 +525,7 @@ public class SceneBuilder : MonoBehaviour
 		aVertex[12].x = 0; aVertex[12].y = halfSize;
 		aVertex[13].x = -halfSize * 0.375f; aVertex[13].y = halfSize * 0.93f;
 		aVertex[14].x = -halfSize * 0.70f; aVertex[14].y = halfSize * 0.70f;
-		aVertex[15].x = -halfSize * 0.93f; aVertex[15].y = halfSize * 0.0375f;
+		aVertex[15].x = -halfSize * 0.93f; aVertex[15].y = halfSize * 0.375f;
 
 		aUv[0].x = -halfSize; aUv[0].y = 0f;
 		aUv[1].x = -halfSize * 0.93f; aUv[1].y = -halfSize * 0.375f;
@@ -540,7 +542,7 @@ public class SceneBuilder : MonoBehaviour
 		aUv[12].x = 0; aUv[12].y = halfSize;
 		aUv[13].x = -halfSize * 0.375f; aUv[13].y = halfSize * 0.93f;
 		aUv[14].x = -halfSize * 0.70f; aUv[14].y = halfSize * 0.70f;
-		aUv[15].x = -halfSize * 0.93f; aUv[15].y = halfSize * 0.0375f;
+		aUv[15].x = -halfSize * 0.93f; aUv[15].y = halfSize * 0.375f;
 
 		aTri[0] = 0x03; aTri[1] = 0x01; aTri[2] = 0x02;
 		aTri[3] = 0x02; aTri[4] = 0x01; aTri[5] = 0x00;
@@ -639,6 +641,7 @@ public class SceneBuilder : MonoBehaviour
 	public static void DestroyNis()
 	{
 		Destroy(Init.NisGO);
+		CLstGO.LstC.RemoveAll(acGO => acGO.Link == (object)Init.NisGO);
 		Init.NisGO = null;
 	}
 	public static void AddFire(Vector3 positionFire)
@@ -654,6 +657,7 @@ public class SceneBuilder : MonoBehaviour
 	public static void DestroyFire()
 	{
 		Destroy(Init.FireGO);
+		CLstGO.LstC.RemoveAll(acGO => acGO.Link == (object)Init.FireGO);
 		Init.FireGO = null;
 		Init.yxFire = null;
 	}
@@ -669,6 +673,7 @@ public class SceneBuilder : MonoBehaviour
 	{
 		Destroy(Init.FireGOEx1);
 		Destroy(Init.FireGOEx2);
+		CLstGO.LstC.RemoveAll(acGO => acGO.Link == (object)Init.FireGOEx1 || acGO.Link == (object)Init.FireGOEx2);
 		Init.FireGOEx1 = null;
 		Init.FireGOEx2 = null;
 	}

@@ -101,6 +101,8 @@ namespace UnityEngine
         {
             T c = new T();
             Attach(c);
+            // A TextMesh comes with the MeshRenderer that draws it.
+            if (c is TextMesh && GetComponent<MeshRenderer>() == null) AddComponent<MeshRenderer>();
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb != null) mb.Call("Awake");
             return c;
@@ -352,7 +354,11 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class Font : Object { }
+    /// <summary>A font carries the material its glyphs are drawn with.</summary>
+    public class Font : Object
+    {
+        public readonly Material material = new Material(new Shader("Font"));
+    }
 
     public class TextMesh : Component
     {

@@ -29,6 +29,12 @@ public class StartTests
             Assert.NotNull(GameObject.Find(name));
         Assert.Equal(27, Init.CLstMazeFr.LstC.Count);
         Assert.Equal(new[] { "sel.wav" }, AudioSource.played);
+
+        GameObject text = GameObject.Find("textError");
+        Assert.Same(text.GetComponent<TextMesh>().font.material, text.GetComponent<MeshRenderer>().material);
+        GameObject hex = SceneBuilder.CreateHex("hex", SceneBuilder.ColorBlue, SceneBuilder.shaderSelfIllumin_Diffuse, 2f, new Vector3(100, 0, 5), true, false);
+        Assert.True(Physics.Raycast(new Ray(new Vector3(100, 0.8f, 0), new Vector3(0, 0, 1)), out RaycastHit hit));
+        Assert.Same(hex, hit.collider.gameObject);
     }
 
     [Fact]
@@ -57,5 +63,8 @@ public class StartTests
         Assert.NotNull(GameObject.Find("block_-8_-11_30"));
         Assert.Null(GameObject.Find("block_-8_-11_20"));
         Assert.NotNull(GameObject.Find("imageTitleStart"));
+
+        Game.Start(new byte[0]);
+        Assert.StartsWith("Error ", Game.ErrorText);
     }
 }
