@@ -251,7 +251,7 @@ public partial class TORRORIO
                         while(_Position<LstByte.Count){
                             LstByte[(int)_Position]=ba[i++];
                             if (i == ba.Length){
-                                return _Position++;
+                                return ++_Position;
                             }
                             _Position++;
                         }
@@ -293,7 +293,7 @@ public partial class TORRORIO
                             LstByte[(int)_Position] = 0;
                             if (++i == len)
                             {
-                                return _Position++;
+                                return ++_Position;
                             }
                             _Position++;
                         }

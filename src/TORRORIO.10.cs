@@ -303,9 +303,9 @@ public partial class TORRORIO
                             {
                                 // Bits 8..12 of the value move into header bits 3..7. For example,
                                 // 5000 = 0x1388: 0x1388 >> 5 = 0x9C, masked to 0x98 and ORed into
-                                // K, with 0x88 written as the next byte. The existing header bits
-                                // are merged by OR rather than cleared.
-                                K |= (byte)((l[0] >> 5) & 0xF8);
+                                // K, with 0x88 written as the next byte. The old value's bits 3..7
+                                // are cleared first.
+                                K = (byte)((K & 0x07) | ((l[0] >> 5) & 0xF8));
                                 // The header is patched at pos while Stream.Position stays just
                                 // after it, so the low byte that follows lands in the right place.
                                 Stream.SetByte(K, pos);
@@ -349,12 +349,12 @@ public partial class TORRORIO
                                 // mode-5
 
                                 long first_byte_pos = Stream.Position;
-                                // The existing bitmap bytes are read into HasByte, which also
-                                // moves Stream past them to the first value. Each bit is then set
-                                // to match the width actually written, and the whole array is
-                                // written back at first_byte_pos afterwards.
+                                // The existing bitmap, one bit per value, is read into HasByte,
+                                // which also moves Stream past it to the first value. Each bit is
+                                // then set to match the width actually written, and the whole
+                                // array is written back at first_byte_pos afterwards.
                                 byte[] HasByte
-                                    = Stream.Read(len);
+                                    = Stream.Read(TreeNode.DivRem(len, 8));
                                 for (int i = 0; i < len; i++)
                                 {
                                     // Values below 256 take one byte and bit 0; larger values take
@@ -1287,7 +1287,7 @@ public partial class TORRORIO
                     }
                     else
                         throw new System.Exception(
-                            "Error CKB.RewriteL(L) modeL9 L.l=" + l.GetType());
+                            "Error CKB.RewriteL(L) modeL9 L.l=null");
                 }
                 //mode 10
                 else if ((mode & 0x00F0U) == modeL10)
@@ -1336,7 +1336,7 @@ public partial class TORRORIO
                     }
                     else
                         throw new System.Exception(
-                            "Error CKB.RewriteL(L) modeL10 L.l=" + l.GetType());
+                            "Error CKB.RewriteL(L) modeL10 L.l=null");
                 }
                 // mode 13
                 else if ((mode & 0x00F0U) == modeL13)

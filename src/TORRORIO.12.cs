@@ -475,7 +475,8 @@ public partial class TORRORIO {
                     // For more than two items, two-bit codes per item (DivRem(x, 4) bytes) give
                     // the extra width, and the counts of codes 1, 2 and 3 are weighted by 1, 2 and
                     // 3 extra bytes; the default branch weights them by 1, 3 and 7.
-                    Stream.Skip(x + TreeNode.CountDBit1(Stream.Read(TreeNode.DivRem(x, 4))) + TreeNode.CountDBit2(Stream.Read(TreeNode.DivRem(x, 4))) * 2 + TreeNode.CountDBit3(Stream.Read(TreeNode.DivRem(x, 4))) * 3);
+                    byte[] map = Stream.Read(TreeNode.DivRem(x, 4));
+                    Stream.Skip(x + TreeNode.CountDBit1(map) + TreeNode.CountDBit2(map) * 2 + TreeNode.CountDBit3(map) * 3);
                   } else {
                     Stream.Skip(4 * x);
                   }
@@ -483,7 +484,8 @@ public partial class TORRORIO {
                 }
               default: {
                   if (x > 2) {
-                    Stream.Skip(x + TreeNode.CountDBit1(Stream.Read(TreeNode.DivRem(x, 4))) + TreeNode.CountDBit2(Stream.Read(TreeNode.DivRem(x, 4))) * 3 + TreeNode.CountDBit3(Stream.Read(TreeNode.DivRem(x, 4))) * 7);
+                    byte[] map = Stream.Read(TreeNode.DivRem(x, 4));
+                    Stream.Skip(x + TreeNode.CountDBit1(map) + TreeNode.CountDBit2(map) * 3 + TreeNode.CountDBit3(map) * 7);
                   } else {
                     Stream.Skip(8 * x);
                   }

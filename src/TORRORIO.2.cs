@@ -185,6 +185,7 @@ public partial class TORRORIO
 									public Neuron Copy ()
 									{
 												Neuron aa = new Neuron ();
+												aa.Value = this.Value;
 												aa.Position2 = this.Position2;
 												foreach (TreeNode C in Children) {
 															aa.AddChild = C.Copy ();

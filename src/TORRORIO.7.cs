@@ -111,9 +111,9 @@ public partial class TORRORIO
 			// the reserved space will not fit the header.
 			if   ((mode&0xF000)==modeR0) {lenb=1;if(R.Value==null) {lenb+=1;} else {
 				if(R.Value is byte[]) {Int64 r=BitConverter.ToInt64((R.Value as byte[]),0);lenb+=r;
-					// A length of exactly 1 stores no length field, matching the writer. For
+					// A length of 0 or 1 stores no length field, matching the writer. For
 					// example, r = 300 gives 1 + 300 + 2 = 303 bytes.
-					if(r!=1) {if(r<0x000000000000100) {lenb+=1;}
+					if(r>1) {if(r<0x000000000000100) {lenb+=1;}
 					else if(r<0x000000000010000) {lenb+=2;}
 					else if(r<0x000000001000000) {lenb+=3;}
 					else if(r<0x000000100000000) {lenb+=4;}

@@ -960,7 +960,8 @@ public partial class TORRORIO
             }
             else if ((mode & 0xf) == modeA9)
             {
-                if ((A & ((byte)1 << 7)) == 0)
+                // Bit 7 marks a two-byte length, so a clear bit 7 is wrong only for a long array.
+                if ((A & ((byte)1 << 7)) == 0 && a.Length >= (1 << 8))
                 {
                     throw new System.Exception("Error CKB.RewriteA byte[] to byte modeA9");
                 }

@@ -143,5 +143,12 @@ public class StoreTests
         AttributeReader ckb = new AttributeReader(new TreeNode { text = "root" }, 0x2B07);
         ckb.ReserveR(new TreeNode.RawAttribute { Value = System.BitConverter.GetBytes(100L) }, 0);
         Assert.Equal(100, ((byte[])AttributeReader.FromCKB(ckb.ToByteArray()).LstR[0].Value).Length);
+
+        ckb = new AttributeReader(new TreeNode { text = "root" }, 0x0B07);
+        ckb.ReserveR(new TreeNode.RawAttribute { Value = System.BitConverter.GetBytes(0L) }, 0);
+        ckb.Add(new TreeNode { text = "after" }, 0);
+        TreeNode D = AttributeReader.FromCKB(ckb.ToByteArray());
+        Assert.Empty((byte[])D.LstR[0].Value);
+        Assert.Equal("after", D.LstC[0].text);
     }
 }

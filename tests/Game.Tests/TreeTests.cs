@@ -41,6 +41,9 @@ public class TreeTests
         Assert.Equal(new[] { "b", "a" }, root.LstContent("Item").Select(c => c.text));
         Assert.Null(root.Content("Missing").Kind);
 
+        TreeNode withAlias = new TreeNode();
+        withAlias.Alias = new TreeNode.Neuron { Value = (byte)4 };
+        Assert.Equal((byte)4, withAlias.Copy().LstA[0].Value);
         TreeNode copy = root.Copy();
         root.Text("20", "epoch");
         root.DeleteContent("Leaf");
@@ -159,6 +162,27 @@ public class TreeTests
         byte[] extracted = ckb.Extract(0, ckb.GetLstC(0).LstC[1].Id);
         Assert.Equal("b", AttributeReader.FromCKB(new AttributeReader(extracted, 0x4B07).ToByteArray()).text);
         Assert.Single(AttributeReader.FromCKB(ckb.ToByteArray()).LstC);
+
+        // Rewrites in place: a packed L0 ushort, an L5 ushort list with its width bitmap, an A9 array.
+        ckb = new AttributeReader(new TreeNode { text = "root" }, 0x4B07);
+        long l0 = ckb.Add(new TreeNode.ListNode { Payload = new List<ushort> { 5000 } }, 0);
+        ckb.RewriteL(l0, new List<ushort> { 300 });
+        Assert.Equal(new List<ushort> { 300 }, ((TreeNode.ListNode)ckb.Read(l0)).Payload);
+        ckb = new AttributeReader(new TreeNode { text = "root" }, 0x4B57);
+        long l5 = ckb.Add(new TreeNode.ListNode { Payload = new List<ushort> { 1, 300, 2 } }, 0);
+        ckb.Add(new TreeNode { text = "after" }, 0);
+        ckb.RewriteL(l5, new List<ushort> { 3, 400, 4 });
+        TreeNode D = AttributeReader.FromCKB(ckb.ToByteArray());
+        Assert.Equal(new List<ushort> { 3, 400, 4 }, D.LstL[0].Payload);
+        Assert.Equal("after", D.LstC[0].text);
+        ckb = new AttributeReader(new TreeNode { text = "root" }, 0x4B09);
+        long a9 = ckb.Add(new TreeNode.Neuron { Value = new byte[] { 1, 2, 3 } }, 0);
+        ckb.RewriteA(a9, new byte[] { 4, 5, 6 });
+        Assert.Equal(new byte[] { 4, 5, 6 }, AttributeReader.FromCKB(ckb.ToByteArray()).LstA[0].Value);
+        // Skipping an L6 header reads the width map of a uint list once: nothing is found inside it.
+        ckb = new AttributeReader(new TreeNode { text = "root" }, 0x4B67);
+        long l6 = ckb.Add(new TreeNode.ListNode { Payload = new List<uint> { 0x01000000, 0x01000000, 0x01000000, 0x01000000, 1, 1, 1, 1 } }, 0);
+        Assert.Empty(ckb.GetLst(l6).LstA);
     }
 
     // R2 and R4 put the child count before the length's high byte; R10's tag bit 7 marks a byte
