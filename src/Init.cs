@@ -104,7 +104,7 @@ public class Init : MonoBehaviour {
  public static TreeNode CLstFireTitle = new TreeNode() { Kind = "LstFireTitle" }; // список для кол-ва заставок Title для Fire
 
  // ограничения для перемещений
- private static float minXSpace= (float)yMaze;
+ private static float minXSpace= yMaze;
  private static float maxXSpace= yPortal;  
  private static float minYSpace= -12;
  private static float maxYSpace= 12;

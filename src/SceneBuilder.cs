@@ -73,9 +73,9 @@ public class SceneBuilder : MonoBehaviour
 	public static GameObject CreateText3D(string name, string text, Color32 color, int fontSize, Vector3 position, Vector3 scale, bool fCollider, bool fStatic)
 	{
 		GameObject go = new GameObject(name);
-		Transform biuldText = go.transform;
-		biuldText.position = position;
-		biuldText.localScale = scale;
+		Transform transformText = go.transform;
+		transformText.position = position;
+		transformText.localScale = scale;
 		TextMesh textMesh = go.AddComponent<TextMesh>();
 		textMesh.text = text;
 		textMesh.color = color;
@@ -599,7 +599,7 @@ public class SceneBuilder : MonoBehaviour
 	{
 		// The name uses coordinates rounded to whole numbers, so blocks within half a unit of each
 		// other get the same name.
-		CreatePlane("block_" + x.ToString("f0") + "_" + y.ToString("f0") + "_" + z.ToString("f0"), "block.jpg", shaderSelfIllumin_VertexLit, 1f, 1f, new Vector3(x, y, z), false, true);
+		CreatePlane("block_" + x.ToString("f0") + "_" + y.ToString("f0") + "_" + z.ToString("f0"), Init.nameBlock, shaderSelfIllumin_VertexLit, Init.widthBlock, Init.heightBlock, new Vector3(x, y, z), false, true);
 
 	}
 	// Форма - Рамка
@@ -636,7 +636,7 @@ public class SceneBuilder : MonoBehaviour
 	public static void AddNis(Vector3 positionNis)
 	{
 		// Any object previously held in Init.NisGO is replaced here without being destroyed.
-		Init.NisGO = AddImage("imageNis", "nis.jpg", 0.65f, 1f, positionNis);
+		Init.NisGO = AddImage("imageNis", Init.nameNis, Init.widthNis, Init.heightNis, positionNis);
 	}
 	public static void DestroyNis()
 	{
@@ -648,7 +648,7 @@ public class SceneBuilder : MonoBehaviour
 	{
 		// Placing a fire resets its stage, its start time and its attention flag. The cell is
 		// recorded through Init.ToYX from the x and y position.
-		Init.FireGO = AddImage("imageFire", "fire.jpg", 0.5f, 0.5f, positionFire);
+		Init.FireGO = AddImage("imageFire", Init.nameFire, Init.sizeFire, Init.sizeFire, positionFire);
 		Init.yxFire = Init.ToYX(positionFire.x, positionFire.y);
 		Init.stageFire = null;
 		Init.dtFireExist = System.DateTime.Now;
@@ -666,8 +666,8 @@ public class SceneBuilder : MonoBehaviour
 		// Both cross planes sit 0.01 lower on z than the given position. They are 0.5 by 2.5 and
 		// 2.5 by 0.5 and share one centre, so together they form a plus shape.
 		positionFire.z -= 0.01f;
-		Init.FireGOEx1 = AddImage("imageFireEx1", "fire.jpg", 0.5f, 2.5f, positionFire);
-		Init.FireGOEx2 = AddImage("imageFireEx2", "fire.jpg", 2.5f, 0.5f, positionFire);
+		Init.FireGOEx1 = AddImage("imageFireEx1", Init.nameFire, Init.sizeFire, Init.sizeFireEx, positionFire);
+		Init.FireGOEx2 = AddImage("imageFireEx2", Init.nameFire, Init.sizeFireEx, Init.sizeFire, positionFire);
 	}
 	public static void DestroyFireEx()
 	{
@@ -687,7 +687,7 @@ public class SceneBuilder : MonoBehaviour
 		string key = TORRORIO.TreeNode.GetKey();
 		if (nFr == 0)
 		{
-			GameObject go = AddImage(key, Init.LstNameFr[nFr], 0.94f, 0.94f, positionFr);
+			GameObject go = AddImage(key, Init.LstNameFr[nFr], Init.widthFr, Init.heightFr, positionFr);
 			Init.CLstMazeFr.Child = new TORRORIO.TreeNode { text = nameMaze, Kind = "Fractal", Theme = nFr.ToString(), Label2 = Init.ToYX(go.transform.position), Key2 = key, Link = go };
 			// The rotation value is kept as text in the rotate list: -1 for type 0, 1 for type 1
 			// and -1.5 for type 2. The sign sets the direction.
@@ -695,13 +695,13 @@ public class SceneBuilder : MonoBehaviour
 		}
 		else if (nFr == 1)
 		{
-			GameObject go = AddImage(key, Init.LstNameFr[nFr], 0.94f, 0.94f, positionFr);
+			GameObject go = AddImage(key, Init.LstNameFr[nFr], Init.widthFr, Init.heightFr, positionFr);
 			Init.CLstMazeFr.Child = new TORRORIO.TreeNode { text = nameMaze, Kind = "Fractal", Theme = nFr.ToString(), Label2 = Init.ToYX(go.transform.position), Key2 = key, Link = go };
 			Init.CLstRotate.Child = new TORRORIO.TreeNode { text = System.Convert.ToString(1f), Key2 = key, Link = go };
 		}
 		else if (nFr == 2)
 		{
-			GameObject go = AddImage(key, Init.LstNameFr[nFr], 0.94f, 0.94f, positionFr);
+			GameObject go = AddImage(key, Init.LstNameFr[nFr], Init.widthFr, Init.heightFr, positionFr);
 			Init.CLstMazeFr.Child = new TORRORIO.TreeNode { text = nameMaze, Kind = "Fractal", Theme = nFr.ToString(), Label2 = Init.ToYX(go.transform.position), Key2 = key, Link = go };
 			Init.CLstRotate.Child = new TORRORIO.TreeNode { text = System.Convert.ToString(-1.5f), Key2 = key, Link = go };
 		}
@@ -712,7 +712,7 @@ public class SceneBuilder : MonoBehaviour
 		// The backing panel is shrunk by 0.3 and centred inside the 17 by 24 area. With x = -8 and
 		// y = -11, the centre is (0.05, 0.55) and the size is 16.7 by 23.7. It lies 0.01 further
 		// along z than zMaze.
-		AddLayer(nameMaze, 17f, 24f, -8f, -11f, zMaze);
+		AddLayer(nameMaze, Init.widthMaze, Init.heightMaze, Init.xMaze, Init.yMaze, zMaze);
 		List<string> lstAss = TORRORIO.ContentAccess.GetLstAssociate(nameMaze, resourceCache);
 		// Exactly one association entry is required for the maze. Zero or several entries throw an
 		// exception before any block is built.
@@ -720,16 +720,16 @@ public class SceneBuilder : MonoBehaviour
 			throw new System.Exception("Error Associate=" + nameMaze);
 		// The entry has the form "<columns>x<rows>". The part before the 'x' is the horizontal
 		// count and the part after it is the vertical count.
-		int n = System.Convert.ToInt32(lstAss[0].Split('x')[0]);// горизонтали
-		int n2 = System.Convert.ToInt32(lstAss[0].Split('x')[1]);// вертикали
+		int columns = System.Convert.ToInt32(lstAss[0].Split('x')[0]);// горизонтали
+		int rows = System.Convert.ToInt32(lstAss[0].Split('x')[1]);// вертикали
 		string nameMazeAss = nameMaze + "_ass";
 		// Rows are walked from the top index down to 0, and columns from left to right. The lookup
 		// key is the row and then the column, each padded to two digits, so v=3, h=12 gives
 		// "0312".
-		for (int v = n2 - 1; v >= 0; v--)
-			for (int h = 0; h < n; h++)
+		for (int v = rows - 1; v >= 0; v--)
+			for (int h = 0; h < columns; h++)
 				if (TORRORIO.ContentAccess.IsAssociate(nameMazeAss, v.ToString().PadLeft(2, '0') + h.ToString().PadLeft(2, '0'), resourceCache))
-					AddBlock(-8 + h * 1f, v + -11f, zMaze - 0.03f);
+					AddBlock(Init.xMaze + h * 1f, v + Init.yMaze, zMaze - Init.deltaZBlock);
 		AddOut(nameMaze, positionOut);
 		AddPortal(nameMaze, positionPortal);
 	}
