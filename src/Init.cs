@@ -806,43 +806,43 @@ public class Init : MonoBehaviour {
   // Each Soar entry walks a loop of stages "0" to "9", stored in text. Theme counts 35 frames per
   // stage. Each stage nudges the object by DeltaSoar, staying within ±0.5 of the start point kept
   // in LstR[0].
-  foreach (TreeNode CSoy in CLstSoar.LstC) {
-   if (CSoy.Link != null) {
+  foreach (TreeNode CSoar in CLstSoar.LstC) {
+   if (CSoar.Link != null) {
     string delta= "35";
-    GameObject goSoy= (GameObject) CSoy.Link;
-    Vector3 pos= goSoy.transform.position;
+    GameObject goSoar= (GameObject) CSoar.Link;
+    Vector3 pos= goSoar.transform.position;
     // As in Rotate, an entry behind the camera is skipped and the others go on.
     if (pos.z + 0.1f < cameraGO.transform.position.z) {
      continue;
     }
-    Vector3 start= goSoy.transform.position;  // старое положение Soar
-    if (CSoy.LstR.Count == 0) {
+    Vector3 start= goSoar.transform.position;  // старое положение Soar
+    if (CSoar.LstR.Count == 0) {
      // On the first pass, the current position is recorded as the anchor for all later stages.
-     CSoy.Rule= new TreeNode.RawAttribute() { Value = goSoy.transform.position };
+     CSoar.Rule= new TreeNode.RawAttribute() { Value = goSoar.transform.position };
     }
     else {
-     start= (Vector3) CSoy.LstR[0].Value;  // запомнили новое положение
+     start= (Vector3) CSoar.LstR[0].Value;  // запомнили новое положение
     }
 
     string n= null;
-    if (CSoy.text == "0") {
-     if (CSoy.Theme == null) {
-      CSoy.Theme= delta;
-      if (CSoy.LstC.Count == 0) {
+    if (CSoar.text == "0") {
+     if (CSoar.Theme == null) {
+      CSoar.Theme= delta;
+      if (CSoar.LstC.Count == 0) {
        // Stage 0 creates a fire plane once, 3.1 units below the object, at the anchor's z.
        pos.x += (start.x - pos.x)/2;
        pos.y += (start.y - pos.y)/2;
        pos.z= start.z;
-       CSoy.Child= new TreeNode() { Link = SceneBuilder.CreatePlane("imageFireSoar", nameFire, SceneBuilder.shaderSelfIllumin_VertexLit, 0.8f, 0.8f, 
+       CSoar.Child= new TreeNode() { Link = SceneBuilder.CreatePlane("imageFireSoar", nameFire, SceneBuilder.shaderSelfIllumin_VertexLit, 0.8f, 0.8f, 
         new Vector3(pos.x, pos.y - 3.1f, pos.z), false, true) };  // 3.1f - сколько ниже экрана
       }
      }
      else {
-      CSoy.Theme= n= (Convert.ToInt32(CSoy.Theme) - 1).ToString();
+      CSoar.Theme= n= (Convert.ToInt32(CSoar.Theme) - 1).ToString();
       if (n == "0") {
        pos= IncYSoar(pos, start);
-       CSoy.Theme= null;
-       CSoy.text= "1";
+       CSoar.Theme= null;
+       CSoar.text= "1";
       }
       else {
        pos= IncYSoar(pos, start);
@@ -851,133 +851,133 @@ public class Init : MonoBehaviour {
     }
     else {
      // Every stage after 0 removes the fire plane created in stage 0.
-     if (CSoy.LstC.Count > 0 && CSoy.LstC[0].Link != null) {
+     if (CSoar.LstC.Count > 0 && CSoar.LstC[0].Link != null) {
       // удаляем огонь
-      UnityEngine.Object.Destroy((GameObject) CSoy.LstC[0].Link);
-      CSoy.LstC[0].Link= null;
-      CSoy.LstC.Clear();
+      UnityEngine.Object.Destroy((GameObject) CSoar.LstC[0].Link);
+      CSoar.LstC[0].Link= null;
+      CSoar.LstC.Clear();
      }
 
-     if (CSoy.text == "1") {
+     if (CSoar.text == "1") {
       pos= DecXSoar(pos, start);
-      if (CSoy.Theme == null) {
-       CSoy.Theme= delta;
+      if (CSoar.Theme == null) {
+       CSoar.Theme= delta;
       }
       else {
-       CSoy.Theme= n= (Convert.ToInt32(CSoy.Theme) - 1).ToString();
+       CSoar.Theme= n= (Convert.ToInt32(CSoar.Theme) - 1).ToString();
        if (n == "0") {
-        CSoy.Theme= null;
-        CSoy.text= "2";
+        CSoar.Theme= null;
+        CSoar.text= "2";
        }
       }
      }
-     else if (CSoy.text == "2") {
+     else if (CSoar.text == "2") {
       pos= DecYSoar(pos, start);
-      if (CSoy.Theme == null) {
-       CSoy.Theme= delta;
+      if (CSoar.Theme == null) {
+       CSoar.Theme= delta;
       }
       else {
-       CSoy.Theme= n= (Convert.ToInt32(CSoy.Theme) - 1).ToString();
+       CSoar.Theme= n= (Convert.ToInt32(CSoar.Theme) - 1).ToString();
        if (n == "0") {
-        CSoy.Theme= null;
-        CSoy.text= "3";
+        CSoar.Theme= null;
+        CSoar.text= "3";
        }
       }
      }
-     else if (CSoy.text == "3") {
+     else if (CSoar.text == "3") {
       pos= DecYSoar(pos, start);
-      if (CSoy.Theme == null) {
-       CSoy.Theme= delta;
+      if (CSoar.Theme == null) {
+       CSoar.Theme= delta;
       }
       else {
-       CSoy.Theme= n= (Convert.ToInt32(CSoy.Theme) - 1).ToString();
+       CSoar.Theme= n= (Convert.ToInt32(CSoar.Theme) - 1).ToString();
        if (n == "0") {
-        CSoy.Theme= null;
-        CSoy.text= "4";
+        CSoar.Theme= null;
+        CSoar.text= "4";
        }
       }
      }
-     else if (CSoy.text == "4") {
+     else if (CSoar.text == "4") {
       pos= IncXSoar(pos, start);
-      if (CSoy.Theme == null) {
-       CSoy.Theme= delta;
+      if (CSoar.Theme == null) {
+       CSoar.Theme= delta;
       }
       else {
-       CSoy.Theme= n= (Convert.ToInt32(CSoy.Theme) - 1).ToString();
+       CSoar.Theme= n= (Convert.ToInt32(CSoar.Theme) - 1).ToString();
        if (n == "0") {
-        CSoy.Theme= null;
-        CSoy.text= "5";
+        CSoar.Theme= null;
+        CSoar.text= "5";
        }
       }
      }
-     else if (CSoy.text == "5") {
+     else if (CSoar.text == "5") {
       pos= IncXSoar(pos, start);
-      if (CSoy.Theme == null) {
-       CSoy.Theme= delta;
+      if (CSoar.Theme == null) {
+       CSoar.Theme= delta;
       }
       else {
-       CSoy.Theme= n= (Convert.ToInt32(CSoy.Theme) - 1).ToString();
+       CSoar.Theme= n= (Convert.ToInt32(CSoar.Theme) - 1).ToString();
        if (n == "0") {
-        CSoy.Theme= null;
-        CSoy.text= "6";
+        CSoar.Theme= null;
+        CSoar.text= "6";
        }
       }
      }
-     else if (CSoy.text == "6") {
+     else if (CSoar.text == "6") {
       pos= IncYSoar(pos, start);
-      if (CSoy.Theme == null) {
-       CSoy.Theme= delta;
+      if (CSoar.Theme == null) {
+       CSoar.Theme= delta;
       }
       else {
-       CSoy.Theme= n= (Convert.ToInt32(CSoy.Theme) - 1).ToString();
+       CSoar.Theme= n= (Convert.ToInt32(CSoar.Theme) - 1).ToString();
        if (n == "0") {
-        CSoy.Theme= null;
-        CSoy.text= "7";
+        CSoar.Theme= null;
+        CSoar.text= "7";
        }
       }
      }
-     else if (CSoy.text == "7") {
+     else if (CSoar.text == "7") {
       pos= IncYSoar(pos, start);
-      if (CSoy.Theme == null) {
-       CSoy.Theme= delta;
+      if (CSoar.Theme == null) {
+       CSoar.Theme= delta;
       }
       else {
-       CSoy.Theme= n= (Convert.ToInt32(CSoy.Theme) - 1).ToString();
+       CSoar.Theme= n= (Convert.ToInt32(CSoar.Theme) - 1).ToString();
        if (n == "0") {
-        CSoy.Theme= null;
-        CSoy.text= "8";
+        CSoar.Theme= null;
+        CSoar.text= "8";
        }
       }
      }
-     else if (CSoy.text == "8") {
+     else if (CSoar.text == "8") {
       pos= DecXSoar(pos, start);
-      if (CSoy.Theme == null) {
-       CSoy.Theme= delta;
+      if (CSoar.Theme == null) {
+       CSoar.Theme= delta;
       }
       else {
-       CSoy.Theme= n= (Convert.ToInt32(CSoy.Theme) - 1).ToString();
+       CSoar.Theme= n= (Convert.ToInt32(CSoar.Theme) - 1).ToString();
        if (n == "0") {
-        CSoy.Theme= null;
-        CSoy.text= "9";
+        CSoar.Theme= null;
+        CSoar.text= "9";
        }
       }
      }
-     else if (CSoy.text == "9") {
+     else if (CSoar.text == "9") {
       pos= DecYSoar(pos, start);
-      if (CSoy.Theme == null) {
-       CSoy.Theme= delta;
+      if (CSoar.Theme == null) {
+       CSoar.Theme= delta;
       }
       else {
-       CSoy.Theme= n= (Convert.ToInt32(CSoy.Theme) - 1).ToString();
+       CSoar.Theme= n= (Convert.ToInt32(CSoar.Theme) - 1).ToString();
        if (n == "0") {
-        CSoy.Theme= null;
-        CSoy.text= "0";
+        CSoar.Theme= null;
+        CSoar.text= "0";
        }
       }
      }
     }
 
-    goSoy.transform.position= pos;
+    goSoar.transform.position= pos;
    }
   }
  }
