@@ -9,21 +9,21 @@ public partial class TORRORIO {
         #region Learn
         //----------------------------------------- Learn ------------------------------
         //------- Learn FFN --------------------------
-        private void LearnFFN(TreeNode CLeaningSet, TreeNode Cnn) {
+        private void LearnFFN(TreeNode CLearningSet, TreeNode Cnn) {
             // Reads the training parameters as text from the learning-set node, so a missing or
             // non-numeric entry throws before any training starts.
-            int epoch = Convert.ToInt32(CLeaningSet.Text("epoch")); // количество эпох
-            float norm = TreeNode.ToSingle(CLeaningSet.Text("norm")); // норма обучения
-            float converge = TreeNode.ToSingle(CLeaningSet.Text("converge")); // порог сходимости
-            float alfa = TreeNode.ToSingle(CLeaningSet.Text("alfa")); // инерционность
+            int epoch = Convert.ToInt32(CLearningSet.Text("epoch")); // количество эпох
+            float norm = TreeNode.ToSingle(CLearningSet.Text("norm")); // норма обучения
+            float converge = TreeNode.ToSingle(CLearningSet.Text("converge")); // порог сходимости
+            float alfa = TreeNode.ToSingle(CLearningSet.Text("alfa")); // инерционность
             // maxCount bounds the passes over one vector; a vector stops early once every output
             // is within converge.
-            int maxCount = Convert.ToInt32(CLeaningSet.Text("maxCount")); // количество итераций на один вектор на эпоху
+            int maxCount = Convert.ToInt32(CLearningSet.Text("maxCount")); // количество итераций на один вектор на эпоху
 
             // Each list holds one vector per entry, and the input and output sets are paired by
             // index, so both must have the same number of vectors.
-            List<List<float>> vectorInput = GetLstVectorFloat(CLeaningSet.Content("Input", "LstV"));  //обучающая выборка входных векторов
-            List<List<float>> vectorOutput= GetLstVectorFloat(CLeaningSet.Content("Output", "LstV")); //обучающая выборка выходных векторов
+            List<List<float>> vectorInput = GetLstVectorFloat(CLearningSet.Content("Input", "LstV"));  //обучающая выборка входных векторов
+            List<List<float>> vectorOutput= GetLstVectorFloat(CLearningSet.Content("Output", "LstV")); //обучающая выборка выходных векторов
 
             // Parallel lists indexed by layer: lstThreshold[n] and lstLstA[n] always describe the
             // same layer of Cnn.
@@ -65,34 +65,34 @@ public partial class TORRORIO {
                         // Backward pass from the second-to-last layer down to layer 0; each layer
                         // needs the sigma of the layer above it, so this order cannot be reversed.
                         for (int layer = lstLstA.Count - 2; layer >= 0; layer--)  // расчет ошибки для скрытых слоев
-                            foreach (Neuron closeA in lstLstA[layer]) {
+                            foreach (Neuron axon in lstLstA[layer]) {
                                 // Only References[0] is used, and Leaf i is assumed to match
                                 // neuron i of the next layer.
-                                if (closeA.References.Count > 0) {
-                                    float Sumdelta = 0;
-                                    for (int i = 0; i < closeA.References[0].Leaves.Count; i++)  //список связей для текущего аксона
-                                        Sumdelta += lstLstA[layer + 1][i].sigma * closeA.References[0].Weight(i);
-                                    closeA.sigma = Sigma(closeA.output, Sumdelta, lstThreshold[layer]);
+                                if (axon.References.Count > 0) {
+                                    float sumDelta = 0;
+                                    for (int i = 0; i < axon.References[0].Leaves.Count; i++)  //список связей для текущего аксона
+                                        sumDelta += lstLstA[layer + 1][i].sigma * axon.References[0].Weight(i);
+                                    axon.sigma = Sigma(axon.output, sumDelta, lstThreshold[layer]);
                                 }
                             }
                         // Weight updates run only after every sigma is known, so the backward pass
                         // sees the old weights.
                         for (int curLayerAxon = 0; curLayerAxon < lstLstA.Count - 1; curLayerAxon++) { //перебор всех слоев
-                            foreach (Neuron closeA in lstLstA[curLayerAxon]) { //перебор всех аксонов текущего слоя.                            
-                                if (closeA.References.Count > 0) { //если есть дендриты
-                                    for (int i = 0; i < closeA.References[0].Leaves.Count; i++) {  //от нуля до количества аксонов в предыдущих слоях
+                            foreach (Neuron axon in lstLstA[curLayerAxon]) { //перебор всех аксонов текущего слоя.                            
+                                if (axon.References.Count > 0) { //если есть дендриты
+                                    for (int i = 0; i < axon.References[0].Leaves.Count; i++) {  //от нуля до количества аксонов в предыдущих слоях
                                         // The first pass for a vector uses no momentum term; later
                                         // passes add alfa times the previous delta, for example
                                         // norm 0.1, sigma 0.5, output 1, alfa 0.9 and an old delta
                                         // 0.02 give 0.05 + 0.018 = 0.068.
                                         if (count == 0) { //первыя итерация для вектора
-                                            closeA.References[0].SetDelta(i, norm * lstLstA[curLayerAxon + 1][i].sigma * closeA.output);
+                                            axon.References[0].SetDelta(i, norm * lstLstA[curLayerAxon + 1][i].sigma * axon.output);
                                         } else { //нефёрвые итерации
-                                            closeA.References[0].SetDelta(i, norm * lstLstA[curLayerAxon + 1][i].sigma * closeA.output + alfa * closeA.References[0].Delta(i));
+                                            axon.References[0].SetDelta(i, norm * lstLstA[curLayerAxon + 1][i].sigma * axon.output + alfa * axon.References[0].Delta(i));
                                         }
                                         // The delta just stored is added to the weight and is also
                                         // kept as the momentum term for the next pass.
-                                        closeA.References[0].AddWeight(i, closeA.References[0].Delta(i));  //корректирем веса
+                                        axon.References[0].AddWeight(i, axon.References[0].Delta(i));  //корректирем веса
                                     }
                                 }
                             }
@@ -106,30 +106,30 @@ public partial class TORRORIO {
             }
         }
         //------ Learn SRN ------------------------
-        private void LearnSRN(TreeNode CLeaningSet, TreeNode Cnn) {
-            LearnSteps(CLeaningSet, Cnn, true);
+        private void LearnSRN(TreeNode CLearningSet, TreeNode Cnn) {
+            LearnSteps(CLearningSet, Cnn, true);
         }
         //------ Learn RMLP -----------------------
-        private void LearnRMLP(TreeNode CLeaningSet, TreeNode Cnn) {
-            LearnSteps(CLeaningSet, Cnn, true);
+        private void LearnRMLP(TreeNode CLearningSet, TreeNode Cnn) {
+            LearnSteps(CLearningSet, Cnn, true);
         }
         //------ Learn CNV ------------------------
-        private void LearnCNV(TreeNode CLeaningSet, TreeNode Cnn) {
-            LearnSteps(CLeaningSet, Cnn, false);
+        private void LearnCNV(TreeNode CLearningSet, TreeNode Cnn) {
+            LearnSteps(CLearningSet, Cnn, false);
         }
         // Back-propagation as in LearnFFN over the links that RunStep uses: full links, the shared
         // kernels of convolution layers (a kernel's correction summed over all the neurons of its
         // map) and, in a recurrent net, the context taken as extra inputs of its hidden layers, one
         // step back. The vectors are a sequence in their order; the context starts at 0 on each pass
         // and is left at 0 for the next run.
-        private void LearnSteps(TreeNode CLeaningSet, TreeNode Cnn, bool recurrent) {
-            int epoch = Convert.ToInt32(CLeaningSet.Text("epoch")); // количество эпох
-            float norm = TreeNode.ToSingle(CLeaningSet.Text("norm")); // норма обучения
-            float converge = TreeNode.ToSingle(CLeaningSet.Text("converge")); // порог сходимости
-            float alfa = TreeNode.ToSingle(CLeaningSet.Text("alfa")); // инерционность
-            int maxCount = Convert.ToInt32(CLeaningSet.Text("maxCount")); // количество итераций на один вектор на эпоху
-            List<List<float>> vectorInput = GetLstVectorFloat(CLeaningSet.Content("Input", "LstV"));
-            List<List<float>> vectorOutput = GetLstVectorFloat(CLeaningSet.Content("Output", "LstV"));
+        private void LearnSteps(TreeNode CLearningSet, TreeNode Cnn, bool recurrent) {
+            int epoch = Convert.ToInt32(CLearningSet.Text("epoch")); // количество эпох
+            float norm = TreeNode.ToSingle(CLearningSet.Text("norm")); // норма обучения
+            float converge = TreeNode.ToSingle(CLearningSet.Text("converge")); // порог сходимости
+            float alfa = TreeNode.ToSingle(CLearningSet.Text("alfa")); // инерционность
+            int maxCount = Convert.ToInt32(CLearningSet.Text("maxCount")); // количество итераций на один вектор на эпоху
+            List<List<float>> vectorInput = GetLstVectorFloat(CLearningSet.Content("Input", "LstV"));
+            List<List<float>> vectorOutput = GetLstVectorFloat(CLearningSet.Content("Output", "LstV"));
             List<string> lstThreshold = new List<string>();
             List<List<Neuron>> lstLstA = new List<List<Neuron>>();
             Layers(Cnn, lstThreshold, lstLstA);
@@ -179,15 +179,15 @@ public partial class TORRORIO {
                                     for (int e = 0; e < kernel.Value.Length; e++)
                                         Correct(kernel.Key, e, norm * kernel.Value[e], alfa, count == 0);
                             } else {
-                                foreach (Neuron closeA in lstLstA[layer])
+                                foreach (Neuron axon in lstLstA[layer])
                                     for (int i = 0; i < next.Count; i++)
-                                        Correct(closeA.References[0], i, norm * next[i].sigma * closeA.output, alfa, count == 0);
+                                        Correct(axon.References[0], i, norm * next[i].sigma * axon.output, alfa, count == 0);
                             }
                             if (recurrent)
-                                foreach (Neuron closeA in next)
-                                    if (closeA.References.Count > 1)
+                                foreach (Neuron axon in next)
+                                    if (axon.References.Count > 1)
                                         for (int k = 0; k < next.Count; k++)
-                                            Correct(closeA.References[1], k, norm * closeA.sigma * next[k].Temperature, alfa, count == 0);
+                                            Correct(axon.References[1], k, norm * axon.sigma * next[k].Temperature, alfa, count == 0);
                         }
                         if (end)
                             break;
@@ -205,12 +205,12 @@ public partial class TORRORIO {
             R.AddWeight(i, R.Delta(i));
         }
         //------ Learn RBF ------------------------
-        private void LearnRBF(TreeNode CLeaningSet, TreeNode Cnn) {
-            int epoch = Convert.ToInt32(CLeaningSet.Text("epoch")); // количество эпох
-            float norm = TreeNode.ToSingle(CLeaningSet.Text("norm")); // норма обучения
-            float converge = TreeNode.ToSingle(CLeaningSet.Text("converge")); // порог сходимости
-            List<List<float>> vectorInput = GetLstVectorFloat(CLeaningSet.Content("Input", "LstV"));
-            List<List<float>> vectorOutput = GetLstVectorFloat(CLeaningSet.Content("Output", "LstV"));
+        private void LearnRBF(TreeNode CLearningSet, TreeNode Cnn) {
+            int epoch = Convert.ToInt32(CLearningSet.Text("epoch")); // количество эпох
+            float norm = TreeNode.ToSingle(CLearningSet.Text("norm")); // норма обучения
+            float converge = TreeNode.ToSingle(CLearningSet.Text("converge")); // порог сходимости
+            List<List<float>> vectorInput = GetLstVectorFloat(CLearningSet.Content("Input", "LstV"));
+            List<List<float>> vectorOutput = GetLstVectorFloat(CLearningSet.Content("Output", "LstV"));
             List<string> lstThreshold = new List<string>();
             List<List<Neuron>> lstLstA = new List<List<Neuron>>();
             Layers(Cnn, lstThreshold, lstLstA);
@@ -245,21 +245,21 @@ public partial class TORRORIO {
             }
         }
         //------ Learn SOFM -----------------------
-        private void LearnSOFM(TreeNode CLeaningSet, TreeNode Cnn) {
-            LearnMap(CLeaningSet, Cnn, false);
+        private void LearnSOFM(TreeNode CLearningSet, TreeNode Cnn) {
+            LearnMap(CLearningSet, Cnn, false);
         }
         //------ Learn SOFMG ----------------------
-        private void LearnSOFMG(TreeNode CLeaningSet, TreeNode Cnn) {
-            LearnMap(CLeaningSet, Cnn, true);
+        private void LearnSOFMG(TreeNode CLearningSet, TreeNode Cnn) {
+            LearnMap(CLearningSet, Cnn, true);
         }
         // Over epoch passes the rate falls from norm and the radius from half the grid's larger side
         // toward 0. For each vector the winner and its neighbours on the grid (neuron j at column
         // j % width, row j / width) move their weights toward the input: within the radius by the
         // rate (SOFM), or all by the rate times exp(-d²/(2r²)) (SOFMG, gaussian).
-        private void LearnMap(TreeNode CLeaningSet, TreeNode Cnn, bool gaussian) {
-            int epoch = Convert.ToInt32(CLeaningSet.Text("epoch"));
-            float norm = TreeNode.ToSingle(CLeaningSet.Text("norm"));
-            List<List<float>> vectorInput = GetLstVectorFloat(CLeaningSet.Content("Input", "LstV"));
+        private void LearnMap(TreeNode CLearningSet, TreeNode Cnn, bool gaussian) {
+            int epoch = Convert.ToInt32(CLearningSet.Text("epoch"));
+            float norm = TreeNode.ToSingle(CLearningSet.Text("norm"));
+            List<List<float>> vectorInput = GetLstVectorFloat(CLearningSet.Content("Input", "LstV"));
             List<int> grid = GetWHDConfig(Cnn.text, 1);
             int width = grid[0];
             string threshold = GetThresholdConfig(GetLayerConfig(Cnn.text, 0));

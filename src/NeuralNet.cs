@@ -71,8 +71,8 @@ public partial class TORRORIO
 		public TreeNode GetLstLayer()
 		{
 			TreeNode Clayer=new TreeNode(){text=Config,Kind="LstLayer"};
-			TreeNode Cneuron=netStore.GetLstLayer();
-			for(int i=0;i<Cneuron.LstC.Count;i++) {Clayer.Child=new TreeNode(){text=i.ToString(),Kind="Layer"};}
+			TreeNode Clayers=netStore.GetLstLayer();
+			for(int i=0;i<Clayers.LstC.Count;i++) {Clayer.Child=new TreeNode(){text=i.ToString(),Kind="Layer"};}
 			return Clayer;
 		}
 		// NN=>Layer=>LstNeuron
@@ -93,16 +93,16 @@ public partial class TORRORIO
 		// NN=>Layer=>LstLstRelation
 		public TreeNode GetLstLstRelation(int layer,int neuron)
 		{
-			TreeNode Clstar=new TreeNode(){text=neuron.ToString(),Kind="LstLstRelation",Theme=layer.ToString()};
+			TreeNode ClstLstRelation=new TreeNode(){text=neuron.ToString(),Kind="LstLstRelation",Theme=layer.ToString()};
 			TreeNode Cneuron=netStore.GetLstR(netStore.GetLstA(netStore.GetLstC(0).LstC[layer].Id).LstA[neuron].Position2);
 			for(int i_relation=0;i_relation<Cneuron.LstR.Count;i_relation++)
 			{
-				TreeNode Clar=new TreeNode(){text=i_relation.ToString(),Kind="LstRelation",Theme=neuron.ToString(),Label2=layer.ToString()};
+				TreeNode ClstRelation=new TreeNode(){text=i_relation.ToString(),Kind="LstRelation",Theme=neuron.ToString(),Label2=layer.ToString()};
 				TreeNode Clst=netStore.GetLstL(Cneuron.LstR[i_relation].Position4);
-				for(int i=0;i<Clst.LstL.Count;i++){TreeNode Cr=new TreeNode(){text=i.ToString(),Kind="Relation",Key2=i_relation.ToString(),Theme=neuron.ToString(),Label2=layer.ToString()};Cr.Text(TORRORIO.TreeNode.FromSingle(Clst.LstL[i].weight),"weight");Cr.Text(TORRORIO.TreeNode.FromSingle(Clst.LstL[i].delta),"delta");Clar.Child=Cr;}
-				Clstar.Child=Clar;
+				for(int i=0;i<Clst.LstL.Count;i++){TreeNode Cr=new TreeNode(){text=i.ToString(),Kind="Relation",Key2=i_relation.ToString(),Theme=neuron.ToString(),Label2=layer.ToString()};Cr.Text(TORRORIO.TreeNode.FromSingle(Clst.LstL[i].weight),"weight");Cr.Text(TORRORIO.TreeNode.FromSingle(Clst.LstL[i].delta),"delta");ClstRelation.Child=Cr;}
+				ClstLstRelation.Child=ClstRelation;
 			}
-			return Clstar;
+			return ClstLstRelation;
 		}
 
 		// *** NN ***
@@ -479,7 +479,7 @@ foreach(TreeNode.Neuron aa in next){aa.output=Threshold(aa.input,LstThreshold[m+
 for(int m=1;m<LstLstAneuron.Count-1;m++){foreach(TreeNode.Neuron aa in LstLstAneuron[m]){if(aa.References.Count>1){aa.Temperature=keep?aa.output:0;}}}
 }		
 		
-public void Learn(TreeNode CLeaningSet)
+public void Learn(TreeNode CLearningSet)
 {
 try
 {
@@ -487,23 +487,23 @@ string typeNN=TypeNN;
 TreeNode Cnn=netStore.ReadTree();
 switch(typeNN)
 {
-case "AM":	LearnAM(CLeaningSet,Cnn);	break;
-case "BAM":	LearnBAM(CLeaningSet,Cnn);	break;
-case "FFN":	LearnFFN(CLeaningSet,Cnn);	break;
-case "RBF":	LearnRBF(CLeaningSet,Cnn);	break;
-case "SRN":	LearnSRN(CLeaningSet,Cnn);	break;
-case "RMLP":	LearnRMLP(CLeaningSet,Cnn);	break;
-case "CNV":	LearnCNV(CLeaningSet,Cnn);	break;
-case "SOFM":	LearnSOFM(CLeaningSet,Cnn);	break;
-case "SOFMG":	LearnSOFMG(CLeaningSet,Cnn);	break;
+case "AM":	LearnAM(CLearningSet,Cnn);	break;
+case "BAM":	LearnBAM(CLearningSet,Cnn);	break;
+case "FFN":	LearnFFN(CLearningSet,Cnn);	break;
+case "RBF":	LearnRBF(CLearningSet,Cnn);	break;
+case "SRN":	LearnSRN(CLearningSet,Cnn);	break;
+case "RMLP":	LearnRMLP(CLearningSet,Cnn);	break;
+case "CNV":	LearnCNV(CLearningSet,Cnn);	break;
+case "SOFM":	LearnSOFM(CLearningSet,Cnn);	break;
+case "SOFMG":	LearnSOFMG(CLearningSet,Cnn);	break;
 default:		throw new Exception("Error default:typeNN="+typeNN);
 }
 netStore=new AttributeReader(Cnn,modeNN);
 }catch(Exception ee){throw new Exception("Error NN.Learning "+ee.Message);}
 }		
-		void LearnAM(TreeNode CLeaningSet,TreeNode Cnn)
+		void LearnAM(TreeNode CLearningSet,TreeNode Cnn)
 {
-List<List<float>> LstLstVectorInput=GetLstVectorFloat(CLeaningSet.Content("Input","LstV"));
+List<List<float>> LstLstVectorInput=GetLstVectorFloat(CLearningSet.Content("Input","LstV"));
 foreach(List<float> lstVectorInput in LstLstVectorInput){ToAMVector(lstVectorInput);}
 string threshold=GetThresholdConfig(GetLayerConfig(Cnn.text,0));
 for(int v=0;v<LstLstVectorInput.Count;v++)
@@ -524,11 +524,11 @@ count++;
 }
 }
 }
-		void LearnBAM(TreeNode CLeaningSet,TreeNode Cnn)
+		void LearnBAM(TreeNode CLearningSet,TreeNode Cnn)
 {
-List<List<float>> LstLstVectorInput=GetLstVectorFloat(CLeaningSet.Content("Input","LstV"));
+List<List<float>> LstLstVectorInput=GetLstVectorFloat(CLearningSet.Content("Input","LstV"));
 foreach(List<float> lstVectorInput in LstLstVectorInput){ToAMVector(lstVectorInput);}
-List<List<float>> LstLstVectorOutput=GetLstVectorFloat(CLeaningSet.Content("Output","LstV"));
+List<List<float>> LstLstVectorOutput=GetLstVectorFloat(CLearningSet.Content("Output","LstV"));
 foreach(List<float> lstVectorOutput in LstLstVectorOutput){ToAMVector(lstVectorOutput);}
 string threshold1=GetThresholdConfig(GetLayerConfig(Cnn.text,0));
 string threshold2=GetThresholdConfig(GetLayerConfig(Cnn.text,1));
