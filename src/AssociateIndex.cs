@@ -640,38 +640,38 @@ public partial class TORRORIO{
 						LstPosPos.Add(a.Position2);
 						return LstPosPos;
 					}
-					byte[] associate_2=new byte[associate.Length-1];
-					for(int i=0; i<associate_2.Length; i++)
-						associate_2[i]=associate[i+1];
-					return _SearchAssociateLstPos(a.Position2, associate_2, ckb);
+					byte[] associate_rest=new byte[associate.Length-1];
+					for(int i=0; i<associate_rest.Length; i++)
+						associate_rest[i]=associate[i+1];
+					return _SearchAssociateLstPos(a.Position2, associate_rest, ckb);
 				}
 			// Raw edges hold several bytes. The short read exposes only the first byte, so the
 			// full value is read again before it is compared as a prefix.
 			foreach(TreeNode.RawAttribute r in ckb.GetLstRshort(p).LstR)
 				if( (r.Value as byte[])[0]==associate[0] ){
 					TreeNode.RawAttribute R=(TreeNode.RawAttribute)ckb.ReadAttr(r.Position4);
-					byte[] r_r=R.Value as byte[];
+					byte[] rBytes=R.Value as byte[];
 					// A raw value longer than the remaining key can never match here, so a key
 					// that ends inside a raw edge is reported as not found.
-					if( r_r.Length<=associate.Length ){
+					if( rBytes.Length<=associate.Length ){
 						bool prefixMatches=true;
-						for(int i=0; i<r_r.Length; i++)
-							if( associate[i]!=r_r[i] ){
+						for(int i=0; i<rBytes.Length; i++)
+							if( associate[i]!=rBytes[i] ){
 								prefixMatches=false;
 								break;
 							}
 						if(!prefixMatches)
 							continue;
-						if( r_r.Length==associate.Length ){
+						if( rBytes.Length==associate.Length ){
 							List<long> LstPosPos=new List<long>();
 							LstPosPos.Add(p);
 							LstPosPos.Add(R.Position4);
 							return LstPosPos;
 						}
-						byte[] associate_new=new byte[associate.Length-r_r.Length];
-						for(int i=0; i<associate_new.Length; i++)
-							associate_new[i]=associate[i+r_r.Length];
-						return _SearchAssociateLstPos(R.Position4, associate_new, ckb);
+						byte[] associate_rest=new byte[associate.Length-rBytes.Length];
+						for(int i=0; i<associate_rest.Length; i++)
+							associate_rest[i]=associate[i+rBytes.Length];
+						return _SearchAssociateLstPos(R.Position4, associate_rest, ckb);
 					}
 				}
 			List<long> LstPosNotFind=new List<long>();

@@ -36,26 +36,26 @@ public partial class TORRORIO
 				CRCC.Child = new TORRORIO.TreeNode { text = CRCC.Key2, Kind = "Key" };
 				CRCC.Child = new TORRORIO.TreeNode { text = CRCC.Label2, Kind = "Length" };
 				CRCC.Child = new TORRORIO.TreeNode { text = null, Kind = "LstMode" };
-				TORRORIO.TreeNode CRCC1 =
+				TORRORIO.TreeNode CCrypt =
 					new TORRORIO.TreeNode
 					{
 						text = ((TORRORIO.TreeNode)Blocks.ReadAttrWithout_b(_PositionCrypt(Blocks))).text,
 						Kind = "Crypt"
 					};
-				CRCC1.Child = new TORRORIO.TreeNode { text = _PositionCrypt(Blocks).ToString(), Kind = "PositionCrypt" };
-				CRCC1.Child = new TORRORIO.TreeNode { text = TORRORIO.TreeNode.FormattedNumber(Blocks.Len(_PositionCrypt(Blocks))), Kind = "LenCrypt" };
+				CCrypt.Child = new TORRORIO.TreeNode { text = _PositionCrypt(Blocks).ToString(), Kind = "PositionCrypt" };
+				CCrypt.Child = new TORRORIO.TreeNode { text = TORRORIO.TreeNode.FormattedNumber(Blocks.Len(_PositionCrypt(Blocks))), Kind = "LenCrypt" };
 				// Modes are shown as four-digit hex, for example mode 5 becomes "0005"; each
 				// section's mode is also appended to the root's LstMode text.
-				string sModeCrypt = System.Convert.ToString((int)Blocks.GetMode(), 16).PadLeft(4, '0');
-				CRCC1.Child = new TORRORIO.TreeNode { text = sModeCrypt, Kind = "ModeCrypt" };
+				string sModeCrypt = System.Convert.ToString(Blocks.GetMode(), 16).PadLeft(4, '0');
+				CCrypt.Child = new TORRORIO.TreeNode { text = sModeCrypt, Kind = "ModeCrypt" };
 				CRCC.Content("LstMode").text += sModeCrypt + " ";
-				CRCC.Child = CRCC1;
-				TORRORIO.TreeNode CCrypt = Blocks.GetLstShort(_PositionCrypt(Blocks));
+				CRCC.Child = CCrypt;
+				TORRORIO.TreeNode CLstCrypt = Blocks.GetLstShort(_PositionCrypt(Blocks));
 				TORRORIO.TreeNode CMapCrypt = null;
-				if (CCrypt.LstR.Count > 0)
+				if (CLstCrypt.LstR.Count > 0)
 				{
 					CMapCrypt = new TORRORIO.TreeNode { Kind = "MapCrypt" };
-					foreach (TORRORIO.TreeNode.RawAttribute R in CCrypt.LstR)
+					foreach (TORRORIO.TreeNode.RawAttribute R in CLstCrypt.LstR)
 					{
 						string base16 = null;
 						if (R.Value is byte[])
@@ -71,13 +71,13 @@ public partial class TORRORIO
 						CMapCrypt.Child = new TORRORIO.TreeNode { text = base16, Kind = "R", Theme = Blocks.Len(R.Position4).ToString() };
 					}
 				}
-				if (CCrypt.LstC.Count > 0)
+				if (CLstCrypt.LstC.Count > 0)
 				{
 					if (CMapCrypt == null)
 					{
 						CMapCrypt = new TORRORIO.TreeNode { Kind = "MapCrypt" };
 					}
-					foreach (TORRORIO.TreeNode C in CCrypt.LstC)
+					foreach (TORRORIO.TreeNode C in CLstCrypt.LstC)
 					{
 						CMapCrypt.Child = new TORRORIO.TreeNode { text = System.Convert.ToString(C.Data[0], 16), Kind = "C", Theme = Blocks.Len(C.Id).ToString() };
 					}
@@ -86,13 +86,13 @@ public partial class TORRORIO
 				{
 					// The map node is attached only when the Crypt list has at least one R or C
 					// entry.
-					CRCC1.Child = CMapCrypt.SortLstC();
+					CCrypt.Child = CMapCrypt.SortLstC();
 				}
 				TORRORIO.TreeNode CXYId =
 					new TORRORIO.TreeNode { text = ((TORRORIO.TreeNode)Blocks.ReadAttrWithout_b(_PositionXYId(Blocks))).text, Kind = "XYId" };
 				CXYId.Child = new TORRORIO.TreeNode { text = _PositionXYId(Blocks).ToString(), Kind = "PositionXYId" };
 				CXYId.Child = new TORRORIO.TreeNode { text = TORRORIO.TreeNode.FormattedNumber(Blocks.Len(_PositionXYId(Blocks))), Kind = "LenXYId" };
-				string sModeXYId = System.Convert.ToString((int)new TORRORIO.AttributeReader(_GetXYId(Blocks)).GetMode(), 16).PadLeft(4, '0');
+				string sModeXYId = System.Convert.ToString(new TORRORIO.AttributeReader(_GetXYId(Blocks)).GetMode(), 16).PadLeft(4, '0');
 				CXYId.Child = new TORRORIO.TreeNode { text = sModeXYId, Kind = "ModeXYId" };
 				CRCC.Content("LstMode").text += sModeXYId + " ";
 				CRCC.Child = CXYId;
@@ -104,7 +104,7 @@ public partial class TORRORIO
 					};
 				CIdPos.Child = new TORRORIO.TreeNode { text = _PositionIdPos(Blocks).ToString(), Kind = "PositionIdPos" };
 				CIdPos.Child = new TORRORIO.TreeNode { text = TORRORIO.TreeNode.FormattedNumber(Blocks.Len(_PositionIdPos(Blocks))), Kind = "LenIdPos" };
-				string sModeIdPos = System.Convert.ToString((int)new TORRORIO.AttributeReader(_GetIdPos(Blocks)).GetMode(), 16).PadLeft(4, '0');
+				string sModeIdPos = System.Convert.ToString(new TORRORIO.AttributeReader(_GetIdPos(Blocks)).GetMode(), 16).PadLeft(4, '0');
 				CIdPos.Child = new TORRORIO.TreeNode { text = sModeIdPos, Kind = "ModeIdPos" };
 				CRCC.Content("LstMode").text += sModeIdPos + " ";
 				CRCC.Child = CIdPos;
@@ -116,7 +116,7 @@ public partial class TORRORIO
 					};
 				CAssociate.Child = new TORRORIO.TreeNode { text = _PositionAssociate(Blocks).ToString(), Kind = "PositionAssociate" };
 				CAssociate.Child = new TORRORIO.TreeNode { text = TORRORIO.TreeNode.FormattedNumber(Blocks.Len(_PositionAssociate(Blocks))), Kind = "LenAssociate" };
-				string sModeAssociate = System.Convert.ToString((int)new TORRORIO.AttributeReader(_GetAssociate(Blocks)).GetMode(), 16).PadLeft(4, '0');
+				string sModeAssociate = System.Convert.ToString(new TORRORIO.AttributeReader(_GetAssociate(Blocks)).GetMode(), 16).PadLeft(4, '0');
 				CAssociate.Child = new TORRORIO.TreeNode { text = sModeAssociate, Kind = "ModeAssociate" };
 				CAssociate.Child = _CountL_Associate(this);
 				// The Associate mode is appended last, with no trailing space, so LstMode reads

@@ -673,51 +673,51 @@ public partial class TORRORIO
             List<long> LstPos = ckb.GetLstPosRA(p);
             long pOld = -1;
             int i = 0;
-            foreach (long p2 in LstPos)
+            foreach (long pos in LstPos)
             {   // ne prends que les attributs r (GetLstR) les plus courts possibles
-                if (p2 == pSearch)
+                if (pos == pSearch)
                 {
-                    object obj = ckb.ReadAttr(p2);
-                    if (obj is TreeNode.RawAttribute)
+                    object record = ckb.ReadAttr(pos);
+                    if (record is TreeNode.RawAttribute)
                     {
-                        LstByte.AddRange((obj as TreeNode.RawAttribute).Value as byte[]);
+                        LstByte.AddRange((record as TreeNode.RawAttribute).Value as byte[]);
                     }
                     else
-                    {   // attr tpye AA
-                        LstByte.Add((byte)(obj as TreeNode.Neuron).Value);
+                    {   // attr type AA
+                        LstByte.Add((byte)(record as TreeNode.Neuron).Value);
                     }
                     return LstByte.ToArray();
                 }
-                if (p2 > pSearch)
+                if (pos > pSearch)
                 {   // on remonte
                     // pSearch is below the first position, so it is not under p.
                     if (pOld == -1) return null;
-                    object obj = ckb.ReadAttr(pOld);
-                    if (obj is TreeNode.RawAttribute)
+                    object record = ckb.ReadAttr(pOld);
+                    if (record is TreeNode.RawAttribute)
                     {
-                        LstByte.AddRange((obj as TreeNode.RawAttribute).Value as byte[]);
+                        LstByte.AddRange((record as TreeNode.RawAttribute).Value as byte[]);
                     }
                     else
-                    {   // attr tpye AA
-                        LstByte.Add((byte)(obj as TreeNode.Neuron).Value);
+                    {   // attr type AA
+                        LstByte.Add((byte)(record as TreeNode.Neuron).Value);
                     }
                     return _SearchByPos(pOld, pSearch, LstByte, ckb);
                 }
                 // i counts the positions seen, so this branch runs only on the last position.
                 if (LstPos.Count == ++i)
                 {   // on descend
-                    object obj = ckb.ReadAttr(p2);
-                    if (obj is TreeNode.RawAttribute)
+                    object record = ckb.ReadAttr(pos);
+                    if (record is TreeNode.RawAttribute)
                     {
-                        LstByte.AddRange((obj as TreeNode.RawAttribute).Value as byte[]);
+                        LstByte.AddRange((record as TreeNode.RawAttribute).Value as byte[]);
                     }
                     else
-                    {   // attr tpye AA
-                        LstByte.Add((byte)(obj as TreeNode.Neuron).Value);
+                    {   // attr type AA
+                        LstByte.Add((byte)(record as TreeNode.Neuron).Value);
                     }
-                    return _SearchByPos(p2, pSearch, LstByte, ckb);
+                    return _SearchByPos(pos, pSearch, LstByte, ckb);
                 }
-                pOld = p2;
+                pOld = pos;
             }
             return null;
         }        

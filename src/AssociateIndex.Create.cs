@@ -12,28 +12,20 @@ public partial class TORRORIO
 static List<TreeNode.ListNode> SplitIdsByWidth(List<Int64> LstId)
 {
 List<TreeNode.ListNode> LstL=new List<TreeNode.ListNode>();
-List<byte>   ccUInt8=new List<byte>();
-List<UInt16> ccUInt16=new List<UInt16>();
-List<UInt32> ccUInt32=new List<UInt32>();
-List<UInt64> ccUInt64=new List<UInt64>();
+List<byte>   bucketUInt8=new List<byte>();
+List<UInt16> bucketUInt16=new List<UInt16>();
+List<UInt32> bucketUInt32=new List<UInt32>();
+List<UInt64> bucketUInt64=new List<UInt64>();
 // Ids are bucketed by the smallest unsigned width that holds them: 200 goes to the byte list, 300
 // to UInt16, 70000 to UInt32, anything above 0xffffffff to UInt64. Negative ids compare below
 // 0xff, so they land in the byte bucket after truncation.
-foreach(Int64 i in LstId) {if(i<=0xff){ccUInt8.Add((byte)i);}else if(i<=0xffff){ccUInt16.Add((UInt16)i);}else if(i<=0xffffffff){ccUInt32.Add((UInt32)i);}else{ccUInt64.Add((UInt64)i);}}
-List<byte> lstUInt8=new List<byte>();
-foreach(byte   i in ccUInt8)  {lstUInt8 .Add(i);}
+foreach(Int64 i in LstId) {if(i<=0xff){bucketUInt8.Add((byte)i);}else if(i<=0xffff){bucketUInt16.Add((UInt16)i);}else if(i<=0xffffffff){bucketUInt32.Add((UInt32)i);}else{bucketUInt64.Add((UInt64)i);}}
 // A list node is added only for a width that has at least one id, so the result holds zero to four
 // nodes, always in byte, UInt16, UInt32, UInt64 order.
-if(lstUInt8 .Count>0){LstL.Add(new TreeNode.ListNode(){Payload=new List<byte>  (lstUInt8 .ToArray())});}
-List<UInt16> lstUInt16=new List<UInt16>();
-foreach(UInt16 i in ccUInt16) {lstUInt16.Add(i);}
-if(lstUInt16.Count>0){LstL.Add(new TreeNode.ListNode(){Payload=new List<UInt16>(lstUInt16.ToArray())});}
-List<UInt32> lstUInt32=new List<UInt32>();
-foreach(UInt32 i in ccUInt32) {lstUInt32.Add(i);}
-if(lstUInt32.Count>0){LstL.Add(new TreeNode.ListNode(){Payload=new List<UInt32>(lstUInt32.ToArray())});}
-List<UInt64> lstUInt64=new List<UInt64>();
-foreach(UInt64 i in ccUInt64) {lstUInt64.Add(i);}
-if(lstUInt64.Count>0){LstL.Add(new TreeNode.ListNode(){Payload=new List<UInt64>(lstUInt64.ToArray())});}
+if(bucketUInt8.Count>0){LstL.Add(new TreeNode.ListNode(){Payload=bucketUInt8});}
+if(bucketUInt16.Count>0){LstL.Add(new TreeNode.ListNode(){Payload=bucketUInt16});}
+if(bucketUInt32.Count>0){LstL.Add(new TreeNode.ListNode(){Payload=bucketUInt32});}
+if(bucketUInt64.Count>0){LstL.Add(new TreeNode.ListNode(){Payload=bucketUInt64});}
 return LstL;
 }
 
