@@ -172,18 +172,18 @@ public partial class TORRORIO
             this.Set(new byte[] { ba[0], ba[1], ba[2] }, pos);
         }
 
-        public UInt32 Readuint()
+        public UInt32 ReadUInt32()
         {
             return BitConverter.ToUInt32(this.Read(4), 0);
         }
-        public UInt32 Getuint()
+        public UInt32 GetUInt32()
         {
             var p = Position;
             var ui = BitConverter.ToUInt32(this.Read(4), 0);
             Position = p;
             return ui;
         }
-        public UInt32 Getuint(long pos)
+        public UInt32 GetUInt32(long pos)
         {
             var p = Position;
             Position = pos;
@@ -191,15 +191,15 @@ public partial class TORRORIO
             Position = p;
             return ui;
         }
-        public void Writeuint(UInt32 u)
+        public void WriteUInt32(UInt32 u)
         {
             this.Write(BitConverter.GetBytes(u));
         }
-        public void Setuint(UInt32 u)
+        public void SetUInt32(UInt32 u)
         {
             this.Set(BitConverter.GetBytes(u));
         }
-        public void Setuint(UInt32 u, long pos)
+        public void SetUInt32(UInt32 u, long pos)
         {
             this.Set(BitConverter.GetBytes(u), pos);
         }
@@ -353,7 +353,7 @@ public partial class TORRORIO
         /// <summary>
         /// Reads an IEEE single-precision value from four bytes in machine byte order.
         /// </summary>
-        public float Readfloat()//4byte
+        public float ReadSingle()//4byte
         {
             return BitConverter.ToSingle(this.Read(4), 0);
         }

@@ -12,7 +12,7 @@ public partial class TORRORIO {
         private long ReadFieldLen(int code) {
             if (code == 1) return Stream.ReadByte();
             if (code == 2) return Stream.ReadUInt16();
-            if (code == 3) return (mode & 0xF00) == modeC11 ? Stream.ReadUInt24() : Stream.Readuint();
+            if (code == 3) return (mode & 0xF00) == modeC11 ? Stream.ReadUInt24() : Stream.ReadUInt32();
             return -1;
         }
         // Reads the flag byte at Position and moves past the fields before field n (0 text, 1 Kind,
@@ -84,7 +84,7 @@ public partial class TORRORIO {
             if (form == 2) return Stream.ReadByte();
             if (form == 3) return Stream.ReadUInt16();
             if (form == 4) return Stream.ReadUInt24();
-            if (form == 5) return Stream.Readuint();
+            if (form == 5) return Stream.ReadUInt32();
             if (form == 6) return (long)Stream.ReadUInt40();
             return -1;
         }
@@ -195,13 +195,13 @@ public partial class TORRORIO {
                 return;
             }
             if (lenMask == 0) throw new Exception("Error CKB.AddLen mode=" + Convert.ToString(mode, 16));
-            long low = width == 1 ? Stream.GetByte(p + 1) : width == 2 ? Stream.GetUInt16(p + 1) : width == 3 ? Stream.GetUInt24(p + 1) : Stream.Getuint(p + 1);
+            long low = width == 1 ? Stream.GetByte(p + 1) : width == 2 ? Stream.GetUInt16(p + 1) : width == 3 ? Stream.GetUInt24(p + 1) : Stream.GetUInt32(p + 1);
             long len = (low | ((long)(c & lenMask) << shift)) + delta;
             Stream.SetByte((byte)(c & ~lenMask | (int)(len >> shift) & lenMask), p);
             if (width == 1) Stream.SetByte((byte)len, p + 1);
             else if (width == 2) Stream.SetUInt16((ushort)len, p + 1);
             else if (width == 3) Stream.SetUInt24((uint)len, p + 1);
-            else Stream.Setuint((uint)len, p + 1);
+            else Stream.SetUInt32((uint)len, p + 1);
         }
     }
 }

@@ -154,7 +154,7 @@ public partial class TORRORIO {
                         Stream.Write(text);
                     } else if (text.Length < 4294967296) {//32                        
                         tagA |= 0b_0000_0011;
-                        Stream.Writeuint((uint)text.Length);
+                        Stream.WriteUInt32((uint)text.Length);
                         Stream.Write(text);
                     } else throw new Exception("Error CKB.WriteReserveC(C) modeC12 too long lentext=" + text.Length);
                 }
@@ -199,7 +199,7 @@ public partial class TORRORIO {
                         Stream.WriteUInt16((ushort)lenb);
                     } else if (lenb < 4294967296) {//32
                         tagA |= 0b_1100_0000;
-                        Stream.Writeuint((uint)lenb);
+                        Stream.WriteUInt32((uint)lenb);
                     } else throw new Exception("Error CKB.WriteReserveC(C) modeC12 too long lenb=" + lenb);
                 }
                 // In this branch only the flag byte at p+1 is patched. The first byte stays as the
@@ -217,7 +217,7 @@ public partial class TORRORIO {
                 byte[] text = null;
                 // A 4-byte length placeholder, with the flag byte placeholder next, gives a 6-byte
                 // header.
-                Stream.Writeuint(0);//len -20
+                Stream.WriteUInt32(0);//len -20
                 Stream.WriteByte(0);//tagA //8 16 32//11 12 13 15//
                 byte tagA = 0;
                 if (C.text != null) {
@@ -232,7 +232,7 @@ public partial class TORRORIO {
                         Stream.Write(text);
                     } else if (text.Length < 4294967296) {//32
                         tagA |= 0b_0000_0011;
-                        Stream.Writeuint((uint)text.Length);
+                        Stream.WriteUInt32((uint)text.Length);
                         Stream.Write(text);
                     } else throw new Exception("Error CKB.ReserveC modeC15 too longtext=" + text.Length);
                 }
@@ -277,14 +277,14 @@ public partial class TORRORIO {
                         Stream.WriteUInt16((ushort)lenb);//-2
                     } else if (lenb < 4294967296) {//32
                         tagA |= 0b_1100_0000;
-                        Stream.Writeuint((uint)lenb);//-4
+                        Stream.WriteUInt32((uint)lenb);//-4
                     } else throw new Exception("Error CKB.ReserveC modeC15 too long lenb=" + lenb);
                 }
                 long lenTag = Stream.Position - p + lenb;
                 if (lenTag > 274877906943) throw new Exception("Error CKB.WriteReserveC(C) lenTag=" + lenTag);
                 // This header is 6 bytes: 32 low bits at p+1, bits 32..37 in bits 2..7 of the
                 // first byte, and flags at p+5. The limit 274877906943 is 2^38-1.
-                Stream.SetByte((byte)(lenTag >> 30 & 0b_1111_11_00 | 0b_10), p); Stream.Setuint((uint)lenTag, p + 1); Stream.SetByte(tagA, p + 5);
+                Stream.SetByte((byte)(lenTag >> 30 & 0b_1111_11_00 | 0b_10), p); Stream.SetUInt32((uint)lenTag, p + 1); Stream.SetByte(tagA, p + 5);
             } else throw new Exception("Error CKB.WriteReserveC(C) mode=" + Convert.ToString(this.mode, 16));
             // Id is the stream offset of the record's first byte. Add and the patch calls work
             // with positions of this kind.
@@ -463,7 +463,7 @@ public partial class TORRORIO {
                         Stream.Write(text);
                     } else {
                         tagA |= 0b_0000_0011;
-                        Stream.Writeuint((uint)text.Length);
+                        Stream.WriteUInt32((uint)text.Length);
                         Stream.Write(text);
                     }
                 }
@@ -511,7 +511,7 @@ public partial class TORRORIO {
                         Stream.Write(text);
                     } else {//32
                         tagA |= 0b_1100_0000;
-                        Stream.Writeuint((uint)text.Length);
+                        Stream.WriteUInt32((uint)text.Length);
                         Stream.Write(text);
                     }
                 }
@@ -538,7 +538,7 @@ public partial class TORRORIO {
                 byte[] text = null;
                 // The 32-bit placeholder holds the low bits of the length. Bits 32..37 are packed
                 // into the first byte at the end.
-                Stream.Writeuint(0);//len -20
+                Stream.WriteUInt32(0);//len -20
                 Stream.WriteByte(0);//tagA //8 16 32//11 12 13 15//
                 byte tagA = 0;
                 if (C.text != null) {
@@ -553,7 +553,7 @@ public partial class TORRORIO {
                         Stream.Write(text);
                     } else {//32
                         tagA |= 0b_0000_0011;
-                        Stream.Writeuint((uint)text.Length);
+                        Stream.WriteUInt32((uint)text.Length);
                         Stream.Write(text);
                     }
                 }
@@ -601,7 +601,7 @@ public partial class TORRORIO {
                         Stream.Write(text);
                     } else {//32
                         tagA |= 0b_1100_0000;
-                        Stream.Writeuint((uint)text.Length);//-4
+                        Stream.WriteUInt32((uint)text.Length);//-4
                         Stream.Write(text);
                     }
                 }
@@ -613,7 +613,7 @@ public partial class TORRORIO {
                 // and the upper 6 bits go in the first byte.
                 long lenTag = Stream.Position - p;
                 if (lenTag > 274877906943) throw new Exception("Error CKB.Write(C) lenTag=" + lenTag);
-                Stream.SetByte((byte)(lenTag >> 30 & 0b_1111_11_00 | 0b_10), p); Stream.Setuint((uint)lenTag, p + 1); Stream.SetByte(tagA, p + 5);
+                Stream.SetByte((byte)(lenTag >> 30 & 0b_1111_11_00 | 0b_10), p); Stream.SetUInt32((uint)lenTag, p + 1); Stream.SetByte(tagA, p + 5);
             } else throw new Exception("Error CKB.Write(C) mode=" + Convert.ToString(mode, 16));
             // Id is set only after the whole subtree is written. Every child already has its own
             // offset by this point.

@@ -11,7 +11,7 @@ public partial class TORRORIO
         /// Peeks 4 bytes at the current Position and then restores it, so repeated calls return the
         /// same value. The bytes are decoded in BitConverter's platform byte order.
         /// </summary>
-        public float Getfloat()
+        public float GetSingle()
         {
             long pos = Position;
             float f = BitConverter.ToSingle(Read(4),0);
@@ -22,7 +22,7 @@ public partial class TORRORIO
         /// Reads 4 bytes at the absolute offset pos, then puts the caller's Position back. The
         /// caller's cursor is unchanged after the call.
         /// </summary>
-        public float Getfloat(long pos)
+        public float GetSingle(long pos)
         {
             long pos_string = Position;
             Position = pos;
@@ -33,15 +33,15 @@ public partial class TORRORIO
         /// <summary>
         /// Writes the 4 bytes of f and advances Position by 4.
         /// </summary>
-        public void Writefloat(float f)
+        public void WriteSingle(float f)
         {
             Write(BitConverter.GetBytes(f));
         }
-        public void Setfloat(float f)
+        public void SetSingle(float f)
         {
             Set(BitConverter.GetBytes(f));
         }
-        public void Setfloat(float f, long pos)
+        public void SetSingle(float f, long pos)
         {
             Set(BitConverter.GetBytes(f),pos);
         }
@@ -80,7 +80,7 @@ public partial class TORRORIO
         {
             Write(BitConverter.GetBytes(d));
         }
-        public void SetUDouble(double d)
+        public void SetDouble(double d)
         {
             Set(BitConverter.GetBytes(d));
         }

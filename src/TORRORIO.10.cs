@@ -693,7 +693,7 @@ public partial class TORRORIO
                                     }
                                     else
                                     {
-                                        Stream.Writeuint(l[i]);
+                                        Stream.WriteUInt32(l[i]);
                                         TreeNode.WriteDBit(HasByte, i, (byte)3);
                                     }
                                 }
@@ -705,7 +705,7 @@ public partial class TORRORIO
                                 {
                                     // One or two values are always written as four bytes each with
                                     // no bitmap.
-                                    Stream.Writeuint(l[i]);
+                                    Stream.WriteUInt32(l[i]);
                                 }
                         }
                         else
@@ -744,7 +744,7 @@ public partial class TORRORIO
                         {
                             for (int i = 0; i < len; i++)
                             {
-                                Stream.Writeuint(l[i]);
+                                Stream.WriteUInt32(l[i]);
                             }
                         }
                         else
@@ -791,7 +791,7 @@ public partial class TORRORIO
                         {
                             for (int i = 0; i < len; i++)
                             {
-                                Stream.Writeuint(l[i]);
+                                Stream.WriteUInt32(l[i]);
                             }
                         }
                         else
@@ -834,7 +834,7 @@ public partial class TORRORIO
                         {
                             // Each float is written at its full fixed size, so the payload size
                             // depends only on the count.
-                            Stream.Writefloat(l[i]);
+                            Stream.WriteSingle(l[i]);
                         }
                     }
                     else
@@ -893,7 +893,7 @@ public partial class TORRORIO
                         {
                             for (int i = 0; i < len; i++)
                             {
-                                Stream.Writefloat(l[i]);
+                                Stream.WriteSingle(l[i]);
                             }
                         }
                         else
@@ -989,7 +989,7 @@ public partial class TORRORIO
                                     }
                                     else if (l[i] < 4294967296)
                                     {
-                                        Stream.Writeuint((uint)(l[i] & 4294967295UL));
+                                        Stream.WriteUInt32((uint)(l[i] & 4294967295UL));
                                         TreeNode.WriteDBit(HasByte, i, (byte)2);
                                     }
                                     else

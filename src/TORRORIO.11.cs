@@ -224,7 +224,7 @@ public partial class TORRORIO
 					{
 						throw new System.Exception("Error CKB.RewriteR byte[] modeR0 r.Length=" + r.Length);
 					}
-					if ((int)Stream.Readuint() != r.Length)
+					if ((int)Stream.ReadUInt32() != r.Length)
 					{
 						throw new System.Exception("Error CKB.RewriteR byte[] modeR0 r.Length=" + r.Length);
 					}
@@ -643,7 +643,7 @@ public partial class TORRORIO
 				}
 				else if (sizeCode == 3)
 				{
-					length = (long)Stream.Readuint();
+					length = (long)Stream.ReadUInt32();
 				}
 				byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
 				if (length != bytes.Length)
@@ -679,7 +679,7 @@ public partial class TORRORIO
 				}
 				else if (sizeCode == 3)
 				{
-					length = (long)Stream.Readuint();
+					length = (long)Stream.ReadUInt32();
 				}
 				byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
 				if (length != bytes.Length)
@@ -758,7 +758,7 @@ public partial class TORRORIO
 				}
 				else if (sizeCode == 3)
 				{
-					length = (long)Stream.Readuint();
+					length = (long)Stream.ReadUInt32();
 				}
 				if (length != 0L)
 				{
@@ -800,7 +800,7 @@ public partial class TORRORIO
 				}
 				else if (sizeCode == 3)
 				{
-					length = (long)Stream.Readuint();
+					length = (long)Stream.ReadUInt32();
 				}
 				if (length != 0L)
 				{
@@ -894,7 +894,7 @@ public partial class TORRORIO
 				}
 				else if (sizeCode == 3)
 				{
-					length = (long)Stream.Readuint();
+					length = (long)Stream.ReadUInt32();
 				}
 				if (length != 0L)
 				{
@@ -945,7 +945,7 @@ public partial class TORRORIO
 				}
 				else if (sizeCode == 3)
 				{
-					length = (long)Stream.Readuint();
+					length = (long)Stream.ReadUInt32();
 				}
 				if (length != 0L)
 				{
@@ -1056,7 +1056,7 @@ public partial class TORRORIO
 				}
 				else if (sizeCode == 3)
 				{
-					length = (long)Stream.Readuint();
+					length = (long)Stream.ReadUInt32();
 				}
 				if (length != 0L)
 				{
@@ -1116,7 +1116,7 @@ public partial class TORRORIO
 				}
 				else if (sizeCode == 3)
 				{
-					length = (long)Stream.Readuint();
+					length = (long)Stream.ReadUInt32();
 				}
 				if (length != 0L)
 				{
@@ -1245,7 +1245,7 @@ public partial class TORRORIO
 				}
 				else if (sizeCode == 3)
 				{
-					length = (long)Stream.Readuint();
+					length = (long)Stream.ReadUInt32();
 				}
 				if (length != 0L)
 				{
@@ -1314,7 +1314,7 @@ public partial class TORRORIO
 				}
 				else if (sizeCode == 3)
 				{
-					length = (long)Stream.Readuint();
+					length = (long)Stream.ReadUInt32();
 				}
 				if (length != 0L)
 				{

@@ -107,7 +107,7 @@ public partial class TORRORIO {
         }
       } else if ((mode & 0x0f00) == modeC12) {
         // Mode C12 has no fixed prefix: the flag byte directly follows the type byte, and the
-        // three-byte width code (3) reads four bytes via Readuint instead of three.
+        // three-byte width code (3) reads four bytes via ReadUInt32 instead of three.
         Int64 i = 0;
         Byte t = Stream.ReadByte();
         Int32 k = t & 3;
@@ -119,7 +119,7 @@ public partial class TORRORIO {
             i = Stream.ReadUInt16();
             break;
           case 0x03:
-            i = Stream.Readuint();
+            i = Stream.ReadUInt32();
             break;
         }
         if (i != 0) {
@@ -175,7 +175,7 @@ public partial class TORRORIO {
             i = Stream.ReadUInt16();
             break;
           case 192:
-            i = Stream.Readuint();
+            i = Stream.ReadUInt32();
             break;
         }
         if (i == b.Length) {
@@ -200,7 +200,7 @@ public partial class TORRORIO {
             i = Stream.ReadUInt16();
             break;
           case 0x03:
-            i = Stream.Readuint();
+            i = Stream.ReadUInt32();
             break;
         }
         if (i != 0) {
@@ -256,7 +256,7 @@ public partial class TORRORIO {
             i = Stream.ReadUInt16();
             break;
           case 192:
-            i = Stream.Readuint();
+            i = Stream.ReadUInt32();
             break;
         }
         if (i == b.Length) {
@@ -372,7 +372,7 @@ public partial class TORRORIO {
               } else if ((c_N7 & 0xE0) == 0x80) {
                 Stream.Skip(Stream.ReadUInt24());
               } else if ((c_N7 & 0xE0) == 0xA0) {
-                Stream.Skip(Stream.Readuint());
+                Stream.Skip(Stream.ReadUInt32());
               } else if ((c_N7 & 0xE0) == 0xC0) {
                 Stream.Skip((long)Stream.ReadUInt40());
               }
@@ -597,7 +597,7 @@ public partial class TORRORIO {
               } else if ((c_N7 & 0xE0) == 0x80) {
                 Stream.Skip(Stream.ReadUInt24());
               } else if ((c_N7 & 0xE0) == 0xA0) {
-                Stream.Skip(Stream.Readuint());
+                Stream.Skip(Stream.ReadUInt32());
               } else if ((c_N7 & 0xE0) == 0xC0) {
                 Stream.Skip((long)Stream.ReadUInt40());
               }
@@ -814,7 +814,7 @@ public partial class TORRORIO {
                 l = Stream.ReadUInt16();
                 break;
               case 0x03:
-                l = Stream.Readuint();
+                l = Stream.ReadUInt32();
                 break;
             }
             if (l != 0) {
@@ -858,7 +858,7 @@ public partial class TORRORIO {
                 l = Stream.ReadUInt16();
                 break;
               case 0xC0:
-                l = Stream.Readuint();
+                l = Stream.ReadUInt32();
                 break;
             }
             if (l != 0) {
@@ -881,7 +881,7 @@ public partial class TORRORIO {
                 l = Stream.ReadUInt16();
                 break;
               case 0x03:
-                l = Stream.Readuint();
+                l = Stream.ReadUInt32();
                 break;
             }
             if (l != 0) {
@@ -925,7 +925,7 @@ public partial class TORRORIO {
                 l = Stream.ReadUInt16();
                 break;
               case 0xC0:
-                l = Stream.Readuint();
+                l = Stream.ReadUInt32();
                 break;
             }
             if (l != 0) {

@@ -137,7 +137,7 @@ public partial class TORRORIO
                     {
                         // Four-byte value with c_N7's high bits above bit 32; the cast to long
                         // before shifting keeps those bits from being lost.
-                        return Stream.Readuint() | (((long)c_N7 & 0xfc) << 30);
+                        return Stream.ReadUInt32() | (((long)c_N7 & 0xfc) << 30);
                     }
                     else
                     {
@@ -643,7 +643,7 @@ public partial class TORRORIO
                 }
                 else if (a == 3)
                 {
-                    subl = Stream.Readuint();
+                    subl = Stream.ReadUInt32();
                     l += 4;
                 }
                 // A zero length means the prefix is the whole field, so no skip is needed.
@@ -724,7 +724,7 @@ public partial class TORRORIO
                 }
                 else if (a == 0xc0)
                 {
-                    subl = Stream.Readuint();
+                    subl = Stream.ReadUInt32();
                     l += 4;
                 }
                 if (subl != 0)
@@ -814,7 +814,7 @@ public partial class TORRORIO
                 }
                 else if ((map & 0xe0) == 0xa0)
                 {
-                    subl = Stream.Readuint();
+                    subl = Stream.ReadUInt32();
                     l += 4;
                     if (subl != 0)
                     {

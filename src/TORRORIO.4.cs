@@ -25,7 +25,7 @@ break;
 case 0x10:{
 int num=(opt>>2)+1;
 var l=new System.Collections.Generic.List<float>(num);
-for(int i=0;i<num;i++)l.Add(Stream.Readfloat());
+for(int i=0;i<num;i++)l.Add(Stream.ReadSingle());
 list.Payload= l;
 break;
 }
@@ -93,10 +93,10 @@ for (int i=0;i<num;i++){
 if (TreeNode.ReadDBit(bit,i)==0)l2.Add(Stream.ReadByte());
 else if(TreeNode.ReadDBit(bit,i)==1)l2.Add(Stream.ReadUInt16());
 else if(TreeNode.ReadDBit(bit,i)==2)l2.Add(Stream.ReadUInt24());
-else l2.Add(Stream.Readuint());
+else l2.Add(Stream.ReadUInt32());
 }
 }else{
-for (int i=0;i<num;i++) l2.Add(Stream.Readuint());
+for (int i=0;i<num;i++) l2.Add(Stream.ReadUInt32());
 }
 list.Payload=l2;
 break;
@@ -107,7 +107,7 @@ byte[] bit = Stream.Read(TreeNode.DivRem(num , 4));
 for (int i=0;i<num;i++){
 if (TreeNode.ReadDBit(bit,i)==0)l3.Add(Stream.ReadByte());
 else if(TreeNode.ReadDBit(bit,i)==1)l3.Add(Stream.ReadUInt16());
-else if(TreeNode.ReadDBit(bit,i)==2)l3.Add(Stream.Readuint());
+else if(TreeNode.ReadDBit(bit,i)==2)l3.Add(Stream.ReadUInt32());
 else l3.Add(Stream.ReadUInt64());
 }
 }else{
@@ -160,7 +160,7 @@ list.Payload = l;
 break;
 case 12:
 var l2= new System.Collections.Generic.List<uint>(num);
-for (int i=0;i<num;i++)l2.Add(Stream.Readuint());
+for (int i=0;i<num;i++)l2.Add(Stream.ReadUInt32());
 list.Payload = l2;
 break;
 default:
@@ -205,7 +205,7 @@ list.Payload = l;
 break;
 case 12:
 var l2= new System.Collections.Generic.List<float>(num);
-for (int i=0;i<num;i++)l2.Add(Stream.Readfloat());
+for (int i=0;i<num;i++)l2.Add(Stream.ReadSingle());
 list.Payload = l2;
 break;
 default:
@@ -230,7 +230,7 @@ list.Payload = l;
 break;
 case 12:
 var l2= new System.Collections.Generic.List<uint>(num);
-for (int i=0;i<num;i++)l2.Add(Stream.Readuint());
+for (int i=0;i<num;i++)l2.Add(Stream.ReadUInt32());
 list.Payload = l2;
 break;
 default:
@@ -254,7 +254,7 @@ case 0x20:neuron.Value = Stream.ReadByte();break;
 case 0x40:neuron.Value = Stream.Read(Stream.ReadByte());break;
 case 0x60:neuron.Value = Stream.Read(Stream.ReadUInt16());break;
 case 0x80:neuron.Value = Stream.Read(Stream.ReadUInt24());break;
-case 0xA0:neuron.Value = Stream.Read(Stream.Readuint());break;
+case 0xA0:neuron.Value = Stream.Read(Stream.ReadUInt32());break;
 case 0xC0:neuron.Value = Stream.Read((long)Stream.ReadUInt40());break;
 default:neuron.Value = null;break;
 }
@@ -288,7 +288,7 @@ case 0x20:raw.Value = Stream.ReadByte();break;
 case 0x40:raw.Value = Stream.Read(Stream.ReadByte());break;
 case 0x60:raw.Value = Stream.Read(Stream.ReadUInt16());break;
 case 0x80:raw.Value = Stream.Read(Stream.ReadUInt24());break;
-case 0xA0:raw.Value = Stream.Read(Stream.Readuint());break;
+case 0xA0:raw.Value = Stream.Read(Stream.ReadUInt32());break;
 case 0xC0:raw.Value = Stream.Read((long)Stream.ReadUInt40());break;
 default:raw.Value = null;break;
 }

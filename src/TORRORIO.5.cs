@@ -30,7 +30,7 @@ public partial class TORRORIO{
 						num = (tag>>2)+1;
 						List<float> ss = new List<float>(num);
 						for(int i=0; i<num; i++){
-							ss.Add(Stream.Readfloat());
+							ss.Add(Stream.ReadSingle());
 						}
 						o.Payload = ss;
 					}else if((mode&0xF0)==0x50){
@@ -115,12 +115,12 @@ public partial class TORRORIO{
 										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==2){
 											sssc.Add(Stream.ReadUInt24());
 										}else{
-											sssc.Add(Stream.Readuint());
+											sssc.Add(Stream.ReadUInt32());
 										}
 									}
 								}else{
 									for(int i=0; i<num; i++){
-										sssc.Add(Stream.Readuint());
+										sssc.Add(Stream.ReadUInt32());
 									}
 								}
 								o.Payload = sssc;
@@ -136,7 +136,7 @@ public partial class TORRORIO{
 										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==1){
 											sssc.Add(Stream.ReadUInt16());
 										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==2){
-											sssc.Add(Stream.Readuint());
+											sssc.Add(Stream.ReadUInt32());
 										}else{
 											sssc.Add(Stream.ReadUInt64());
 										}
@@ -201,7 +201,7 @@ public partial class TORRORIO{
 							case 0xC:{
 								List<uint> sssc = new List<uint>(num);
 								for(int i=0; i<num; i++){
-									sssc.Add(Stream.Readuint());
+									sssc.Add(Stream.ReadUInt32());
 								}
 								o.Payload = sssc;
 								break;
@@ -263,7 +263,7 @@ public partial class TORRORIO{
 							case 0xC:{
 								List<float> ss = new List<float>(num);
 								for(int i=0; i<num; i++){
-									ss.Add(Stream.Readfloat());
+									ss.Add(Stream.ReadSingle());
 								}
 								o.Payload = ss;
 								break;
@@ -299,7 +299,7 @@ public partial class TORRORIO{
 							case 0xC:{
 								List<uint> sssc = new List<uint>(num);
 								for(int i=0; i<num; i++){
-									sssc.Add(Stream.Readuint());
+									sssc.Add(Stream.ReadUInt32());
 								}
 								o.Payload = sssc;
 								break;
@@ -334,7 +334,7 @@ public partial class TORRORIO{
 						}else if((tag&0xE0)==0x80){
 							o.Value = Stream.Read(Stream.ReadUInt24());
 						}else if((tag&0xE0)==0xA0){
-							o.Value = Stream.Read(Stream.Readuint());
+							o.Value = Stream.Read(Stream.ReadUInt32());
 						}else if((tag&0xE0)==0xC0){
 							o.Value = Stream.Read((long)Stream.ReadUInt40());
 						}else{
@@ -374,7 +374,7 @@ public partial class TORRORIO{
 						}else if((tag&0xE0)==0x80){
 							o.Value = Stream.Read(Stream.ReadUInt24());
 						}else if((tag&0xE0)==0xA0){
-							o.Value = Stream.Read(Stream.Readuint());
+							o.Value = Stream.Read(Stream.ReadUInt32());
 						}else if((tag&0xE0)==0xC0){
 							o.Value = Stream.Read((long)Stream.ReadUInt40());
 						}else{

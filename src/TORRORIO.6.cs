@@ -58,7 +58,7 @@ public partial class TORRORIO
 					}
 					else if ((num & 224) == 160)
 					{
-						neuron.Value = (byte[])System.BitConverter.GetBytes((long)Stream.Readuint());
+						neuron.Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt32());
 					}
 					else if ((num & 224) == 192)
 					{
@@ -149,7 +149,7 @@ public partial class TORRORIO
 					List<float> list = new List<float>(num5);
 					for (int i = 0; i < num5; i++)
 					{
-						list.Add(Stream.Readfloat());
+						list.Add(Stream.ReadSingle());
 					}
 					((TreeNode.ListNode)l).Payload = list;
 				}
@@ -304,7 +304,7 @@ public partial class TORRORIO
 										}
 										else
 										{
-											list4.Add(Stream.Readuint());
+											list4.Add(Stream.ReadUInt32());
 										}
 									}
 								}
@@ -312,7 +312,7 @@ public partial class TORRORIO
 								{
 									for (int i = 0; i < num5; i++)
 									{
-										list4.Add(Stream.Readuint());
+										list4.Add(Stream.ReadUInt32());
 									}
 								}
 								((TreeNode.ListNode)l).Payload = list4;
@@ -339,7 +339,7 @@ public partial class TORRORIO
 										}
 										else if (TORRORIO.TreeNode.ReadDBit(array4, i) == 2)
 										{
-											list5.Add(Stream.Readuint());
+											list5.Add(Stream.ReadUInt32());
 										}
 										else
 										{
@@ -440,7 +440,7 @@ public partial class TORRORIO
 								List<uint> list8 = new List<uint>(num5);
 								for (int j = 0; j < num5; j++)
 								{
-									list8.Add(Stream.Readuint());
+									list8.Add(Stream.ReadUInt32());
 								}
 								((TreeNode.ListNode)l).Payload = list8;
 								break;
@@ -533,7 +533,7 @@ public partial class TORRORIO
 								List<float> list12 = new List<float>(num5);
 								for (int j = 0; j < num5; j++)
 								{
-									list12.Add(Stream.Readfloat());
+									list12.Add(Stream.ReadSingle());
 								}
 								((TreeNode.ListNode)l).Payload = list12;
 								break;
@@ -587,7 +587,7 @@ public partial class TORRORIO
 								List<uint> list15 = new List<uint>(num5);
 								for (int j = 0; j < num5; j++)
 								{
-									list15.Add(Stream.Readuint());
+									list15.Add(Stream.ReadUInt32());
 								}
 								((TreeNode.ListNode)l).Payload = list15;
 								break;
@@ -689,7 +689,7 @@ public partial class TORRORIO
 				}
 				else if ((num & 224) == 160)
 				{
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.Readuint());
+					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt32());
 				}
 				else if ((num & 224) == 192)
 				{

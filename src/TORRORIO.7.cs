@@ -35,7 +35,7 @@ public partial class TORRORIO
 				else if(len<0x100) {Stream.WriteByte((byte)len);temp=(1<<6);}
 				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);temp=(3<<5);}
 				else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);temp=(1<<7);}
-				else if(len<0x100000000) {Stream.Writeuint((UInt32)len);temp=(5<<5);}
+				else if(len<0x100000000) {Stream.WriteUInt32((UInt32)len);temp=(5<<5);}
 				else if(len<0x10000000000) {Stream.WriteUInt40((UInt64)len);temp=(3<<6);}
 				else {throw new Exception("Error CKB.WriteReserveA(A) modeA0 too long lenb="+len.ToString());}
 				// Moves past the payload space before patching the first byte, so the stream ends
@@ -225,7 +225,7 @@ public partial class TORRORIO
 				else if(len<0x100) {Stream.WriteByte((byte)len);temp=(1<<6);}
 				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);temp=(3<<5);}
 				else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);temp=(1<<7);}
-				else if(len<0x100000000) {Stream.Writeuint((UInt32)len);temp=(5<<5);}
+				else if(len<0x100000000) {Stream.WriteUInt32((UInt32)len);temp=(5<<5);}
 				else if(len<0x10000000000) {Stream.WriteUInt40((UInt64)len);temp=(3<<6);}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR0 too long lenb="+len.ToString());}
 				if(len>0) {Stream.Skip(len);}Stream.SetByte((byte)(0x03|temp),p);

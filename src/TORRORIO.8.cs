@@ -46,7 +46,7 @@ loadSwitchTag=0b011_00000;
 Stream.WriteUInt24((uint)len);
 loadSwitchTag=0b100_00000;
 }else if(len<0x1_0000_0000L){
-Stream.Writeuint((uint)len);
+Stream.WriteUInt32((uint)len);
 loadSwitchTag=0b101_00000;
 }else if(len<0x100_0000_0000L){
 Stream.WriteUInt40((ulong)len);
@@ -189,7 +189,7 @@ loadSwitchTag=0b011_00000;
 Stream.WriteUInt24((uint)len);
 loadSwitchTag=0b100_00000;
 }else if(len<0x1_0000_0000L){
-Stream.Writeuint((uint)len);
+Stream.WriteUInt32((uint)len);
 loadSwitchTag=0b101_00000;
 }else if(len<0x100_0000_0000L){
 Stream.WriteUInt40((ulong)len);

@@ -91,7 +91,7 @@ public partial class TORRORIO
                     a |= (byte)((len - 1) << 2);
                     for (int i = 0; i < len; ++i)
                     {
-                        Stream.Writefloat(l[i]);
+                        Stream.WriteSingle(l[i]);
                     }
                 }
                 else
@@ -309,7 +309,7 @@ public partial class TORRORIO
                             }
                             else
                             {
-                                Stream.Writeuint(l[i]);
+                                Stream.WriteUInt32(l[i]);
                                 TORRORIO.TreeNode.WriteDBit(fbit, i, 3);
                             }
                         }
@@ -321,7 +321,7 @@ public partial class TORRORIO
                         // width.
                         for (int i = 0; i < len; ++i)
                         {
-                            Stream.Writeuint(l[i]);
+                            Stream.WriteUInt32(l[i]);
                         }
                     }
                 }
@@ -363,7 +363,7 @@ public partial class TORRORIO
                             }
                             else if (l[i] < (1UL << 32))
                             {
-                                Stream.Writeuint((uint)((l[i]) & 0xffffffff));
+                                Stream.WriteUInt32((uint)((l[i]) & 0xffffffff));
                                 TORRORIO.TreeNode.WriteDBit(fbit, i, 2);
                             }
                             else
@@ -501,7 +501,7 @@ public partial class TORRORIO
                     }
                     for (int i = 0; i < len; ++i)
                     {
-                        Stream.Writeuint(l[i]);
+                        Stream.WriteUInt32(l[i]);
                     }
                 }
                 else if (L.Payload is List<UInt64>)
@@ -687,7 +687,7 @@ public partial class TORRORIO
                     a |= (byte)((len - 1) << 4);
                     for (int i = 0; i < len; ++i)
                     {
-                        Stream.Writefloat(l[i]);
+                        Stream.WriteSingle(l[i]);
                     }
                 }
                 else if (L.Payload is List<Double>)
@@ -752,7 +752,7 @@ public partial class TORRORIO
                     a |= (byte)((len - 1) << 4);
                     for (int i = 0; i < len; ++i)
                     {
-                        Stream.Writeuint(l[i]);
+                        Stream.WriteUInt32(l[i]);
                     }
                 }
                 else if (L.Payload is List<UInt64>)
@@ -925,7 +925,7 @@ public partial class TORRORIO
                     {
                         throw new System.Exception("Error CKB.RewriteA byte[] modeA0 a.Length=" + a.Length.ToString());
                     }
-                    if (((int)a.Length) != (int)Stream.Readuint())
+                    if (((int)a.Length) != (int)Stream.ReadUInt32())
                     {
                         throw new System.Exception("Error CKB.RewriteA byte[] modeA0 a.Length=" + a.Length.ToString());
                     }

@@ -39,8 +39,8 @@ public partial class TORRORIO
                 return Ca.Data;
             }
         }
-        TreeNode nneq = new TreeNode { text = "Image", Kind = "SearchFS", Theme = "TORRORIO", Label2 = nameImage };
-        TreeNode Cres = Post(nneq, url + "/gtk/g3");
+        TreeNode Creq = new TreeNode { text = "Image", Kind = "SearchFS", Theme = "TORRORIO", Label2 = nameImage };
+        TreeNode Cres = Post(Creq, url + "/gtk/g3");
 
         // The service reply carries the payload in its first child. An empty reply or a null Data
         // returns null and is not cached.
@@ -96,8 +96,8 @@ public partial class TORRORIO
                 return ConvertBAToFA16(Ca.Data);
             }
         }
-        TreeNode nneq = new TreeNode { text = "Sound", Kind = "SearchFS", Theme = "TORRORIO", Label2 = nameSound };
-        TreeNode Cres = Post(nneq, url + "/gtk/g3");
+        TreeNode Creq = new TreeNode { text = "Sound", Kind = "SearchFS", Theme = "TORRORIO", Label2 = nameSound };
+        TreeNode Cres = Post(Creq, url + "/gtk/g3");
 
         if (Cres.LstC.Count > 0)
         {
@@ -116,8 +116,8 @@ public partial class TORRORIO
 
     public static TreeNode SearchDicGtk(string theme, string word)
     {
-        TreeNode nneq = new TreeNode { text = "-Dictionary", Kind = "SearchDic", Theme = theme, Label2 = word };
-        return Post(nneq, url + "/gtk/g3");
+        TreeNode Creq = new TreeNode { text = "-Dictionary", Kind = "SearchDic", Theme = theme, Label2 = word };
+        return Post(Creq, url + "/gtk/g3");
     }
 
     public static TreeNode PostG3(TreeNode Creq)
@@ -177,20 +177,20 @@ public partial class TORRORIO
 
         // A working copy is made so the byte swapping never changes the caller's array, which may
         // be the cached entry in LstRes.
-        byte[] ba1 = new byte[ba.Length];
+        byte[] baCopy = new byte[ba.Length];
         for (int i = 0; i < ba.Length; i++)
         {
-            ba1[i] = ba[i];
+            baCopy[i] = ba[i];
         }
-        for (int i = 0, n = ba1.Length / 2; i < n; i++)
+        for (int i = 0, n = baCopy.Length / 2; i < n; i++)
         {
-            if (BitConverter.IsLittleEndian) Array.Reverse(ba1, i * 2, 2);
+            if (BitConverter.IsLittleEndian) Array.Reverse(baCopy, i * 2, 2);
         }
-        float[] lst = new float[ba1.Length / 2];
+        float[] lst = new float[baCopy.Length / 2];
         for (int i = 0; i < lst.Length; i++)
         {
-            if (BitConverter.IsLittleEndian) Array.Reverse(ba1, i * 2, 2);
-            lst[i] = (float)(BitConverter.ToInt16(ba1, i * 2) / 32767.0f);//bit depth
+            if (BitConverter.IsLittleEndian) Array.Reverse(baCopy, i * 2, 2);
+            lst[i] = BitConverter.ToInt16(baCopy, i * 2) / 32767.0f;//bit depth
         }
         return lst;
     }
@@ -279,19 +279,19 @@ public partial class TORRORIO
         /// </summary>
         public static TreeNode Unload(AssociateIndex rcc)
         {
-            TreeNode Cu = new TreeNode { Kind = "TAC" };
+            TreeNode Ctac = new TreeNode { Kind = "TAC" };
             foreach (string theme in GetLstTheme(rcc))
             {
-                TreeNode Ct = new TreeNode { text = theme, Kind = "Theme" };
-                Cu.Child = Ct;
+                TreeNode Ctheme = new TreeNode { text = theme, Kind = "Theme" };
+                Ctac.Child = Ctheme;
                 foreach (string associate in GetLstAssociate(theme, rcc))
                 {
-                    TreeNode Ca = new TreeNode { text = associate, Kind = "Associate" };
-                    Ct.Child = Ca;
-                    Ca.Data = SearchContent(theme, associate, rcc);
+                    TreeNode Cassociate = new TreeNode { text = associate, Kind = "Associate" };
+                    Ctheme.Child = Cassociate;
+                    Cassociate.Data = SearchContent(theme, associate, rcc);
                 }
             }
-            return Cu;
+            return Ctac;
         }
 
         // Theme
