@@ -17,15 +17,15 @@ public partial class TORRORIO
         public object ReadAttrWithout_b(long pos)
 		{
 			Stream.Position = pos;
-			byte num = Stream.ReadByte();
+			byte flagByte = Stream.ReadByte();
 			// The record end is worked out before the body is read. Each branch may read fewer or
 			// more bytes than the record holds, and this value is where the stream is put back
 			// afterwards.
-			long num2 = ReadLen(num) + pos;
-			// num3 is reused later to hold other bits of the flag byte. Only this first value
+			long end = ReadLen(flagByte) + pos;
+			// bits is reused later to hold other bits of the flag byte. Only this first value
 			// selects the record kind.
-			int num3 = (int)num & 3;
-			if (num3 == 0) // A
+			int bits = flagByte & 3;
+			if (bits == 0) // A
 			{
 				TreeNode.Neuron neuron = new TreeNode.Neuron
 				{
@@ -36,33 +36,33 @@ public partial class TORRORIO
 				// widened to an 8-byte long. 224 gives a null value.
 				if ((mode & 15) == 0)
 				{
-					if ((num & 224) == 0)
+					if ((flagByte & 224) == 0)
 					{
-						neuron.Value = (byte[])System.BitConverter.GetBytes((long)0uL);
+						neuron.Value = System.BitConverter.GetBytes((long)0uL);
 					}
-					else if ((num & 224) == 32)
+					else if ((flagByte & 224) == 32)
 					{
-						neuron.Value = (byte[])System.BitConverter.GetBytes(1uL);
+						neuron.Value = System.BitConverter.GetBytes(1uL);
 					}
-					else if ((num & 224) == 64)
+					else if ((flagByte & 224) == 64)
 					{
-						neuron.Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadByte());
+						neuron.Value = System.BitConverter.GetBytes((long)Stream.ReadByte());
 					}
-					else if ((num & 224) == 96)
+					else if ((flagByte & 224) == 96)
 					{
-						neuron.Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt16());
+						neuron.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt16());
 					}
-					else if ((num & 224) == 128)
+					else if ((flagByte & 224) == 128)
 					{
-						neuron.Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt24());
+						neuron.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt24());
 					}
-					else if ((num & 224) == 160)
+					else if ((flagByte & 224) == 160)
 					{
-						neuron.Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt32());
+						neuron.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt32());
 					}
-					else if ((num & 224) == 192)
+					else if ((flagByte & 224) == 192)
 					{
-						neuron.Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt40());
+						neuron.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt40());
 					}
 					else
 					{
@@ -81,7 +81,7 @@ public partial class TORRORIO
 					{
 						// Flag bit 128 picks the width of the length prefix, one byte or two. The
 						// bytes that follow are returned as they are.
-						if ((num & 128) == 0)
+						if ((flagByte & 128) == 0)
 						{
 							neuron.Value = Stream.Read(Stream.ReadByte());
 						}
@@ -99,12 +99,12 @@ public partial class TORRORIO
 						throw new Exception("Error CKB.ReadAttr(pos) A mode=" + Convert.ToString(mode, 16));
 					}
 				}
-				Stream.Position = num2;
+				Stream.Position = end;
 				return neuron;
 			}
-			if (num3 == 1) // L
+			if (bits == 1) // L
 			{
-				object l = new TreeNode.ListNode
+				TreeNode.ListNode l = new TreeNode.ListNode
 				{
 					Position3 = pos
 				};
@@ -112,30 +112,30 @@ public partial class TORRORIO
 				// list of exactly one element.
 				if ((mode & 240) == 0)
 				{
-					if ((num & 4) == 0)
+					if ((flagByte & 4) == 0)
 					{
 						// The top five flag bits are moved up by 5 and placed above the data byte.
 						// For example, flag 0x29 keeps 0x28, and a data byte 0x07 gives 0x28<<5|7
 						// = 0x507. When those bits are zero the result is a plain byte list.
-						ushort num4 = (ushort)((int)num & 248);
-						if (num4 == 0)
+						ushort high = (ushort)(flagByte & 248);
+						if (high == 0)
                         {
-							((TreeNode.ListNode)l).Payload = new List<byte>
+							l.Payload = new List<byte>
 							{
 								Stream.ReadByte()
 							};
                         }
 						else
                         {
-							((TreeNode.ListNode)l).Payload = new List<ushort>
+							l.Payload = new List<ushort>
 							{
-								(ushort)((int)Stream.ReadByte() | (int)num4 << 5)
+								(ushort)((int)Stream.ReadByte() | (int)high << 5)
 							};
 						}
 					}
 					else
                     {
-						((TreeNode.ListNode)l).Payload = new List<ushort>
+						l.Payload = new List<ushort>
 						{
 							Stream.ReadUInt16()
 						};
@@ -145,13 +145,13 @@ public partial class TORRORIO
 				{
 					// The element count is the flag with its kind bits dropped, plus one, so it is
 					// always 1 to 64. For example, flag 0x0D gives 3+1 = 4 floats.
-					int num5 = ((int)num >> 2) + 1;
-					List<float> list = new List<float>(num5);
-					for (int i = 0; i < num5; i++)
+					int count = (flagByte >> 2) + 1;
+					List<float> list = new List<float>(count);
+					for (int i = 0; i < count; i++)
 					{
 						list.Add(Stream.ReadSingle());
 					}
-					((TreeNode.ListNode)l).Payload = list;
+					l.Payload = list;
 				}
 				else if ((mode & 240) == 80)
 				{
@@ -159,203 +159,203 @@ public partial class TORRORIO
 					// part and the byte after the flag is the low part. GetByte reads at an
 					// absolute offset, so it does not move the stream cursor. Without bit 128 the
 					// count is flag bits 3 to 6 alone, 0 to 15.
-					int num5 = 0;
-					if ((num & 128) == 128)
+					int count = 0;
+					if ((flagByte & 128) == 128)
 					{
-						num5 = ((int)num & 120) << 5;
-						num5 |= (int)Stream.GetByte(pos + 1L);
+						count = (flagByte & 120) << 5;
+						count |= (int)Stream.GetByte(pos + 1L);
 					}
 					else
 					{
-						num5 = ((int)num & 120) >> 3;
+						count = (flagByte & 120) >> 3;
 					}
-					// The count is stored minus one, so it is always at least 1. The num5 == 0
+					// The count is stored minus one, so it is always at least 1. The count == 0
 					// branches below are never taken.
-					num5++;
+					count++;
 					// Flag bit 4 picks byte elements when it is clear and 16-bit elements when it
 					// is set.
-					num3 = ((int)num & 4);
-                    if (num3 == 0)
+					bits = (flagByte & 4);
+                    if (bits == 0)
                     {
-                        if (num5 == 0)
+                        if (count == 0)
                         {
-							((TreeNode.ListNode)l).Payload = new List<byte>();
+							l.Payload = new List<byte>();
 						}
                         else
                         {
-							((TreeNode.ListNode)l).Payload = new List<byte>(Stream.Read(num5));
+							l.Payload = new List<byte>(Stream.Read(count));
                         }
                     }
                     else
                     {
-						List<ushort> list2 = new List<ushort>(num5);
+						List<ushort> list = new List<ushort>(count);
 						// Lists of more than two elements begin with a bitmap holding one bit per
 						// element. A set bit means a 16-bit value and a clear bit means one byte.
 						// Lists of one or two elements skip the bitmap and always use 16-bit
 						// values.
-						if (num5 > 2)
+						if (count > 2)
 						{
-							byte[] array = Stream.Read(TORRORIO.TreeNode.DivRem(num5, 8));
+							byte[] bitmap = Stream.Read(TORRORIO.TreeNode.DivRem(count, 8));
 							int j = 0;
-							while (j < num5)
+							while (j < count)
 							{
-								if (TORRORIO.TreeNode.ReadBit(array, j) == 1)
+								if (TORRORIO.TreeNode.ReadBit(bitmap, j) == 1)
 								{
-									list2.Add(Stream.ReadUInt16());
+									list.Add(Stream.ReadUInt16());
 								}
 								else
 								{
-									list2.Add(Stream.ReadByte());
+									list.Add(Stream.ReadByte());
 								}
 								j++;
 							}
 						}
 						else
 						{
-							for (int j = 0; j < num5; j++)
+							for (int j = 0; j < count; j++)
 							{
-								list2.Add(Stream.ReadUInt16());
+								list.Add(Stream.ReadUInt16());
 							}
 						}
-						((TreeNode.ListNode)l).Payload = list2;
+						l.Payload = list;
 					}
 				}
 				else if ((mode & 240) == 96)
 				{
 					// Same count scheme as mode 80, but the short form uses only flag bits 4 to 6.
 					// That leaves bits 2 and 3 free to choose the element width.
-					int num5 = 0;
-					if ((num & 128) == 128)
+					int count = 0;
+					if ((flagByte & 128) == 128)
 					{
-						num5 = ((int)num & 112) << 4;
-						num5 |= (int)Stream.GetByte(pos + 1L);
+						count = (flagByte & 112) << 4;
+						count |= (int)Stream.GetByte(pos + 1L);
 					}
 					else
 					{
-						num5 = ((int)num & 112) >> 4;
+						count = (flagByte & 112) >> 4;
 					}
-					num5++;
+					count++;
                     // Flag bits 2 and 3 choose the element width: 4 means bytes, 8 means 16-bit,
                     // 12 means 32-bit, and 0 means 64-bit.
-                    num3 = (num & 12);
-                    switch (num3)
+                    bits = (flagByte & 12);
+                    switch (bits)
                     {
                         case 4:
-							if (num5 == 0)
+							if (count == 0)
                             {
-								((TreeNode.ListNode)l).Payload = new List<byte>();
+								l.Payload = new List<byte>();
 							}
 							else
                             {
-								((TreeNode.ListNode)l).Payload = new List<byte>(Stream.Read(num5));
+								l.Payload = new List<byte>(Stream.Read(count));
 							}
 							break;
                         case 8:
 							{
-								List<ushort> list3 = new List<ushort>(num5);
-								if (num5 > 2)
+								List<ushort> list = new List<ushort>(count);
+								if (count > 2)
 								{
-									byte[] array2 = Stream.Read(TORRORIO.TreeNode.DivRem(num5, 8));
+									byte[] bitmap = Stream.Read(TORRORIO.TreeNode.DivRem(count, 8));
 									int k = 0;
-									while (k < num5)
+									while (k < count)
 									{
-										if (TORRORIO.TreeNode.ReadBit(array2, k) == 1)
+										if (TORRORIO.TreeNode.ReadBit(bitmap, k) == 1)
 										{
-											list3.Add(Stream.ReadUInt16());
+											list.Add(Stream.ReadUInt16());
 										}
 										else
 										{
-											list3.Add(Stream.ReadByte());
+											list.Add(Stream.ReadByte());
 										}
 										k++;
 									}
 								}
 								else
 								{
-									for (int k = 0; k < num5; k++)
+									for (int k = 0; k < count; k++)
 									{
-										list3.Add(Stream.ReadUInt16());
+										list.Add(Stream.ReadUInt16());
 									}
 								}
-								((TreeNode.ListNode)l).Payload = list3;
+								l.Payload = list;
 								break;
 							}
                         case 12:
 							{
-								List<uint> list4 = new List<uint>(num5);
-								if (num5 > 2)
+								List<uint> list = new List<uint>(count);
+								if (count > 2)
 								{
 									// Wide lists use two bits per element, packed four to a byte.
 									// For uint elements the codes 0 to 3 mean 1, 2, 3 or 4 bytes.
-									byte[] array3 = Stream.Read(TORRORIO.TreeNode.DivRem(num5, 4));
-									for (int i = 0; i < num5; i++)
+									byte[] bitmap = Stream.Read(TORRORIO.TreeNode.DivRem(count, 4));
+									for (int i = 0; i < count; i++)
 									{
-										if (TORRORIO.TreeNode.ReadDBit(array3, i) == 0)
+										if (TORRORIO.TreeNode.ReadDBit(bitmap, i) == 0)
 										{
-											list4.Add(Stream.ReadByte());
+											list.Add(Stream.ReadByte());
 										}
-										else if (TORRORIO.TreeNode.ReadDBit(array3, i) == 1)
+										else if (TORRORIO.TreeNode.ReadDBit(bitmap, i) == 1)
 										{
-											list4.Add(Stream.ReadUInt16());
+											list.Add(Stream.ReadUInt16());
 										}
-										else if (TORRORIO.TreeNode.ReadDBit(array3, i) == 2)
+										else if (TORRORIO.TreeNode.ReadDBit(bitmap, i) == 2)
 										{
-											list4.Add(Stream.ReadUInt24());
+											list.Add(Stream.ReadUInt24());
 										}
 										else
 										{
-											list4.Add(Stream.ReadUInt32());
+											list.Add(Stream.ReadUInt32());
 										}
 									}
 								}
 								else
 								{
-									for (int i = 0; i < num5; i++)
+									for (int i = 0; i < count; i++)
 									{
-										list4.Add(Stream.ReadUInt32());
+										list.Add(Stream.ReadUInt32());
 									}
 								}
-								((TreeNode.ListNode)l).Payload = list4;
+								l.Payload = list;
 								break;
 							}
                         default:
 							{
-								List<ulong> list5 = new List<ulong>(num5);
-								if (num5 > 2)
+								List<ulong> list = new List<ulong>(count);
+								if (count > 2)
 								{
 									// For ulong elements the codes mean 1, 2, 4 or 8 bytes. There
 									// is no 3-byte width here, unlike the uint case.
-									byte[] array4 = Stream.Read(TORRORIO.TreeNode.DivRem(num5, 4));
+									byte[] bitmap = Stream.Read(TORRORIO.TreeNode.DivRem(count, 4));
 									int i = 0;
-									while (i < num5)
+									while (i < count)
 									{
-										if (TORRORIO.TreeNode.ReadDBit(array4, i) == 0)
+										if (TORRORIO.TreeNode.ReadDBit(bitmap, i) == 0)
 										{
-											list5.Add(Stream.ReadByte());
+											list.Add(Stream.ReadByte());
 										}
-										else if (TORRORIO.TreeNode.ReadDBit(array4, i) == 1)
+										else if (TORRORIO.TreeNode.ReadDBit(bitmap, i) == 1)
 										{
-											list5.Add(Stream.ReadUInt16());
+											list.Add(Stream.ReadUInt16());
 										}
-										else if (TORRORIO.TreeNode.ReadDBit(array4, i) == 2)
+										else if (TORRORIO.TreeNode.ReadDBit(bitmap, i) == 2)
 										{
-											list5.Add(Stream.ReadUInt32());
+											list.Add(Stream.ReadUInt32());
 										}
 										else
 										{
-											list5.Add(Stream.ReadUInt64());
+											list.Add(Stream.ReadUInt64());
 										}
 										i++;
 									}
 								}
 								else
 								{
-									for (int i = 0; i < num5; i++)
+									for (int i = 0; i < count; i++)
 									{
-										list5.Add(Stream.ReadUInt64());
+										list.Add(Stream.ReadUInt64());
 									}
 								}
-								((TreeNode.ListNode)l).Payload = list5;
+								l.Payload = list;
 								break;
 							}
                     }
@@ -364,188 +364,188 @@ public partial class TORRORIO
 				{
 					// Same count and width rule as mode 80, but every 16-bit list is stored flat,
 					// with no per-element bitmap.
-					int num5 = 0;
-					if ((num & 128) == 128)
+					int count = 0;
+					if ((flagByte & 128) == 128)
 					{
-						num5 = ((int)num & 120) << 5;
-						num5 |= (int)Stream.GetByte(pos + 1L);
+						count = (flagByte & 120) << 5;
+						count |= (int)Stream.GetByte(pos + 1L);
 					}
 					else
 					{
-						num5 = ((int)num & 120) >> 3;
+						count = (flagByte & 120) >> 3;
 					}
-					num5++;
-					num3 = ((int)num & 4);
-					if (num3 == 0)
+					count++;
+					bits = (flagByte & 4);
+					if (bits == 0)
 					{
-						if (num5 == 0)
+						if (count == 0)
 						{
-							((TreeNode.ListNode)l).Payload = new List<byte>();
+							l.Payload = new List<byte>();
 						}
 						else
 						{
-							((TreeNode.ListNode)l).Payload = new List<byte>(Stream.Read(num5));
+							l.Payload = new List<byte>(Stream.Read(count));
 						}
 					}
 					else
 					{
-						List<ushort> list6 = new List<ushort>(num5);
-						for (int num6 = 0; num6 < num5; num6++)
+						List<ushort> list = new List<ushort>(count);
+						for (int n = 0; n < count; n++)
 						{
-							list6.Add(Stream.ReadUInt16());
+							list.Add(Stream.ReadUInt16());
 						}
-						((TreeNode.ListNode)l).Payload = list6;
+						l.Payload = list;
 					}
 				}
 				else if ((mode & 240) == 128)
 				{
 					// Same count and width rule as mode 96, but every element is stored at full
 					// width, with no bitmap.
-					int num5 = 0;
-					if ((num & 128) == 128)
+					int count = 0;
+					if ((flagByte & 128) == 128)
 					{
-						num5 = ((int)num & 112) << 4;
-						num5 |= (int)Stream.GetByte(pos + 1L);
+						count = (flagByte & 112) << 4;
+						count |= (int)Stream.GetByte(pos + 1L);
 					}
 					else
 					{
-						num5 = ((int)num & 112) >> 4;
+						count = (flagByte & 112) >> 4;
 					}
-					num5++;
-                    num3 = (num & 12);
-                    switch (num3)
+					count++;
+                    bits = (flagByte & 12);
+                    switch (bits)
                     {
                         case 4:
-							if (num5 == 0)
+							if (count == 0)
                             {
-								((TreeNode.ListNode)l).Payload = new List<byte>();
+								l.Payload = new List<byte>();
 							}
 							else
                             {
-								((TreeNode.ListNode)l).Payload = new List<byte>(Stream.Read(num5));
+								l.Payload = new List<byte>(Stream.Read(count));
 							}
 							break;
                         case 8:
 							{
-								List<ushort> list7 = new List<ushort>(num5);
-								for (int j = 0; j < num5; j++)
+								List<ushort> list = new List<ushort>(count);
+								for (int j = 0; j < count; j++)
 								{
-									list7.Add(Stream.ReadUInt16());
+									list.Add(Stream.ReadUInt16());
 								}
-								((TreeNode.ListNode)l).Payload = list7;
+								l.Payload = list;
 								break;
 							}
                         case 12:
 							{
-								List<uint> list8 = new List<uint>(num5);
-								for (int j = 0; j < num5; j++)
+								List<uint> list = new List<uint>(count);
+								for (int j = 0; j < count; j++)
 								{
-									list8.Add(Stream.ReadUInt32());
+									list.Add(Stream.ReadUInt32());
 								}
-								((TreeNode.ListNode)l).Payload = list8;
+								l.Payload = list;
 								break;
 							}
                         default:
 							{
-								List<ulong> list9 = new List<ulong>(num5);
-								for (int j = 0; j < num5; j++)
+								List<ulong> list = new List<ulong>(count);
+								for (int j = 0; j < count; j++)
 								{
-									list9.Add(Stream.ReadUInt64());
+									list.Add(Stream.ReadUInt64());
 								}
-								((TreeNode.ListNode)l).Payload = list9;
+								l.Payload = list;
 								break;
 							}
                     }
 				}
 				else if ((mode & 240) == 144)
 				{
-					((TreeNode.ListNode)l).Payload = new List<List<byte>>
+					l.Payload = new List<List<byte>>
 					{
-						new List<byte>(Stream.Read((int)((num >> 2 & 7) + 1))),
-						new List<byte>(Stream.Read((int)((num >> 5 & 7) + 1)))
+						new List<byte>(Stream.Read((int)((flagByte >> 2 & 7) + 1))),
+						new List<byte>(Stream.Read((int)((flagByte >> 5 & 7) + 1)))
 					};
 				}
 				else if ((mode & 240) == 160)
 				{
-					((TreeNode.ListNode)l).Payload = new List<List<byte>>
+					l.Payload = new List<List<byte>>
 					{
-						new List<byte>(Stream.Read((int)((num >> 2 & 3) + 1))),
-						new List<byte>(Stream.Read((int)((num >> 4 & 3) + 1))),
-						new List<byte>(Stream.Read((int)((num >> 6 & 3) + 1)))
+						new List<byte>(Stream.Read((int)((flagByte >> 2 & 3) + 1))),
+						new List<byte>(Stream.Read((int)((flagByte >> 4 & 3) + 1))),
+						new List<byte>(Stream.Read((int)((flagByte >> 6 & 3) + 1)))
 					};
 				}
 				else if ((mode & 240) == 208)
 				{
 					// The count is the top five flag bits plus one, so it is always 1 to 32.
-					int num5 = (int)(num >> 3) + 1;
-					num3 = ((int)num & 4);
-					if (num3 == 0)
+					int count = (int)(flagByte >> 3) + 1;
+					bits = (flagByte & 4);
+					if (bits == 0)
 					{
-						if (num5 == 0)
+						if (count == 0)
 						{
-							((TreeNode.ListNode)l).Payload = new List<byte>();
+							l.Payload = new List<byte>();
 						}
 						else
 						{
-							((TreeNode.ListNode)l).Payload = new List<byte>(Stream.Read(num5));
+							l.Payload = new List<byte>(Stream.Read(count));
 						}
 					}
 					else
 					{
-						List<ushort> list10 = new List<ushort>(num5);
-						for (int num6 = 0; num6 < num5; num6++)
+						List<ushort> list = new List<ushort>(count);
+						for (int n = 0; n < count; n++)
 						{
-							list10.Add(Stream.ReadUInt16());
+							list.Add(Stream.ReadUInt16());
 						}
-						((TreeNode.ListNode)l).Payload = list10;
+						l.Payload = list;
 					}
 				}
 				else if ((mode & 240) == 224)
 				{
 					// The count is the top four flag bits plus one, so it is always 1 to 16. Width
 					// code 12 here means floats and code 0 means doubles, not integers.
-					int num5 = (int)(num >> 4) + 1;
-                    num3 = (num & 12);
-                    switch (num3)
+					int count = (int)(flagByte >> 4) + 1;
+                    bits = (flagByte & 12);
+                    switch (bits)
                     {
                         case 4:
-							if (num5 == 0)
+							if (count == 0)
                             {
-								((TreeNode.ListNode)l).Payload = new List<byte>();
+								l.Payload = new List<byte>();
 							}
 							else
                             {
-								((TreeNode.ListNode)l).Payload = new List<byte>(Stream.Read(num5));
+								l.Payload = new List<byte>(Stream.Read(count));
 							}
 							break;
                         case 8:
 							{
-								List<ushort> list11 = new List<ushort>(num5);
-								for (int j = 0; j < num5; j++)
+								List<ushort> list = new List<ushort>(count);
+								for (int j = 0; j < count; j++)
 								{
-									list11.Add(Stream.ReadUInt16());
+									list.Add(Stream.ReadUInt16());
 								}
-								((TreeNode.ListNode)l).Payload = list11;
+								l.Payload = list;
 								break;
 							}
                         case 12:
 							{
-								List<float> list12 = new List<float>(num5);
-								for (int j = 0; j < num5; j++)
+								List<float> list = new List<float>(count);
+								for (int j = 0; j < count; j++)
 								{
-									list12.Add(Stream.ReadSingle());
+									list.Add(Stream.ReadSingle());
 								}
-								((TreeNode.ListNode)l).Payload = list12;
+								l.Payload = list;
 								break;
 							}
                         default:
 							{
-								List<double> list13 = new List<double>(num5);
-								for (int j = 0; j < num5; j++)
+								List<double> list = new List<double>(count);
+								for (int j = 0; j < count; j++)
 								{
-									list13.Add(Stream.ReadDouble());
+									list.Add(Stream.ReadDouble());
 								}
-								((TreeNode.ListNode)l).Payload = list13;
+								l.Payload = list;
 								break;
 							}
                     }
@@ -558,58 +558,58 @@ public partial class TORRORIO
 					{
 						throw new Exception("Error CKB.ReadAttrWithout_b(pos) L mode=" + Convert.ToString(mode, 16));
 					}
-					int num5 = (int)(num >> 4) + 1;
-                    num3 = (num & 12);
-                    switch (num3)
+					int count = (int)(flagByte >> 4) + 1;
+                    bits = (flagByte & 12);
+                    switch (bits)
                     {
                         case 4:
-							if (num5 == 0)
+							if (count == 0)
                             {
-								((TreeNode.ListNode)l).Payload = new List<byte>();
+								l.Payload = new List<byte>();
 							}
 							else
                             {
-								((TreeNode.ListNode)l).Payload = new List<byte>(Stream.Read(num5));
+								l.Payload = new List<byte>(Stream.Read(count));
 							}
 							break;
                         case 8:
 							{
-								List<ushort> list14 = new List<ushort>(num5);
-								for (int j = 0; j < num5; j++)
+								List<ushort> list = new List<ushort>(count);
+								for (int j = 0; j < count; j++)
 								{
-									list14.Add(Stream.ReadUInt16());
+									list.Add(Stream.ReadUInt16());
 								}
-								((TreeNode.ListNode)l).Payload = list14;
+								l.Payload = list;
 								break;
 							}
                         case 12:
 							{
-								List<uint> list15 = new List<uint>(num5);
-								for (int j = 0; j < num5; j++)
+								List<uint> list = new List<uint>(count);
+								for (int j = 0; j < count; j++)
 								{
-									list15.Add(Stream.ReadUInt32());
+									list.Add(Stream.ReadUInt32());
 								}
-								((TreeNode.ListNode)l).Payload = list15;
+								l.Payload = list;
 								break;
 							}
                         default:
 							{
-								List<ulong> list16 = new List<ulong>(num5);
-								for (int j = 0; j < num5; j++)
+								List<ulong> list = new List<ulong>(count);
+								for (int j = 0; j < count; j++)
 								{
-									list16.Add(Stream.ReadUInt64());
+									list.Add(Stream.ReadUInt64());
 								}
-								((TreeNode.ListNode)l).Payload = list16;
+								l.Payload = list;
 								break;
 							}
                     }
 				}
-				Stream.Position = num2;
+				Stream.Position = end;
 				return l;
 			}
 			// Text node. In mode 256 flag bits 2 and 3 choose a length prefix of 0, 1, 2 or 3
 			// bytes. A length of zero leaves text null rather than empty.
-			if (num3 == 2)
+			if (bits == 2)
 			{
 				TreeNode node = new TreeNode
 				{
@@ -620,15 +620,15 @@ public partial class TORRORIO
 				if ((mode & 3840) == 256)
 				{
 					long count = 0L;
-					if ((num & 12) == 4)
+					if ((flagByte & 12) == 4)
 					{
 						count = Stream.ReadByte();
 					}
-					else if ((num & 12) == 8)
+					else if ((flagByte & 12) == 8)
 					{
 						count = Stream.ReadUInt16();
 					}
-					else if ((num & 12) == 12)
+					else if ((flagByte & 12) == 12)
 					{
 						count = Stream.ReadUInt24();
 					}
@@ -656,10 +656,10 @@ public partial class TORRORIO
 						throw new Exception("Error CKB.ReadAttrWithout_b(pos) C mode=" + Convert.ToString(mode, 16));
 					}
 				}
-				Stream.Position = num2;
+				Stream.Position = end;
 				return node;
 			}
-			object obj = new TreeNode.RawAttribute
+			TreeNode.RawAttribute rule = new TreeNode.RawAttribute
 			{
 				Position4 = pos
 			};
@@ -667,37 +667,37 @@ public partial class TORRORIO
 			// same width table as the number record.
 			if ((mode & 61440) == 0)
 			{
-				if ((num & 224) == 0)
+				if ((flagByte & 224) == 0)
 				{
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)0uL);
+					rule.Value = System.BitConverter.GetBytes((long)0uL);
 				}
-				else if ((num & 224) == 32)
+				else if ((flagByte & 224) == 32)
 				{
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes(1uL);
+					rule.Value = System.BitConverter.GetBytes(1uL);
 				}
-				else if ((num & 224) == 64)
+				else if ((flagByte & 224) == 64)
 				{
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadByte());
+					rule.Value = System.BitConverter.GetBytes((long)Stream.ReadByte());
 				}
-				else if ((num & 224) == 96)
+				else if ((flagByte & 224) == 96)
 				{
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt16());
+					rule.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt16());
 				}
-				else if ((num & 224) == 128)
+				else if ((flagByte & 224) == 128)
 				{
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt24());
+					rule.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt24());
 				}
-				else if ((num & 224) == 160)
+				else if ((flagByte & 224) == 160)
 				{
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt32());
+					rule.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt32());
 				}
-				else if ((num & 224) == 192)
+				else if ((flagByte & 224) == 192)
 				{
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt40());
+					rule.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt40());
 				}
 				else
 				{
-					((TreeNode.RawAttribute)obj).Value = null;
+					rule.Value = null;
 				}
 			}
 			else if ((mode & 61440) != 4096)
@@ -706,100 +706,100 @@ public partial class TORRORIO
 				{
 					// A 13-bit value: the next byte shifted up by 5, ORed with the top five flag
 					// bits. For example, flag 0x1B and byte 0x02 give 0x40|3 = 0x43.
-					long num7 = (long)(((int)Stream.ReadByte() << 5) | (((int)num & 248) >> 3));
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes(num7);
+					long len = (long)(((int)Stream.ReadByte() << 5) | ((flagByte & 248) >> 3));
+					rule.Value = System.BitConverter.GetBytes(len);
 				}
 				else if ((mode & 61440) == 12288)
 				{
-					if ((num & 128) == 0)
+					if ((flagByte & 128) == 0)
 					{
-						((TreeNode.RawAttribute)obj).Value = Stream.ReadByte();
+						rule.Value = Stream.ReadByte();
 					}
 					else
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadByte());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadByte());
 					}
 				}
 				else if ((mode & 61440) == 16384)
 				{
 					// A 14-bit value built the same way, but using the top six flag bits. For
 					// example, flag 0x0B and byte 0x01 give 0x40|2 = 0x42.
-					long num7 = (long)(((int)Stream.ReadByte() << 6) | (((int)num & 252) >> 2));
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes(num7);
+					long len = (long)(((int)Stream.ReadByte() << 6) | ((flagByte & 252) >> 2));
+					rule.Value = System.BitConverter.GetBytes(len);
 				}
 				else if ((mode & 61440) == 20480)
 				{
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadByte());
+					rule.Value = System.BitConverter.GetBytes((long)Stream.ReadByte());
 				}
 				else if ((mode & 61440) == 24576)
 				{
-					if ((num & 128) == 0)
+					if ((flagByte & 128) == 0)
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadByte());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadByte());
 					}
 					else
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt16());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt16());
 					}
 				}
 				else if ((mode & 61440) == 28672)
 				{
 					// These branches store 2-byte arrays, because the values are a short and a
 					// ushort, not an 8-byte long. Consumers must check the array length.
-					if ((num & 128) == 0)
+					if ((flagByte & 128) == 0)
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((short)Stream.ReadByte());
+						rule.Value = System.BitConverter.GetBytes((short)Stream.ReadByte());
 					}
 					else
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes(Stream.ReadUInt16());
+						rule.Value = System.BitConverter.GetBytes(Stream.ReadUInt16());
 					}
 				}
 				else if ((mode & 61440) == 32768)
 				{
-					((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((short)Stream.ReadByte());
+					rule.Value = System.BitConverter.GetBytes((short)Stream.ReadByte());
 				}
 				else if ((mode & 61440) == 36864)
 				{
-					if ((num & 128) == 0)
+					if ((flagByte & 128) == 0)
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadByte());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadByte());
 					}
 					else
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt16());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt16());
 					}
 				}
 				else if ((mode & 61440) == 40960)
 				{
-					if ((num & 128) == 0)
+					if ((flagByte & 128) == 0)
 					{
-						((TreeNode.RawAttribute)obj).Value = Stream.ReadByte();
+						rule.Value = Stream.ReadByte();
 					}
 					else
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadByte());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadByte());
 					}
 				}
 				else if ((mode & 61440) == 45056)
 				{
 					// The top two flag bits choose the format: 0 gives a plain byte, while 64, 128
 					// and 192 give 1, 2 or 3 bytes widened to a long.
-					if ((num & 192) == 0)
+					if ((flagByte & 192) == 0)
 					{
-						((TreeNode.RawAttribute)obj).Value = Stream.ReadByte();
+						rule.Value = Stream.ReadByte();
 					}
-					else if ((num & 192) == 64)
+					else if ((flagByte & 192) == 64)
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadByte());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadByte());
 					}
-					else if ((num & 192) == 128)
+					else if ((flagByte & 192) == 128)
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt16());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt16());
 					}
 					else
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt24());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt24());
 					}
 				}
 				else if ((mode & 61440) == 49152)
@@ -807,31 +807,31 @@ public partial class TORRORIO
                 }
 				else if ((mode & 61440) == 53248)
 				{
-                    ((TreeNode.RawAttribute)obj).Value = Stream.ReadByte();
+                    rule.Value = Stream.ReadByte();
 				}
 				else if ((mode & 61440) == 57344)
 				{
-                    ((TreeNode.RawAttribute)obj).Value = Stream.ReadByte();
+                    rule.Value = Stream.ReadByte();
 				}
 				else if ((mode & 61440) == 61440)
 				{
 					// The last case passes a uint to GetBytes, so the stored array is 4 bytes
 					// long, not 8.
-					if ((num & 192) == 0)
+					if ((flagByte & 192) == 0)
 					{
-						((TreeNode.RawAttribute)obj).Value = Stream.ReadByte();
+						rule.Value = Stream.ReadByte();
 					}
-					else if ((num & 192) == 64)
+					else if ((flagByte & 192) == 64)
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadByte());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadByte());
 					}
-					else if ((num & 192) == 128)
+					else if ((flagByte & 192) == 128)
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes((long)Stream.ReadUInt16());
+						rule.Value = System.BitConverter.GetBytes((long)Stream.ReadUInt16());
 					}
 					else
 					{
-						((TreeNode.RawAttribute)obj).Value = (byte[])System.BitConverter.GetBytes(Stream.ReadUInt24());
+						rule.Value = System.BitConverter.GetBytes(Stream.ReadUInt24());
 					}
 				}
 				else
@@ -839,8 +839,8 @@ public partial class TORRORIO
 					throw new Exception("Error CKB.ReadAttrWithout_b(pos) R mode=" + Convert.ToString(mode, 16));
 				}
 			}
-			Stream.Position = num2;
-			return obj;
+			Stream.Position = end;
+			return rule;
 		}
 
         /// <summary>
@@ -876,12 +876,12 @@ public partial class TORRORIO
         public long Read_lena(long pos)
         {
             Stream.Position = pos;
-            byte num = Stream.ReadByte();
-            if (((int)num & 3) == 0)
+            byte flagByte = Stream.ReadByte();
+            if ((flagByte & 3) == 0)
             {
                 if ((mode & 15) == 0)
                 {
-                    return Read_lenbMode0(num);
+                    return Read_lenbMode0(flagByte);
                 }
                 if ((mode & 15) == 1)
                 {
@@ -896,7 +896,7 @@ public partial class TORRORIO
                     // Mode 9 skips two bytes before the length prefix. These are at pos+3 in
                     // total, past the flag byte read above.
                     Stream.Position += 2L;
-                    if ((num & 128) == 0)
+                    if ((flagByte & 128) == 0)
                     {
                         return Stream.ReadByte();
                     }
@@ -925,12 +925,12 @@ public partial class TORRORIO
         public long Read_posa(long pos)
         {
             Stream.Position = pos;
-            byte num = Stream.ReadByte();
-            if (((int)num & 3) == 0)
+            byte flagByte = Stream.ReadByte();
+            if ((flagByte & 3) == 0)
             {
                 if ((mode & 15) == 0)
                 {
-                    return Read_posbMode0(num);
+                    return Read_posbMode0(flagByte);
                 }
                 if ((mode & 15) == 1)
                 {
@@ -944,7 +944,7 @@ public partial class TORRORIO
                 if ((mode & 15) == 9)
                 {
                     Stream.Position += 2L;
-                    if ((num & 128) == 0)
+                    if ((flagByte & 128) == 0)
                     {
                         // Skips the length prefix, one or two bytes according to flag bit 128, so
                         // the returned position is the first data byte.
@@ -980,12 +980,12 @@ public partial class TORRORIO
         public long Read_lenr(long pos)
         {
             Stream.Position = pos;
-            byte num = Stream.ReadByte();
-            if (((int)num & 3) == 3)
+            byte flagByte = Stream.ReadByte();
+            if ((flagByte & 3) == 3)
             {
                 if ((mode & 61440) == 0)
                 {
-                    return Read_lenbMode0(num);
+                    return Read_lenbMode0(flagByte);
                 }
                 if ((mode & 61440) == 4096)
                 {
@@ -996,11 +996,11 @@ public partial class TORRORIO
                     // The same 13-bit packing that ReadAttrWithout_b uses for mode 8192, behind the
                     // child-count byte. Here the packed value is returned as the length.
                     Stream.Skip(1L);
-                    return (long)((ulong)Stream.ReadByte() << 5 | (num & 248UL) >> 3);
+                    return (long)((ulong)Stream.ReadByte() << 5 | (flagByte & 248UL) >> 3);
                 }
                 if ((mode & 61440) == 12288)
                 {
-                    if ((num & 128) == 0)
+                    if ((flagByte & 128) == 0)
                     {
                         return 1L;
                     }
@@ -1009,7 +1009,7 @@ public partial class TORRORIO
                 else if ((mode & 61440) == 16384)
                 {
                     Stream.Skip(1L);
-                    return (long)((ulong)Stream.ReadByte() << 6 | (num & 252UL) >> 2);
+                    return (long)((ulong)Stream.ReadByte() << 6 | (flagByte & 252UL) >> 2);
                 }
                 else
                 {
@@ -1019,7 +1019,7 @@ public partial class TORRORIO
                     }
                     if ((mode & 61440) == 24576)
                     {
-                        if ((num & 128) == 0)
+                        if ((flagByte & 128) == 0)
                         {
                             return Stream.ReadByte();
                         }
@@ -1030,7 +1030,7 @@ public partial class TORRORIO
                         // The length field begins three bytes after the flag. The same rule holds
                         // for mode 61440 below, while modes 32768 to 45056 begin two bytes after.
                         Stream.Position += 3L;
-                        if ((num & 128) == 0)
+                        if ((flagByte & 128) == 0)
                         {
                             return Stream.ReadByte();
                         }
@@ -1044,7 +1044,7 @@ public partial class TORRORIO
                     else if ((mode & 61440) == 36864)
                     {
                         Stream.Position += 2L;
-                        if ((num & 128) == 0)
+                        if ((flagByte & 128) == 0)
                         {
                             return Stream.ReadByte();
                         }
@@ -1053,7 +1053,7 @@ public partial class TORRORIO
                     else if ((mode & 61440) == 40960)
                     {
                         Stream.Position += 2L;
-                        if ((num & 128) != 0)
+                        if ((flagByte & 128) != 0)
                         {
                             return Stream.ReadByte();
                         }
@@ -1062,15 +1062,15 @@ public partial class TORRORIO
                     else if ((mode & 61440) == 45056)
                     {
                         Stream.Position += 2L;
-                        if ((num & 192) == 0)
+                        if ((flagByte & 192) == 0)
                         {
                             return 1L;
                         }
-                        if ((num & 192) == 64)
+                        if ((flagByte & 192) == 64)
                         {
                             return Stream.ReadByte();
                         }
-                        if ((num & 192) == 128)
+                        if ((flagByte & 192) == 128)
                         {
                             return Stream.ReadUInt16();
                         }
@@ -1091,15 +1091,15 @@ public partial class TORRORIO
                     else if ((mode & 61440) == 61440)
                     {
                         Stream.Position += 3L;
-                        if ((num & 192) == 0)
+                        if ((flagByte & 192) == 0)
                         {
                             return 1L;
                         }
-                        if ((num & 192) == 64)
+                        if ((flagByte & 192) == 64)
                         {
                             return Stream.ReadByte();
                         }
-                        if ((num & 192) == 128)
+                        if ((flagByte & 192) == 128)
                         {
                             return Stream.ReadUInt16();
                         }
@@ -1121,12 +1121,12 @@ public partial class TORRORIO
         public long Read_posr(long pos)
         {
             Stream.Position = pos;
-            byte num = Stream.ReadByte();
-            if (((int)num & 3) == 3)
+            byte flagByte = Stream.ReadByte();
+            if ((flagByte & 3) == 3)
             {
                 if ((mode & 61440) == 0)
                 {
-                    return Read_posbMode0(num);
+                    return Read_posbMode0(flagByte);
                 }
                 if ((mode & 61440) == 4096)
                 {
@@ -1141,7 +1141,7 @@ public partial class TORRORIO
                 {
                     // When bit 128 is clear the length is 1 and there is no prefix, so the data
                     // starts right here.
-                    if ((num & 128) != 0)
+                    if ((flagByte & 128) != 0)
                     {
                         Stream.Skip(1L);
                     }
@@ -1161,7 +1161,7 @@ public partial class TORRORIO
                 {
                     if ((mode & 61440) == 24576)
                     {
-                        if ((num & 128) == 0)
+                        if ((flagByte & 128) == 0)
                         {
                             Stream.Skip(1L);
                         }
@@ -1174,7 +1174,7 @@ public partial class TORRORIO
                     if ((mode & 61440) == 28672)
                     {
                         Stream.Position += 3L;
-                        if ((num & 128) == 0)
+                        if ((flagByte & 128) == 0)
                         {
                             Stream.Skip(1L);
                         }
@@ -1193,7 +1193,7 @@ public partial class TORRORIO
                     if ((mode & 61440) == 36864)
                     {
                         Stream.Position += 2L;
-                        if ((num & 128) == 0)
+                        if ((flagByte & 128) == 0)
                         {
                             Stream.Skip(1L);
                         }
@@ -1206,7 +1206,7 @@ public partial class TORRORIO
                     if ((mode & 61440) == 40960)
                     {
                         Stream.Position += 2L;
-                        if ((num & 128) != 0)
+                        if ((flagByte & 128) != 0)
                         {
                             Stream.Skip(1L);
                         }
@@ -1215,15 +1215,15 @@ public partial class TORRORIO
                     if ((mode & 61440) == 45056)
                     {
                         Stream.Position += 2L;
-                        if ((num & 192) == 0)
+                        if ((flagByte & 192) == 0)
                         {
                             return Stream.Position;
                         }
-                        if ((num & 192) == 64)
+                        if ((flagByte & 192) == 64)
                         {
                             Stream.Skip(1L);
                         }
-                        else if ((num & 192) == 128)
+                        else if ((flagByte & 192) == 128)
                         {
                             Stream.Skip(2L);
                         }
@@ -1252,15 +1252,15 @@ public partial class TORRORIO
                         if ((mode & 61440) == 61440)
                         {
                             Stream.Position += 3L;
-                            if ((num & 192) == 0)
+                            if ((flagByte & 192) == 0)
                             {
                                 return Stream.Position;
                             }
-                            if ((num & 192) == 64)
+                            if ((flagByte & 192) == 64)
                             {
                                 Stream.Skip(1L);
                             }
-                            else if ((num & 192) == 128)
+                            else if ((flagByte & 192) == 128)
                             {
                                 Stream.Skip(2L);
                             }
@@ -1359,23 +1359,23 @@ public partial class TORRORIO
         public string Read_text(long pos)
         {
             Stream.Position = pos;
-            byte num = Stream.ReadByte();
-            if (((int)num & 3) == 2)
+            byte flagByte = Stream.ReadByte();
+            if ((flagByte & 3) == 2)
             {
                 if ((mode & 3840) == 256)
                 {
                     Stream.Position += 3L;
                     string @string = null;
                     long count = 0L;
-                    if ((num & 12) == 4)
+                    if ((flagByte & 12) == 4)
                     {
                         count = Stream.ReadByte();
                     }
-                    else if ((num & 12) == 8)
+                    else if ((flagByte & 12) == 8)
                     {
                         count = Stream.ReadUInt16();
                     }
-                    else if ((num & 12) == 12)
+                    else if ((flagByte & 12) == 12)
                     {
                         count = Stream.ReadUInt24();
                     }

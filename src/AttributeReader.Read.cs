@@ -12,9 +12,9 @@ switch (mode & 0xF0){
 case 0x00:
 switch (opt&4){
 case 0:{
-ushort num = (ushort) (opt & 0xf8);
-if (num==0) list.Payload = new System.Collections.Generic.List<byte> { Stream.ReadByte () };
-else list.Payload = new System.Collections.Generic.List<ushort> { (ushort) ((Stream.ReadByte ()) |((num!=0)?(num<<5):0))};
+ushort high = (ushort) (opt & 0xf8);
+if (high==0) list.Payload = new System.Collections.Generic.List<byte> { Stream.ReadByte () };
+else list.Payload = new System.Collections.Generic.List<ushort> { (ushort) ((Stream.ReadByte ()) |((high!=0)?(high<<5):0))};
 break;
 }
 case 4:
@@ -23,35 +23,35 @@ break;
 }
 break;
 case 0x10:{
-int num=(opt>>2)+1;
-var l=new System.Collections.Generic.List<float>(num);
-for(int i=0;i<num;i++)l.Add(Stream.ReadSingle());
+int count=(opt>>2)+1;
+var l=new System.Collections.Generic.List<float>(count);
+for(int i=0;i<count;i++)l.Add(Stream.ReadSingle());
 list.Payload= l;
 break;
 }
 case 0x50:{
-int num =0;
+int count =0;
 if ((opt&0x80)==0x80){
-num=(opt & 0x78) <<5;
-num|=Stream.GetByte(pos+1);
+count=(opt & 0x78) <<5;
+count|=Stream.GetByte(pos+1);
 }else{
-num=(opt & 0x78)>>3;
+count=(opt & 0x78)>>3;
 }
-num++;
+count++;
 switch (opt&4){
 case 0:
-list.Payload= num==0?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(num));
+list.Payload= count==0?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(count));
 break;
 default:
-var l= new System.Collections.Generic.List<ushort>(num);
-if (num>2){
-byte[] bit = Stream.Read(TreeNode.DivRem(num , 8));
-for (int i=0;i<num;i++){
+var l= new System.Collections.Generic.List<ushort>(count);
+if (count>2){
+byte[] bit = Stream.Read(TreeNode.DivRem(count , 8));
+for (int i=0;i<count;i++){
 if (TreeNode.ReadBit(bit,i)==1)l.Add(Stream.ReadUInt16());
 else l.Add(Stream.ReadByte());
 }
 }else{
-for (int i=0;i<num;i++) l.Add(Stream.ReadUInt16());
+for (int i=0;i<count;i++) l.Add(Stream.ReadUInt16());
 }
 list.Payload=l;
 break;
@@ -59,59 +59,59 @@ break;
 break;
 }
 case 0x60:{
-int num =0;
+int count =0;
 if ((opt&0x80)==0x80){
-num=(opt & 0x70)<<4;
-num|=Stream.GetByte(pos+1);
+count=(opt & 0x70)<<4;
+count|=Stream.GetByte(pos+1);
 }else{
-num=(opt & 0x70)>>4;
+count=(opt & 0x70)>>4;
 }
-num++;
+count++;
 switch (opt&12)
 {
 case 4:
-list.Payload= num==0?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(num));
+list.Payload= count==0?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(count));
 break;
 case 8:
-var l= new System.Collections.Generic.List<ushort>(num);
-if (num>2){
-byte[] bit = Stream.Read(TreeNode.DivRem(num , 8));
-for (int i=0;i<num;i++){
+var l= new System.Collections.Generic.List<ushort>(count);
+if (count>2){
+byte[] bit = Stream.Read(TreeNode.DivRem(count , 8));
+for (int i=0;i<count;i++){
 if (TreeNode.ReadBit(bit,i)==1)l.Add(Stream.ReadUInt16());
 else l.Add(Stream.ReadByte());
 }
 }else{
-for (int i=0;i<num;i++) l.Add(Stream.ReadUInt16());
+for (int i=0;i<count;i++) l.Add(Stream.ReadUInt16());
 }
 list.Payload=l;
 break;
 case 12:
-var l2= new System.Collections.Generic.List<uint>(num);
-if (num>2){
-byte[] bit = Stream.Read(TreeNode.DivRem(num , 4));
-for (int i=0;i<num;i++){
+var l2= new System.Collections.Generic.List<uint>(count);
+if (count>2){
+byte[] bit = Stream.Read(TreeNode.DivRem(count , 4));
+for (int i=0;i<count;i++){
 if (TreeNode.ReadDBit(bit,i)==0)l2.Add(Stream.ReadByte());
 else if(TreeNode.ReadDBit(bit,i)==1)l2.Add(Stream.ReadUInt16());
 else if(TreeNode.ReadDBit(bit,i)==2)l2.Add(Stream.ReadUInt24());
 else l2.Add(Stream.ReadUInt32());
 }
 }else{
-for (int i=0;i<num;i++) l2.Add(Stream.ReadUInt32());
+for (int i=0;i<count;i++) l2.Add(Stream.ReadUInt32());
 }
 list.Payload=l2;
 break;
 default:
-var l3= new System.Collections.Generic.List<ulong>(num);
-if (num>2){
-byte[] bit = Stream.Read(TreeNode.DivRem(num , 4));
-for (int i=0;i<num;i++){
+var l3= new System.Collections.Generic.List<ulong>(count);
+if (count>2){
+byte[] bit = Stream.Read(TreeNode.DivRem(count , 4));
+for (int i=0;i<count;i++){
 if (TreeNode.ReadDBit(bit,i)==0)l3.Add(Stream.ReadByte());
 else if(TreeNode.ReadDBit(bit,i)==1)l3.Add(Stream.ReadUInt16());
 else if(TreeNode.ReadDBit(bit,i)==2)l3.Add(Stream.ReadUInt32());
 else l3.Add(Stream.ReadUInt64());
 }
 }else{
-for (int i=0;i<num;i++) l3.Add(Stream.ReadUInt64());
+for (int i=0;i<count;i++) l3.Add(Stream.ReadUInt64());
 }
 list.Payload=l3;
 break;
@@ -119,53 +119,53 @@ break;
 break;
 }
 case 0x70:{
-int num =0;
+int count =0;
 if ((opt&0x80)==0x80){
-num=(opt & 0x78)<<5;
-num|=Stream.GetByte(pos+1);
+count=(opt & 0x78)<<5;
+count|=Stream.GetByte(pos+1);
 }else{
-num=(opt & 0x78)>>3;
+count=(opt & 0x78)>>3;
 }
-num++;
+count++;
 switch (opt&4){
 case 0:
-list.Payload = (num==0)?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(num));
+list.Payload = (count==0)?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(count));
 break;
 default:
-var l= new System.Collections.Generic.List<ushort>(num);
-for (int i=0;i<num;i++)l.Add(Stream.ReadUInt16());
+var l= new System.Collections.Generic.List<ushort>(count);
+for (int i=0;i<count;i++)l.Add(Stream.ReadUInt16());
 list.Payload = l;
 break;
 }
 break;
 }
 case 0x80:{
-int num =0;
+int count =0;
 if ((opt&0x80)==0x80){
-num=(opt & 0x70)<<4;
-num|=Stream.GetByte(pos+1);
+count=(opt & 0x70)<<4;
+count|=Stream.GetByte(pos+1);
 }else{
-num=(opt & 0x70)>>4;
+count=(opt & 0x70)>>4;
 }
-num++;
+count++;
 switch (opt&12)
 {
 case 4:
-list.Payload = (num==0)?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(num));
+list.Payload = (count==0)?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(count));
 break;
 case 8:
-var l= new System.Collections.Generic.List<ushort>(num);
-for (int i=0;i<num;i++)l.Add(Stream.ReadUInt16());
+var l= new System.Collections.Generic.List<ushort>(count);
+for (int i=0;i<count;i++)l.Add(Stream.ReadUInt16());
 list.Payload = l;
 break;
 case 12:
-var l2= new System.Collections.Generic.List<uint>(num);
-for (int i=0;i<num;i++)l2.Add(Stream.ReadUInt32());
+var l2= new System.Collections.Generic.List<uint>(count);
+for (int i=0;i<count;i++)l2.Add(Stream.ReadUInt32());
 list.Payload = l2;
 break;
 default:
-var l3= new System.Collections.Generic.List<ulong>(num);
-for (int i=0;i<num;i++)l3.Add(Stream.ReadUInt64());
+var l3= new System.Collections.Generic.List<ulong>(count);
+for (int i=0;i<count;i++)l3.Add(Stream.ReadUInt64());
 list.Payload = l3;
 break;
 }
@@ -178,64 +178,64 @@ case 0xA0:
 list.Payload = new System.Collections.Generic.List<System.Collections.Generic.List<byte>> { new System.Collections.Generic.List<byte>(Stream.Read(((opt>>2)&3)+1)),new System.Collections.Generic.List<byte>(Stream.Read(((opt>>4)&3)+1)),new System.Collections.Generic.List<byte>(Stream.Read(((opt>>6)&3)+1)) };
 break;
 case 0xD0:{
-int num =(opt>>3)+1;
+int count =(opt>>3)+1;
 switch (opt&4){
 case 0:
-list.Payload = (num==0)?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(num));
+list.Payload = (count==0)?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(count));
 break;
 default:
-var l= new System.Collections.Generic.List<ushort>(num);
-for (int i=0;i<num;i++)l.Add(Stream.ReadUInt16());
+var l= new System.Collections.Generic.List<ushort>(count);
+for (int i=0;i<count;i++)l.Add(Stream.ReadUInt16());
 list.Payload = l;
 break;
 }
 break;
 }
 case 0xE0:{
-int num =(opt>>4)+1;
+int count =(opt>>4)+1;
 switch (opt&12)
 {
 case 4:
-list.Payload = (num==0)?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(num));
+list.Payload = (count==0)?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(count));
 break;
 case 8:
-var l= new System.Collections.Generic.List<ushort>(num);
-for (int i=0;i<num;i++)l.Add(Stream.ReadUInt16());
+var l= new System.Collections.Generic.List<ushort>(count);
+for (int i=0;i<count;i++)l.Add(Stream.ReadUInt16());
 list.Payload = l;
 break;
 case 12:
-var l2= new System.Collections.Generic.List<float>(num);
-for (int i=0;i<num;i++)l2.Add(Stream.ReadSingle());
+var l2= new System.Collections.Generic.List<float>(count);
+for (int i=0;i<count;i++)l2.Add(Stream.ReadSingle());
 list.Payload = l2;
 break;
 default:
-var l3= new System.Collections.Generic.List<double>(num);
-for (int i=0;i<num;i++)l3.Add(Stream.ReadDouble());
+var l3= new System.Collections.Generic.List<double>(count);
+for (int i=0;i<count;i++)l3.Add(Stream.ReadDouble());
 list.Payload = l3;
 break;
 }
 break;
 }
 case 0xF0:{
-int num =(opt>>4)+1;
+int count =(opt>>4)+1;
 switch (opt&12)
 {
 case 4:
-list.Payload = (num==0)?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(num));
+list.Payload = (count==0)?new System.Collections.Generic.List<byte>():new System.Collections.Generic.List<byte>(Stream.Read(count));
 break;
 case 8:
-var l= new System.Collections.Generic.List<ushort>(num);
-for (int i=0;i<num;i++)l.Add(Stream.ReadUInt16());
+var l= new System.Collections.Generic.List<ushort>(count);
+for (int i=0;i<count;i++)l.Add(Stream.ReadUInt16());
 list.Payload = l;
 break;
 case 12:
-var l2= new System.Collections.Generic.List<uint>(num);
-for (int i=0;i<num;i++)l2.Add(Stream.ReadUInt32());
+var l2= new System.Collections.Generic.List<uint>(count);
+for (int i=0;i<count;i++)l2.Add(Stream.ReadUInt32());
 list.Payload = l2;
 break;
 default:
-var l3= new System.Collections.Generic.List<ulong>(num);
-for (int i=0;i<num;i++)l3.Add(Stream.ReadUInt64());
+var l3= new System.Collections.Generic.List<ulong>(count);
+for (int i=0;i<count;i++)l3.Add(Stream.ReadUInt64());
 list.Payload = l3;
 break;
 }

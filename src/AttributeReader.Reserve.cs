@@ -26,21 +26,21 @@ public partial class TORRORIO
 			// example, len 300 writes a 2-byte field with code 3<<5.
 			if((mode&0x000F)==modeA0)
 			{
-				byte temp=0;
+				byte lenBits=0;
 				// With no byte[] value, the code is 1<<5, the same as for a length of 1, and one
 				// byte is skipped. Both cases leave exactly one payload byte after the first byte.
-				if(len==-1) {temp=(1<<5);Stream.Skip(1);}
+				if(len==-1) {lenBits=(1<<5);Stream.Skip(1);}
 				else if(len==0) {}
-				else if(len==1) {temp=(1<<5);}
-				else if(len<0x100) {Stream.WriteByte((byte)len);temp=(1<<6);}
-				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);temp=(3<<5);}
-				else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);temp=(1<<7);}
-				else if(len<0x100000000) {Stream.WriteUInt32((UInt32)len);temp=(5<<5);}
-				else if(len<0x10000000000) {Stream.WriteUInt40((UInt64)len);temp=(3<<6);}
+				else if(len==1) {lenBits=(1<<5);}
+				else if(len<0x100) {Stream.WriteByte((byte)len);lenBits=(1<<6);}
+				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);lenBits=(3<<5);}
+				else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);lenBits=(1<<7);}
+				else if(len<0x100000000) {Stream.WriteUInt32((UInt32)len);lenBits=(5<<5);}
+				else if(len<0x10000000000) {Stream.WriteUInt40((UInt64)len);lenBits=(3<<6);}
 				else {throw new Exception("Error CKB.WriteReserveA(A) modeA0 too long lenb="+len.ToString());}
 				// Moves past the payload space before patching the first byte, so the stream ends
 				// up positioned after the whole node.
-				if(len>0) {Stream.Skip(len);}Stream.SetByte((byte)(0|temp),p);
+				if(len>0) {Stream.Skip(len);}Stream.SetByte((byte)(0|lenBits),p);
 			}
 			else if((mode&0x000F)==modeA1)
 			{
@@ -70,18 +70,18 @@ public partial class TORRORIO
 			else if((mode&0x000F)==modeA9)
 			{
 				Stream.WriteUInt16(0);
-				byte temp=0;
+				byte lenBits=0;
 				// This mode needs a byte[] length, so len -1 is rejected. A 1-byte length field
 				// leaves bit 7 clear; a 2-byte field sets bit 7 of the first byte.
 				if(len==-1) {throw new Exception("Error CKB.WriteReserveA(A) modeA9");}
 				else if(len<0x100) {Stream.WriteByte((byte)len);}
-				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);temp=(1<<7);}
+				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);lenBits=(1<<7);}
 				else {throw new Exception("Error CKB.WriteReserveA(A) modeA9 too long lenb="+len.ToString());}
 				Int64 lenTag=(Stream.Position-p)+len;
 				if(lenTag>0x00000000001FFFFF) {throw new Exception("Error CKB.WriteReserveA(A) modeA9 lenTag="+lenTag.ToString());}
 				// Masking with 0x7C leaves five bits, since bit 7 is taken by the field-size flag.
 				// That makes a 21-bit limit (0x1FFFFF).
-				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0x7C)|0|temp),p);
+				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0x7C)|0|lenBits),p);
 			}
 			else if((mode&0x000F)==modeA14)
 			{
@@ -218,17 +218,17 @@ public partial class TORRORIO
 			Stream.WriteByte(0x03);
 			if((mode&0xF000)==modeR0)
 			{
-				byte temp=0;
-				if(len==-1) {temp=(1<<5);Stream.Skip(1);}
+				byte lenBits=0;
+				if(len==-1) {lenBits=(1<<5);Stream.Skip(1);}
 				else if(len==0) {}
-				else if(len==1) {temp=(1<<5);}
-				else if(len<0x100) {Stream.WriteByte((byte)len);temp=(1<<6);}
-				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);temp=(3<<5);}
-				else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);temp=(1<<7);}
-				else if(len<0x100000000) {Stream.WriteUInt32((UInt32)len);temp=(5<<5);}
-				else if(len<0x10000000000) {Stream.WriteUInt40((UInt64)len);temp=(3<<6);}
+				else if(len==1) {lenBits=(1<<5);}
+				else if(len<0x100) {Stream.WriteByte((byte)len);lenBits=(1<<6);}
+				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);lenBits=(3<<5);}
+				else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);lenBits=(1<<7);}
+				else if(len<0x100000000) {Stream.WriteUInt32((UInt32)len);lenBits=(5<<5);}
+				else if(len<0x10000000000) {Stream.WriteUInt40((UInt64)len);lenBits=(3<<6);}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR0 too long lenb="+len.ToString());}
-				if(len>0) {Stream.Skip(len);}Stream.SetByte((byte)(0x03|temp),p);
+				if(len>0) {Stream.Skip(len);}Stream.SetByte((byte)(0x03|lenBits),p);
 			}
 			else if((mode&0xF000)==modeR1)
 			{
@@ -239,31 +239,31 @@ public partial class TORRORIO
 			}
 			else if((mode&0xF000)==modeR2)
 			{
-				byte temp=0;
+				byte lenBits=0;
 				if(len==-1) {throw new Exception("Error CKB.WriteReserveR(R) modeR2");}
-				else if(len<0x2000) {Stream.WriteByte(0);Stream.WriteByte((byte)(len>>5));temp=(byte)((len<<3)&0xF8);}
+				else if(len<0x2000) {Stream.WriteByte(0);Stream.WriteByte((byte)(len>>5));lenBits=(byte)((len<<3)&0xF8);}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR2 too long lenb="+len.ToString());}
-				Stream.Skip(len);;Stream.SetByte((byte)(0x03|temp),p);
+				Stream.Skip(len);;Stream.SetByte((byte)(0x03|lenBits),p);
 			}
 			else if((mode&0xF000)==modeR3)
 			{
-				byte temp=0;
+				byte lenBits=0;
 				if(len==-1) {Stream.Skip(1);}
 				else
 				{
-					if(len<0x100) {Stream.WriteByte((byte)len);temp=(1<<7);}
+					if(len<0x100) {Stream.WriteByte((byte)len);lenBits=(1<<7);}
 					else {throw new Exception("Error CKB.WriteReserveR(R) modeR3 too long lenb="+len.ToString());}
 					Stream.Skip(len);;
 				}
-				Stream.SetByte((byte)(0x03|temp),p);
+				Stream.SetByte((byte)(0x03|lenBits),p);
 			}
 			else if((mode&0xF000)==modeR4)
 			{
-				byte temp=0;
+				byte lenBits=0;
 				if(len==-1) {throw new Exception("Error CKB.WriteReserveR(R) modeR4");}
-				else if(len<0x4000) {Stream.WriteByte(0);Stream.WriteByte((byte)(len>>6));temp=(byte)((len<<2)&0xFC);}
+				else if(len<0x4000) {Stream.WriteByte(0);Stream.WriteByte((byte)(len>>6));lenBits=(byte)((len<<2)&0xFC);}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR4 too long lenb="+len.ToString());}
-				Stream.Skip(len);;Stream.SetByte((byte)(0x03|temp),p);
+				Stream.Skip(len);;Stream.SetByte((byte)(0x03|lenBits),p);
 			}
 			else if((mode&0xF000)==modeR5)
 			{
@@ -275,81 +275,81 @@ public partial class TORRORIO
 			}
 			else if((mode&0xF000)==modeR6)
 			{
-				byte temp=0;
+				byte lenBits=0;
 				if(len==-1) {throw new Exception("Error CKB.WriteReserveR(R) modeR6");}
 				else if(len<0x100) {Stream.WriteByte((byte)len);}
-				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);temp=(1<<7);}
+				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);lenBits=(1<<7);}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR6 too long lenb="+len.ToString());}
-				Stream.Skip(len);;Stream.SetByte((byte)(0x03|temp),p);
+				Stream.Skip(len);;Stream.SetByte((byte)(0x03|lenBits),p);
 			}
 			else if((mode&0xF000)==modeR8)
 			{
 				Stream.WriteUInt16(0);;
-				byte temp=0;
+				byte lenBits=0;
 				if(len==-1) {throw new Exception("Error CKB.WriteReserveR(R) modeR8");}
 				else if(len<0x100) {Stream.WriteByte((byte)len);}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR8 too long lenb="+len.ToString());}
 				Int64 lenTag=(Stream.Position-p)+len;
 				if(lenTag>0x000000003FFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR8 lenTag="+lenTag.ToString());}
-				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0xFC)|0x03|temp),p);
+				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0xFC)|0x03|lenBits),p);
 			}
 			else if((mode&0xF000)==modeR7)
 			{
 				Stream.WriteUInt24(0);;
-				byte temp=0;
+				byte lenBits=0;
 				if(len==-1) {throw new Exception("Error CKB.WriteReserveR(R) modeR7");}
 				else if(len<0x100) {Stream.WriteByte((byte)len);}
-				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);temp=(1<<7);}
+				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);lenBits=(1<<7);}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR7 too long lenb="+len.ToString());}
 				Int64 lenTag=(Stream.Position-p)+len;
 				if(lenTag>0x000000001FFFFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR7 lenTag="+lenTag.ToString());}
-				Stream.SetUInt24((UInt32)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>22)&0x7C)|0x03|temp),p);
+				Stream.SetUInt24((UInt32)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>22)&0x7C)|0x03|lenBits),p);
 			}
 			else if((mode&0xF000)==modeR9)
 			{
 				Stream.WriteUInt16(0);;
-				byte temp=0;
+				byte lenBits=0;
 				if(len==-1) {throw new Exception("Error CKB.WriteReserveR(R) modeR9");}
 				else if(len<0x100) {Stream.WriteByte((byte)len);}
-				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);temp=(1<<7);}
+				else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);lenBits=(1<<7);}
 				else {throw new Exception("Error CKB.WriteReserveR(R) modeR9 too long lenb="+len.ToString());}
 				Int64 lenTag=(Stream.Position-p)+len;
 				if(lenTag>0x00000000001FFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR9 lenTag="+lenTag.ToString());}
-				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0x7C)|0x03|temp),p);
+				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0x7C)|0x03|lenBits),p);
 			}
 			else if((mode&0xF000)==modeR10)
 			{
 				Stream.WriteUInt16(0);;
-				byte temp=0;
+				byte lenBits=0;
 				if(len==-1) {Stream.Skip(1);}
 				else if(len==1) {}
 				else
 				{
-					if(len<0x100) {Stream.WriteByte((byte)len);temp=(1<<7);}
+					if(len<0x100) {Stream.WriteByte((byte)len);lenBits=(1<<7);}
 					else {throw new Exception("Error CKB.WriteReserveR(R) modeR10 too long lenb="+len.ToString());}
 				}
 				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x00000000001FFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR10 lenTag="+lenTag.ToString());}
-				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0x7C)|0x03|temp),p);
+				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0x7C)|0x03|lenBits),p);
 			}
 			else if((mode&0xF000)==modeR11)
 			{
 				Stream.WriteUInt16(0);;
-				byte temp=0;
+				byte lenBits=0;
 				if(len==-1) {Stream.Skip(1);}
 				else if(len==1) {}
 				else
 				{
 					// Bits 6 and 7 of the first byte hold the field-size code (1, 2 or 3 bytes).
 					// That leaves four bits from the mask 0x3C, for a 20-bit limit of 0xFFFFF.
-					if(len<0x100) {Stream.WriteByte((byte)len);temp=(1<<6);}
-					else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);temp=(1<<7);}
-					else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);temp=(3<<6);}
+					if(len<0x100) {Stream.WriteByte((byte)len);lenBits=(1<<6);}
+					else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);lenBits=(1<<7);}
+					else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);lenBits=(3<<6);}
 					else {throw new Exception("Error CKB.WriteReserveR(R) modeR11 too long lenb="+len.ToString());}
 				}
 				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x00000000000FFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR11 lenTag="+lenTag.ToString());}
-				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0x3C)|0x03|temp),p);
+				Stream.SetUInt16((UInt16)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>14)&0x3C)|0x03|lenBits),p);
 			}
 			else if((mode&0xF000)==modeR12)
 			{
@@ -384,21 +384,21 @@ public partial class TORRORIO
 			else if((mode&0xF000)==modeR15)
 			{
 				Stream.WriteUInt24(0);;
-				byte temp=0;
+				byte lenBits=0;
 				if(len==-1) {Stream.Skip(1);}
 				else if(len==1) {}
 				else
 				{
-					if(len<0x100) {Stream.WriteByte((byte)len);temp=(1<<6);}
-					else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);temp=(1<<7);}
-					else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);temp=(3<<6);}
+					if(len<0x100) {Stream.WriteByte((byte)len);lenBits=(1<<6);}
+					else if(len<0x10000) {Stream.WriteUInt16((UInt16)len);lenBits=(1<<7);}
+					else if(len<0x1000000) {Stream.WriteUInt24((UInt32)len);lenBits=(3<<6);}
 					else {throw new Exception("Error CKB.WriteReserveR(R) modeR15 too long lenb="+len.ToString());}
 				}
 				Int64 lenTag=(Stream.Position-p)+Math.Max(len,0);
 				if(lenTag>0x000000000FFFFFFF) {throw new Exception("Error CKB.WriteReserveR(R) modeR15 lenTag="+lenTag.ToString());}
 				// The first byte holds a 2-bit field-size code and four bits from the mask 0x3C,
 				// which with the 24-bit field gives the 28-bit limit 0xFFFFFFF.
-				Stream.SetUInt24((UInt32)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>22)&0x3C)|0x03|temp),p);
+				Stream.SetUInt24((UInt32)lenTag,p+1);Stream.SetByte((byte)(((lenTag>>22)&0x3C)|0x03|lenBits),p);
 			}
 			else {throw new Exception("Error CKB.WriteReserveR(R) mode="+Convert.ToString(mode,16));}
 			R.Position4=p;

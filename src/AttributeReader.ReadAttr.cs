@@ -14,7 +14,7 @@ public partial class TORRORIO{
 				case 1:{
 					TreeNode.ListNode o = new TreeNode.ListNode();
 					o.Position3 = pos;
-					int num;
+					int count;
 					if((mode&0xF0)==0){
 						if((tag&4)==0){
 							ushort tag_h = (ushort)(tag & 0xF8);
@@ -27,32 +27,32 @@ public partial class TORRORIO{
 							o.Payload = new List<ushort>(){Stream.ReadUInt16()};
 						}
 					}else if((mode&0xF0)==0x10){
-						num = (tag>>2)+1;
-						List<float> ss = new List<float>(num);
-						for(int i=0; i<num; i++){
+						count = (tag>>2)+1;
+						List<float> ss = new List<float>(count);
+						for(int i=0; i<count; i++){
 							ss.Add(Stream.ReadSingle());
 						}
 						o.Payload = ss;
 					}else if((mode&0xF0)==0x50){
-						num = 0;
+						count = 0;
 						if((tag&0x80)==0x80){
-							num = (tag&0x78)<<5;
-							num |= Stream.GetByte(pos+1);
+							count = (tag&0x78)<<5;
+							count |= Stream.GetByte(pos+1);
 						}else{
-							num = (tag&0x78)>>3;
+							count = (tag&0x78)>>3;
 						}
-						num++;
+						count++;
 						if((tag&4)==0){
-							if(num==0){
+							if(count==0){
 								o.Payload = new List<byte>();
 							}else{
-								o.Payload = new List<byte>(Stream.Read(num));
+								o.Payload = new List<byte>(Stream.Read(count));
 							}
 						}else{
-							List<ushort> sssc = new List<ushort>(num);
-							if(num>2){
-								byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(num,8));
-								for(int i=0; i<num; i++){
+							List<ushort> sssc = new List<ushort>(count);
+							if(count>2){
+								byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(count,8));
+								for(int i=0; i<count; i++){
 									if(TreeNode.ReadBit(sssc_bit_set, i)==1){
 										sssc.Add(Stream.ReadUInt16());
 									}else{
@@ -60,35 +60,35 @@ public partial class TORRORIO{
 									}
 								}
 							}else{
-								for(int i=0; i<num; i++){
+								for(int i=0; i<count; i++){
 									sssc.Add(Stream.ReadUInt16());
 								}
 							}
 							o.Payload = sssc;
 						}
 					}else if((mode&0xF0)==0x60){
-						num = 0;
+						count = 0;
 						if((tag&0x80)==0x80){
-							num = (tag&0x70)<<4;
-							num |= Stream.GetByte(pos+1);
+							count = (tag&0x70)<<4;
+							count |= Stream.GetByte(pos+1);
 						}else{
-							num = (tag&0x70)>>4;
+							count = (tag&0x70)>>4;
 						}
-						num++;
+						count++;
 						switch(tag&0xC){
 							case 0x4:{
-								if(num==0){
+								if(count==0){
 									o.Payload = new List<byte>();
 								}else{
-									o.Payload = new List<byte>(Stream.Read(num));
+									o.Payload = new List<byte>(Stream.Read(count));
 								}
 								break;
 							}
 							case 0x8:{
-								List<ushort> sssc = new List<ushort>(num);
-								if(num>2){
-									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(num,8));
-									for(int i=0; i<num; i++){
+								List<ushort> sssc = new List<ushort>(count);
+								if(count>2){
+									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(count,8));
+									for(int i=0; i<count; i++){
 										if(TreeNode.ReadBit(sssc_bit_set, i)==1){
 											sssc.Add(Stream.ReadUInt16());
 										}else{
@@ -96,7 +96,7 @@ public partial class TORRORIO{
 										}
 									}
 								}else{
-									for(int i=0; i<num; i++){
+									for(int i=0; i<count; i++){
 										sssc.Add(Stream.ReadUInt16());
 									}
 								}
@@ -104,10 +104,10 @@ public partial class TORRORIO{
 								break;
 							}
 							case 0xC:{
-								List<uint> sssc = new List<uint>(num);
-								if(num>2){
-									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(num,4));
-									for(int i=0; i<num; i++){
+								List<uint> sssc = new List<uint>(count);
+								if(count>2){
+									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(count,4));
+									for(int i=0; i<count; i++){
 										if(TreeNode.ReadDBit(sssc_bit_set, i)==0){
 											sssc.Add(Stream.ReadByte());
 										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==1){
@@ -119,7 +119,7 @@ public partial class TORRORIO{
 										}
 									}
 								}else{
-									for(int i=0; i<num; i++){
+									for(int i=0; i<count; i++){
 										sssc.Add(Stream.ReadUInt32());
 									}
 								}
@@ -127,10 +127,10 @@ public partial class TORRORIO{
 								break;
 							}
 							default:{
-								List<ulong> sssc = new List<ulong>(num);
-								if(num>2){
-									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(num,4));
-									for(int i=0; i<num; i++){
+								List<ulong> sssc = new List<ulong>(count);
+								if(count>2){
+									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(count,4));
+									for(int i=0; i<count; i++){
 										if(TreeNode.ReadDBit(sssc_bit_set, i)==0){
 											sssc.Add(Stream.ReadByte());
 										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==1){
@@ -142,7 +142,7 @@ public partial class TORRORIO{
 										}
 									}
 								}else{
-									for(int i=0; i<num; i++){
+									for(int i=0; i<count; i++){
 										sssc.Add(Stream.ReadUInt64());
 									}
 								}
@@ -151,64 +151,64 @@ public partial class TORRORIO{
 							}
 						}
 					}else if((mode&0xF0)==0x70){
-						num = 0;
+						count = 0;
 						if((tag&0x80)==0x80){
-							num = (tag&0x78)<<5;
-							num |= Stream.GetByte(pos+1);
+							count = (tag&0x78)<<5;
+							count |= Stream.GetByte(pos+1);
 						}else{
-							num = (tag&0x78)>>3;
+							count = (tag&0x78)>>3;
 						}
-						num++;
+						count++;
 						if((tag&4)==0){
-							if(num==0){
+							if(count==0){
 								o.Payload = new List<byte>();
 							}else{
-								o.Payload = new List<byte>(Stream.Read(num));
+								o.Payload = new List<byte>(Stream.Read(count));
 							}
 						}else{
-							List<ushort> sssc = new List<ushort>(num);
-							for(int i=0; i<num; i++){
+							List<ushort> sssc = new List<ushort>(count);
+							for(int i=0; i<count; i++){
 								sssc.Add(Stream.ReadUInt16());
 							}
 							o.Payload = sssc;
 						}
 					}else if((mode&0xF0)==0x80){
-						num = 0;
+						count = 0;
 						if((tag&0x80)==0x80){
-							num = (tag&0x70)<<4;
-							num |= Stream.GetByte(pos+1);
+							count = (tag&0x70)<<4;
+							count |= Stream.GetByte(pos+1);
 						}else{
-							num = (tag&0x70)>>4;
+							count = (tag&0x70)>>4;
 						}
-						num++;
+						count++;
 						switch(tag&0xC){
 							case 0x4:{
-								if(num==0){
+								if(count==0){
 									o.Payload = new List<byte>();
 								}else{
-									o.Payload = new List<byte>(Stream.Read(num));
+									o.Payload = new List<byte>(Stream.Read(count));
 								}
 								break;
 							}
 							case 0x8:{
-								List<ushort> sssc = new List<ushort>(num);
-								for(int i=0; i<num; i++){
+								List<ushort> sssc = new List<ushort>(count);
+								for(int i=0; i<count; i++){
 									sssc.Add(Stream.ReadUInt16());
 								}
 								o.Payload = sssc;
 								break;
 							}
 							case 0xC:{
-								List<uint> sssc = new List<uint>(num);
-								for(int i=0; i<num; i++){
+								List<uint> sssc = new List<uint>(count);
+								for(int i=0; i<count; i++){
 									sssc.Add(Stream.ReadUInt32());
 								}
 								o.Payload = sssc;
 								break;
 							}
 							default:{
-								List<ulong> sssc = new List<ulong>(num);
-								for(int i=0; i<num; i++){
+								List<ulong> sssc = new List<ulong>(count);
+								for(int i=0; i<count; i++){
 									sssc.Add(Stream.ReadUInt64());
 								}
 								o.Payload = sssc;
@@ -227,50 +227,50 @@ public partial class TORRORIO{
 							new List<byte>(Stream.Read(((tag>>6)&0x3)+1))
 						};
 					}else if((mode&0xF0)==0xD0){
-						num = (tag>>3)+1;
+						count = (tag>>3)+1;
 						if((tag&4)==0){
-							if(num==0){
+							if(count==0){
 								o.Payload = new List<byte>();
 							}else{
-								o.Payload = new List<byte>(Stream.Read(num));
+								o.Payload = new List<byte>(Stream.Read(count));
 							}
 						}else{
-							List<ushort> sssc = new List<ushort>(num);
-							for(int i=0; i<num; i++){
+							List<ushort> sssc = new List<ushort>(count);
+							for(int i=0; i<count; i++){
 								sssc.Add(Stream.ReadUInt16());
 							}
 							o.Payload = sssc;
 						}
 					}else if((mode&0xF0)==0xE0){
-						num = (tag>>4)+1;
+						count = (tag>>4)+1;
 						switch(tag&0xC){
 							case 0x4:{
-								if(num==0){
+								if(count==0){
 									o.Payload = new List<byte>();
 								}else{
-									o.Payload = new List<byte>(Stream.Read(num));
+									o.Payload = new List<byte>(Stream.Read(count));
 								}
 								break;
 							}
 							case 0x8:{
-								List<ushort> sssc = new List<ushort>(num);
-								for(int i=0; i<num; i++){
+								List<ushort> sssc = new List<ushort>(count);
+								for(int i=0; i<count; i++){
 									sssc.Add(Stream.ReadUInt16());
 								}
 								o.Payload = sssc;
 								break;
 							}
 							case 0xC:{
-								List<float> ss = new List<float>(num);
-								for(int i=0; i<num; i++){
+								List<float> ss = new List<float>(count);
+								for(int i=0; i<count; i++){
 									ss.Add(Stream.ReadSingle());
 								}
 								o.Payload = ss;
 								break;
 							}
 							default:{
-								List<double> sss = new List<double>(num);
-								for(int i=0; i<num; i++){
+								List<double> sss = new List<double>(count);
+								for(int i=0; i<count; i++){
 									sss.Add(Stream.ReadDouble());
 								}
 								o.Payload = sss;
@@ -278,35 +278,35 @@ public partial class TORRORIO{
 							}
 						}
 					}else if((mode&0xF0)==0xF0){
-						num = (tag>>4)+1;
+						count = (tag>>4)+1;
 						switch(tag&0xC){
 							case 0x4:{
-								if(num==0){
+								if(count==0){
 									o.Payload = new List<byte>();
 								}else{
-									o.Payload = new List<byte>(Stream.Read(num));
+									o.Payload = new List<byte>(Stream.Read(count));
 								}
 								break;
 							}
 							case 0x8:{
-								List<ushort> sssc = new List<ushort>(num);
-								for(int i=0; i<num; i++){
+								List<ushort> sssc = new List<ushort>(count);
+								for(int i=0; i<count; i++){
 									sssc.Add(Stream.ReadUInt16());
 								}
 								o.Payload = sssc;
 								break;
 							}
 							case 0xC:{
-								List<uint> sssc = new List<uint>(num);
-								for(int i=0; i<num; i++){
+								List<uint> sssc = new List<uint>(count);
+								for(int i=0; i<count; i++){
 									sssc.Add(Stream.ReadUInt32());
 								}
 								o.Payload = sssc;
 								break;
 							}
 							default:{
-								List<ulong> sssc = new List<ulong>(num);
-								for(int i=0; i<num; i++){
+								List<ulong> sssc = new List<ulong>(count);
+								for(int i=0; i<count; i++){
 									sssc.Add(Stream.ReadUInt64());
 								}
 								o.Payload = sssc;
@@ -361,7 +361,7 @@ public partial class TORRORIO{
 				case 3:{
 					TreeNode.RawAttribute o = new TreeNode.RawAttribute();
 					o.Position4 = pos;
-					long num;
+					long count;
 					if((mode&0xF000)==0){
 						if((tag&0xE0)==0x0){
 							o.Value = new byte[0];
@@ -382,9 +382,9 @@ public partial class TORRORIO{
 						}
 					}else if((mode&0xF000)==0x1000){
 					}else if((mode&0xF000)==0x2000){
-						num = ((long)Stream.ReadByte())<<5;
-						num |= (tag&0xF8)>>3;
-						o.Value = Stream.Read(num);
+						count = ((long)Stream.ReadByte())<<5;
+						count |= (tag&0xF8)>>3;
+						o.Value = Stream.Read(count);
 					}else if((mode&0xF000)==0x3000){
 						if((tag&0x80)==0x0){
 							o.Value = Stream.ReadByte();
@@ -392,9 +392,9 @@ public partial class TORRORIO{
 							o.Value = Stream.Read(Stream.ReadByte());
 						}
 					}else if((mode&0xF000)==0x4000){
-						num = ((long)Stream.ReadByte())<<6;
-						num |= (tag&0xFC)>>2;
-						o.Value = Stream.Read(num);
+						count = ((long)Stream.ReadByte())<<6;
+						count |= (tag&0xFC)>>2;
+						o.Value = Stream.Read(count);
 					}else if((mode&0xF000)==0x5000){
 						o.Value = Stream.Read(Stream.ReadByte());
 					}else if((mode&0xF000)==0x6000){
