@@ -9,7 +9,7 @@ public partial class TORRORIO{
 		public object ReadAttr(long pos){
 			Stream.Position = pos;
 			byte tag = Stream.ReadByte();
-			long tmp_read = ReadLen(tag)+pos;
+			long end = ReadLen(tag)+pos;
 			switch(tag&3){
 				case 1:{
 					TreeNode.ListNode o = new TreeNode.ListNode();
@@ -17,22 +17,22 @@ public partial class TORRORIO{
 					int count;
 					if((mode&0xF0)==0){
 						if((tag&4)==0){
-							ushort tag_h = (ushort)(tag & 0xF8);
-							if(tag_h==0){
+							ushort high = (ushort)(tag & 0xF8);
+							if(high==0){
 								o.Payload = new List<byte>(){Stream.ReadByte()};
 							}else{
-								o.Payload = new List<ushort>(){(ushort)(Stream.ReadByte()|tag_h<<5)};
+								o.Payload = new List<ushort>(){(ushort)(Stream.ReadByte()|high<<5)};
 							}
 						}else{
 							o.Payload = new List<ushort>(){Stream.ReadUInt16()};
 						}
 					}else if((mode&0xF0)==0x10){
 						count = (tag>>2)+1;
-						List<float> ss = new List<float>(count);
+						List<float> values = new List<float>(count);
 						for(int i=0; i<count; i++){
-							ss.Add(Stream.ReadSingle());
+							values.Add(Stream.ReadSingle());
 						}
-						o.Payload = ss;
+						o.Payload = values;
 					}else if((mode&0xF0)==0x50){
 						count = 0;
 						if((tag&0x80)==0x80){
@@ -49,22 +49,22 @@ public partial class TORRORIO{
 								o.Payload = new List<byte>(Stream.Read(count));
 							}
 						}else{
-							List<ushort> sssc = new List<ushort>(count);
+							List<ushort> values = new List<ushort>(count);
 							if(count>2){
-								byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(count,8));
+								byte[] bitmap = Stream.Read(TreeNode.DivRem(count,8));
 								for(int i=0; i<count; i++){
-									if(TreeNode.ReadBit(sssc_bit_set, i)==1){
-										sssc.Add(Stream.ReadUInt16());
+									if(TreeNode.ReadBit(bitmap, i)==1){
+										values.Add(Stream.ReadUInt16());
 									}else{
-										sssc.Add(Stream.ReadByte());
+										values.Add(Stream.ReadByte());
 									}
 								}
 							}else{
 								for(int i=0; i<count; i++){
-									sssc.Add(Stream.ReadUInt16());
+									values.Add(Stream.ReadUInt16());
 								}
 							}
-							o.Payload = sssc;
+							o.Payload = values;
 						}
 					}else if((mode&0xF0)==0x60){
 						count = 0;
@@ -85,68 +85,68 @@ public partial class TORRORIO{
 								break;
 							}
 							case 0x8:{
-								List<ushort> sssc = new List<ushort>(count);
+								List<ushort> values = new List<ushort>(count);
 								if(count>2){
-									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(count,8));
+									byte[] bitmap = Stream.Read(TreeNode.DivRem(count,8));
 									for(int i=0; i<count; i++){
-										if(TreeNode.ReadBit(sssc_bit_set, i)==1){
-											sssc.Add(Stream.ReadUInt16());
+										if(TreeNode.ReadBit(bitmap, i)==1){
+											values.Add(Stream.ReadUInt16());
 										}else{
-											sssc.Add(Stream.ReadByte());
+											values.Add(Stream.ReadByte());
 										}
 									}
 								}else{
 									for(int i=0; i<count; i++){
-										sssc.Add(Stream.ReadUInt16());
+										values.Add(Stream.ReadUInt16());
 									}
 								}
-								o.Payload = sssc;
+								o.Payload = values;
 								break;
 							}
 							case 0xC:{
-								List<uint> sssc = new List<uint>(count);
+								List<uint> values = new List<uint>(count);
 								if(count>2){
-									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(count,4));
+									byte[] bitmap = Stream.Read(TreeNode.DivRem(count,4));
 									for(int i=0; i<count; i++){
-										if(TreeNode.ReadDBit(sssc_bit_set, i)==0){
-											sssc.Add(Stream.ReadByte());
-										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==1){
-											sssc.Add(Stream.ReadUInt16());
-										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==2){
-											sssc.Add(Stream.ReadUInt24());
+										if(TreeNode.ReadDBit(bitmap, i)==0){
+											values.Add(Stream.ReadByte());
+										}else if(TreeNode.ReadDBit(bitmap, i)==1){
+											values.Add(Stream.ReadUInt16());
+										}else if(TreeNode.ReadDBit(bitmap, i)==2){
+											values.Add(Stream.ReadUInt24());
 										}else{
-											sssc.Add(Stream.ReadUInt32());
+											values.Add(Stream.ReadUInt32());
 										}
 									}
 								}else{
 									for(int i=0; i<count; i++){
-										sssc.Add(Stream.ReadUInt32());
+										values.Add(Stream.ReadUInt32());
 									}
 								}
-								o.Payload = sssc;
+								o.Payload = values;
 								break;
 							}
 							default:{
-								List<ulong> sssc = new List<ulong>(count);
+								List<ulong> values = new List<ulong>(count);
 								if(count>2){
-									byte[] sssc_bit_set = Stream.Read(TreeNode.DivRem(count,4));
+									byte[] bitmap = Stream.Read(TreeNode.DivRem(count,4));
 									for(int i=0; i<count; i++){
-										if(TreeNode.ReadDBit(sssc_bit_set, i)==0){
-											sssc.Add(Stream.ReadByte());
-										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==1){
-											sssc.Add(Stream.ReadUInt16());
-										}else if(TreeNode.ReadDBit(sssc_bit_set, i)==2){
-											sssc.Add(Stream.ReadUInt32());
+										if(TreeNode.ReadDBit(bitmap, i)==0){
+											values.Add(Stream.ReadByte());
+										}else if(TreeNode.ReadDBit(bitmap, i)==1){
+											values.Add(Stream.ReadUInt16());
+										}else if(TreeNode.ReadDBit(bitmap, i)==2){
+											values.Add(Stream.ReadUInt32());
 										}else{
-											sssc.Add(Stream.ReadUInt64());
+											values.Add(Stream.ReadUInt64());
 										}
 									}
 								}else{
 									for(int i=0; i<count; i++){
-										sssc.Add(Stream.ReadUInt64());
+										values.Add(Stream.ReadUInt64());
 									}
 								}
-								o.Payload = sssc;
+								o.Payload = values;
 								break;
 							}
 						}
@@ -166,11 +166,11 @@ public partial class TORRORIO{
 								o.Payload = new List<byte>(Stream.Read(count));
 							}
 						}else{
-							List<ushort> sssc = new List<ushort>(count);
+							List<ushort> values = new List<ushort>(count);
 							for(int i=0; i<count; i++){
-								sssc.Add(Stream.ReadUInt16());
+								values.Add(Stream.ReadUInt16());
 							}
-							o.Payload = sssc;
+							o.Payload = values;
 						}
 					}else if((mode&0xF0)==0x80){
 						count = 0;
@@ -191,27 +191,27 @@ public partial class TORRORIO{
 								break;
 							}
 							case 0x8:{
-								List<ushort> sssc = new List<ushort>(count);
+								List<ushort> values = new List<ushort>(count);
 								for(int i=0; i<count; i++){
-									sssc.Add(Stream.ReadUInt16());
+									values.Add(Stream.ReadUInt16());
 								}
-								o.Payload = sssc;
+								o.Payload = values;
 								break;
 							}
 							case 0xC:{
-								List<uint> sssc = new List<uint>(count);
+								List<uint> values = new List<uint>(count);
 								for(int i=0; i<count; i++){
-									sssc.Add(Stream.ReadUInt32());
+									values.Add(Stream.ReadUInt32());
 								}
-								o.Payload = sssc;
+								o.Payload = values;
 								break;
 							}
 							default:{
-								List<ulong> sssc = new List<ulong>(count);
+								List<ulong> values = new List<ulong>(count);
 								for(int i=0; i<count; i++){
-									sssc.Add(Stream.ReadUInt64());
+									values.Add(Stream.ReadUInt64());
 								}
-								o.Payload = sssc;
+								o.Payload = values;
 								break;
 							}
 						}
@@ -235,11 +235,11 @@ public partial class TORRORIO{
 								o.Payload = new List<byte>(Stream.Read(count));
 							}
 						}else{
-							List<ushort> sssc = new List<ushort>(count);
+							List<ushort> values = new List<ushort>(count);
 							for(int i=0; i<count; i++){
-								sssc.Add(Stream.ReadUInt16());
+								values.Add(Stream.ReadUInt16());
 							}
-							o.Payload = sssc;
+							o.Payload = values;
 						}
 					}else if((mode&0xF0)==0xE0){
 						count = (tag>>4)+1;
@@ -253,27 +253,27 @@ public partial class TORRORIO{
 								break;
 							}
 							case 0x8:{
-								List<ushort> sssc = new List<ushort>(count);
+								List<ushort> values = new List<ushort>(count);
 								for(int i=0; i<count; i++){
-									sssc.Add(Stream.ReadUInt16());
+									values.Add(Stream.ReadUInt16());
 								}
-								o.Payload = sssc;
+								o.Payload = values;
 								break;
 							}
 							case 0xC:{
-								List<float> ss = new List<float>(count);
+								List<float> values = new List<float>(count);
 								for(int i=0; i<count; i++){
-									ss.Add(Stream.ReadSingle());
+									values.Add(Stream.ReadSingle());
 								}
-								o.Payload = ss;
+								o.Payload = values;
 								break;
 							}
 							default:{
-								List<double> sss = new List<double>(count);
+								List<double> values = new List<double>(count);
 								for(int i=0; i<count; i++){
-									sss.Add(Stream.ReadDouble());
+									values.Add(Stream.ReadDouble());
 								}
-								o.Payload = sss;
+								o.Payload = values;
 								break;
 							}
 						}
@@ -289,34 +289,34 @@ public partial class TORRORIO{
 								break;
 							}
 							case 0x8:{
-								List<ushort> sssc = new List<ushort>(count);
+								List<ushort> values = new List<ushort>(count);
 								for(int i=0; i<count; i++){
-									sssc.Add(Stream.ReadUInt16());
+									values.Add(Stream.ReadUInt16());
 								}
-								o.Payload = sssc;
+								o.Payload = values;
 								break;
 							}
 							case 0xC:{
-								List<uint> sssc = new List<uint>(count);
+								List<uint> values = new List<uint>(count);
 								for(int i=0; i<count; i++){
-									sssc.Add(Stream.ReadUInt32());
+									values.Add(Stream.ReadUInt32());
 								}
-								o.Payload = sssc;
+								o.Payload = values;
 								break;
 							}
 							default:{
-								List<ulong> sssc = new List<ulong>(count);
+								List<ulong> values = new List<ulong>(count);
 								for(int i=0; i<count; i++){
-									sssc.Add(Stream.ReadUInt64());
+									values.Add(Stream.ReadUInt64());
 								}
-								o.Payload = sssc;
+								o.Payload = values;
 								break;
 							}
 						}
 					}else{
 						throw new System.Exception("Error CKB.ReadAttr(pos) L mode="+Convert.ToString(mode,16));
 					}
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 					return o;
 				}
 				case 0:{
@@ -355,7 +355,7 @@ public partial class TORRORIO{
 					}else{
 						throw new System.Exception("Error CKB.ReadAttr(pos) A mode="+Convert.ToString(mode,16));
 					}
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 					return o;
 				}
 				case 3:{
@@ -451,7 +451,7 @@ public partial class TORRORIO{
 					}else{
 						throw new System.Exception("Error CKB.ReadAttr(pos) R mode="+Convert.ToString(mode,16));
 					}
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 					return o;
 				}
 				default:{
@@ -479,7 +479,7 @@ public partial class TORRORIO{
 					}else{
 						throw new System.Exception("Error CKB.ReadAttr(pos) C mode="+Convert.ToString(mode,16));
 					}
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 					return o;
 				}
 			}
@@ -487,7 +487,7 @@ public partial class TORRORIO{
 		public TreeNode.RawAttribute ReadAttrRshort(long pos){
 			Stream.Position = pos;
 			byte tag = Stream.ReadByte();
-			long tmp_read = ReadLen(tag)+pos;
+			long end = ReadLen(tag)+pos;
 			if((tag&3)==3){
 				TreeNode.RawAttribute o = new TreeNode.RawAttribute();
 				o.Position4 = pos;
@@ -566,7 +566,7 @@ public partial class TORRORIO{
 						Stream.Skip(1);
 						o.Value = Stream.Read(1);
 					}
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 				}else if((mode&0xF000)==0xB000){
 					if((tag&0xC0)==0x00){
 						o.Value = Stream.ReadByte();
@@ -580,15 +580,15 @@ public partial class TORRORIO{
 						Stream.Skip(3);
 						o.Value = Stream.Read(1);
 					}
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 				}else if((mode&0xF000)==0xC000){
 					
 				}else if((mode&0xF000)==0xD000){
 					o.Value = Stream.ReadByte();
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 				}else if((mode&0xF000)==0xE000){
 					o.Value = Stream.ReadByte();
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 				}else if((mode&0xF000)==0xF000){
 					if((tag&0xC0)==0x00){
 						o.Value = Stream.ReadByte();
@@ -602,7 +602,7 @@ public partial class TORRORIO{
 						Stream.Skip(3);
 						o.Value = Stream.Read(1);
 					}
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 				}else{
 					throw new System.Exception("Error CKB.ReadAttrRshort(pos) mode="+Convert.ToString(mode,16));
 				}
@@ -614,7 +614,7 @@ public partial class TORRORIO{
 		public TreeNode.Neuron ReadAttrAshort(long pos){
 			Stream.Position = pos;
 			byte tag = Stream.ReadByte();
-			long tmp_read = ReadLen(tag)+pos;
+			long end = ReadLen(tag)+pos;
 			if((tag&3)==0){
 				TreeNode.Neuron o = new TreeNode.Neuron();
 				o.Position2 = pos;
@@ -645,7 +645,7 @@ public partial class TORRORIO{
 					
 				}else if((mode&0xF)==0x7){
 					o.Value = Stream.ReadByte();
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 				}else if((mode&0xF)==0x9){
 					if((tag&0x80)==0x0){
 						Stream.Skip(1);
@@ -656,10 +656,10 @@ public partial class TORRORIO{
 					}
 				}else if((mode&0xF)==0xE){
 					o.Value = Stream.ReadByte();
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 				}else if((mode&0xF)==0xF){
 					o.Value = null;
-					Stream.Position = tmp_read;
+					Stream.Position = end;
 				}else{
 					throw new System.Exception("Error CKB.ReadAttrAshort(pos) mode="+Convert.ToString(mode,16));
 				}

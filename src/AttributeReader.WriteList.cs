@@ -24,7 +24,7 @@ public partial class TORRORIO
             }
             // Remember where the header goes. Its flag and length bits are only known after the
             // payload is encoded, so a placeholder is written now and patched at the end.
-            long bw_h = Stream.Position;
+            long headerPos = Stream.Position;
             // The placeholder's low bits already hold 1, which a carries through every branch.
             // RewriteA checks the low two bits of this header against KindAttribute.
             Stream.WriteByte((byte)1);
@@ -781,11 +781,11 @@ public partial class TORRORIO
 
             // Now that every bit is known, the finished header replaces the placeholder. The
             // stream position stays at the end of the record.
-            Stream.SetByte(a,bw_h);
+            Stream.SetByte(a,headerPos);
 
             // Keeps the header offset so the record can be found again later, for example by
             // RewriteA.
-            L.Position3 = bw_h;
+            L.Position3 = headerPos;
 
             return;
         }
