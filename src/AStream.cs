@@ -65,7 +65,7 @@ public partial class TORRORIO
             Write(ba);
             Position = l;
         }
-        #region Somthing
+        #region Bytes and numbers
         /// <summary>
         /// Peeks one byte: it reads it and then steps Position back.
         /// </summary>
