@@ -9,7 +9,7 @@ public class NeuralNetStepTests
     // The same input at every step with targets 1, 0, 1, 0, ...: only the context tells the steps apart.
     [Theory]
     [InlineData("SRN:2|_-4|s-1|s")]
-    [InlineData("RMLP:2|_-4|s-3|s-1|s")]
+    [InlineData("RMLP:2|_-4|s-4|s-1|s")]
     public void RecurrentNetsLearnASequenceThatNeedsTheContext(string config)
     {
         NeuralNet nn = new NeuralNet(config);
