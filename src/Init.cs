@@ -1558,7 +1558,7 @@ public class Init : MonoBehaviour {
    if (go.name.Contains("image")) {  // если есть TextMesh в дочернем элементе с изображением имя должно начинаться на "image"
     MeshRenderer mr= go.GetComponent<MeshRenderer>();
     if (mr != null) {
-     Cclick.Child= new TreeNode() { Kind = "MeshRenderer", Link = mr, text = Color32toString(mr.material.color) };
+     Cclick.Child= new TreeNode() { Kind = "MeshRenderer", Link = mr, text = Color32ToString(mr.material.color) };
      mr.material.color= SceneBuilder.ColorClick;
      Cclick.Link= DateTime.Now.AddMilliseconds(deltaClick);
     }
@@ -1566,7 +1566,7 @@ public class Init : MonoBehaviour {
    else {
     TextMesh tm= go.GetComponent<TextMesh>();
     if (tm != null) {
-     Cclick.Child= new TreeNode() { Kind = "TextMesh", Link = tm, text = Color32toString(tm.color) };
+     Cclick.Child= new TreeNode() { Kind = "TextMesh", Link = tm, text = Color32ToString(tm.color) };
      tm.color= SceneBuilder.ColorClick;
      Cclick.Link= DateTime.Now.AddMilliseconds(deltaClick);
     }
@@ -1593,7 +1593,7 @@ public class Init : MonoBehaviour {
  }
 
  // Color32 to string
- public static string Color32toString (Color32 color) {
+ public static string Color32ToString (Color32 color) {
   // Produces "r,g,b,a" as bytes, for example "255,0,0,255". StringToColor32 expects exactly this
   // format.
   return color.r.ToString() + "," + color.g.ToString() + "," + color.b.ToString() + "," + color.a.ToString();
